@@ -1,0 +1,9 @@
+namespace Cosmos.Authentication.OpenIdConnect;
+
+public static class CosmosOpenIdConnectAuthenticationDefaults
+{
+    /// <summary>
+    /// Used as the OpenID Connect sign-in scheme.
+    /// </summary>
+    public const string CookieAuthenticationScheme = "WESECookie";
+}

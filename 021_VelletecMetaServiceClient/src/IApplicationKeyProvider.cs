@@ -1,0 +1,10 @@
+namespace Velletec.MetaService.Client
+{
+    /// <summary>
+    /// Supplies the application key.
+    /// </summary>
+    public interface IApplicationKeyProvider
+    {
+        string Get();
+    }
+}

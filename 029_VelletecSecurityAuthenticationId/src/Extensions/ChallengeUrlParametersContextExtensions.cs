@@ -1,0 +1,46 @@
+using Velletec.Security.Authentication.IdpWeb.Events;
+
+namespace Velletec.Security.Authentication.IdpWeb.Extensions
+{
+    internal static class ChallengeUrlParametersContextExtensions
+    {
+        /// <summary>
+        /// Precedence runs from challenge properties to the options value, then the query string,
+        /// then the cookie. The first non-empty value wins, so an empty property does not hide a
+        /// cookie value.
+        /// </summary>
+        public static string? GetValue(
+            this ChallengeUrlParametersContext context,
+            string parametersName,
+            string cookieName,
+            Func<IdpWebOptions, string?>? getOptionsValue = null)
+        {
+#pragma warning disable IDE0016 // Use 'throw' expression
+            if (context == null)
+            {
+                throw new ArgumentNullException(nameof(context));
+            }
+#pragma warning restore IDE0016 // Use 'throw' expression
+
+            // The ?? chain stops only on null, so an empty string could end it early. Because of
+            // that, FirstWithValue is called with a single element, and an empty result becomes
+            // null.
+            return FirstWithValue(
+                context.Properties.GetParameter<string>(parametersName) ??
+                getOptionsValue?.Invoke(context.Options) ??
+                context.Request.Query[parametersName].FirstOrDefault() ??
+                context.Request.Cookies[cookieName]);
+        }
+
+        private static string? FirstWithValue(params string?[]? strings)
+        {
+            if (strings == null)
+            {
+                return null;
+            }
+
+            // Empty strings count as missing, so an empty candidate gives null.
+            return strings.FirstOrDefault(s => !string.IsNullOrEmpty(s));
+        }
+    }
+}
