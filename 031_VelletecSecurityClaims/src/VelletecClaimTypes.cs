@@ -9,7 +9,7 @@ namespace Velletec.Security.Claims
 		/// <summary>
 		/// The prefix is part of each type's identity and must never change.
 		/// </summary>
-		private const string Namespace = "http://schemas.welfarelabs.net/2013/03/identity/claims";
+		private const string Namespace = "http://schemas.zaltaria.net/2013/03/identity/claims";
 
 		public const string AccessToken = Namespace + "/accesstoken";
 		public const string Action = Namespace + "/action";

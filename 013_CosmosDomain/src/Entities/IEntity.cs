@@ -1,6 +1,13 @@
 namespace Cosmos.Domain.Entities;
 
 /// <summary>
+/// Represents an entity type, whatever its ID type.
+/// </summary>
+public interface IEntity
+{
+}
+
+/// <summary>
 /// Represents an entity type.
 /// </summary>
 public interface IEntity<out TKey> : IEntity

@@ -1,0 +1,30 @@
+using Stubs;
+
+namespace BackEnd.Tests;
+
+/// <summary>Starts the stubs in-process on free 127.0.0.1 ports, once for all tests of the "stubs" collection.</summary>
+public sealed class StubsFixture : IAsyncLifetime
+{
+    private StubServer? _server;
+
+    public StubServer Server => _server ?? throw new InvalidOperationException("Stubs not started.");
+
+    /// <summary>e.g. http://127.0.0.1:54321 (no trailing slash).</summary>
+    public string BaseAddress => Server.BaseAddress;
+
+    public string MetaServiceUri => BaseAddress + "/meta/";
+
+    public int CachePort => Server.CachePort;
+
+    public async Task InitializeAsync() => _server = await StubServer.StartAsync(0, 0);
+
+    public async Task DisposeAsync()
+    {
+        if (_server != null) await _server.DisposeAsync();
+    }
+}
+
+[CollectionDefinition("stubs")]
+public sealed class StubsCollection : ICollectionFixture<StubsFixture>
+{
+}
