@@ -1,8 +1,11 @@
 #!/usr/bin/env bash
-# Starts the stubs (HTTP 127.0.0.1:5100, cache TCP 127.0.0.1:11311), waits until they answer,
+# Starts the stubs (HTTP 127.0.0.1:5100, HTTPS 127.0.0.1:5101, cache TCP 127.0.0.1:11311), waits until they answer,
 # then runs the host on http://127.0.0.1:5000; stops the stubs when the host exits.
 set -euo pipefail
 cd "$(dirname "$0")"
+# the OpenID Connect stand-in serves HTTPS with the ASP.NET Core development certificate: trust it
+dotnet dev-certs https --trust >/dev/null 2>&1 || true
+export SSL_CERT_DIR="$HOME/.aspnet/dev-certs/trust:${SSL_CERT_DIR:-/etc/ssl/certs}"
 dotnet build BackEnd.slnx -v q -nologo
 dotnet run --no-build --project stubs/Stubs.csproj &
 stubs=$!

@@ -9,11 +9,12 @@ namespace Stubs;
 /// <summary>The data files of the stubs, with {stubs} and {cache-port} replaced by the running addresses.</summary>
 public sealed class StubData
 {
-    public StubData(string directory, string baseAddress, int cachePort)
+    public StubData(string directory, string baseAddress, int cachePort, string httpsBaseAddress)
     {
         Directory = directory;
         BaseAddress = baseAddress;
         CachePort = cachePort;
+        HttpsBaseAddress = httpsBaseAddress;
     }
 
     public string Directory { get; }
@@ -23,14 +24,18 @@ public sealed class StubData
 
     public int CachePort { get; }
 
+    /// <summary>The HTTPS base address of the stubs (the ASP.NET Core development certificate), no trailing slash.</summary>
+    public string HttpsBaseAddress { get; }
+
     /// <summary>Reads a data file, with the placeholders replaced.</summary>
     public string Read(string fileName) =>
         File.ReadAllText(Path.Combine(Directory, fileName))
+            .Replace("{stubs-https}", HttpsBaseAddress)
             .Replace("{stubs}", BaseAddress)
             .Replace("{cache-port}", CachePort.ToString());
 }
 
-/// <summary>Starts all stubs: HTTP on 127.0.0.1:httpPort and the cache server on 127.0.0.1:cachePort (0: a free port).</summary>
+/// <summary>Starts all stubs: HTTP on 127.0.0.1:httpPort, HTTPS on 127.0.0.1:httpsPort (the development certificate) and the cache server on 127.0.0.1:cachePort (0: a free port).</summary>
 public sealed class StubServer : IAsyncDisposable
 {
     private readonly CancellationTokenSource _stop = new();
@@ -49,25 +54,35 @@ public sealed class StubServer : IAsyncDisposable
 
     public int CachePort => Data.CachePort;
 
+    public string HttpsBaseAddress => Data.HttpsBaseAddress;
+
     public CancellationToken Stopping => _stop.Token;
 
-    public static async Task<StubServer> StartAsync(int httpPort, int cachePort, string[]? args = null)
+    public static async Task<StubServer> StartAsync(int httpPort, int cachePort, string[]? args = null, int httpsPort = 0)
     {
         if (httpPort == 0) httpPort = FreePort();
+        if (httpsPort == 0) httpsPort = FreePort();
         if (cachePort == 0) cachePort = FreePort();
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions
         {
             Args = args ?? [],
             ContentRootPath = AppContext.BaseDirectory,
         });
-        builder.WebHost.UseUrls($"http://127.0.0.1:{httpPort}");
+        builder.WebHost.UseUrls($"http://127.0.0.1:{httpPort}", $"https://127.0.0.1:{httpsPort}");
         var app = builder.Build();
-        var data = new StubData(Path.Combine(AppContext.BaseDirectory, "data"), $"http://127.0.0.1:{httpPort}", cachePort);
+        var data = new StubData(Path.Combine(AppContext.BaseDirectory, "data"), $"http://127.0.0.1:{httpPort}", cachePort, $"https://127.0.0.1:{httpsPort}");
         var server = new StubServer(app, data);
 
         app.MapGet("/", () => "stubs");
         // one line per stand-in:
+        MetaServiceStub.Map(app, data);
+        TssStub.Map(app, data);
+        ResourceAgentStub.Map(app, data);
+        ClaimsApiStub.Map(app, data);
+        IdpStub.Map(app, data);
+        SysLogStub.Map(app, data);
 
+        await MemoryCacheStub.StartAsync(cachePort, server.Stopping).ConfigureAwait(false);
         await app.StartAsync().ConfigureAwait(false);
         return server;
     }

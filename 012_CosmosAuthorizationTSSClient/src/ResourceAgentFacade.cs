@@ -6,7 +6,7 @@ using System.Security.Claims;
 using System.Threading;
 using System.Threading.Tasks;
 using Cosmos.Api.Client.ResourceAgent;
-using Cosmos.Authorization.TSS.Client.TssServiceFacade;
+using static Cosmos.Authorization.TSS.Client.TssServiceFacade.TssServiceFacade;
 using Velletec.Security.Claims;
 
 namespace Cosmos.Authorization.TSS.Client;

@@ -8,7 +8,7 @@ using Cosmos.Domain.ValueObjects;
 using Microsoft.Extensions.Logging;
 using Velletec.Security.Claims;
 
-namespace Cosmos.Authorization.TSS.Client;
+namespace Cosmos.Authorization.TSS.Client.TssServiceFacade;
 
 /// <summary>
 /// Client for interacting with the TSS authorization service.
@@ -239,12 +239,13 @@ internal class TssServiceFacade(ITssServiceHttpClient tssServiceHttpClient, ILog
     }
 
     /// <summary>
-    /// Every claim built here carries "AlnemexTss" as its issuer.
+    /// Every claim built here carries "ProcapitaTss" (VelletecClaimIssuers.ProcapitaTss) as its issuer, the issuer
+    /// TssPersonIdClaimsFilter trusts.
     /// </summary>
     private static Claim CreateTssClaim(
         string type,
         string value,
-        string valueType = ClaimValueTypes.String) => new(type, value, valueType, "AlnemexTss");
+        string valueType = ClaimValueTypes.String) => new(type, value, valueType, VelletecClaimIssuers.ProcapitaTss);
 
     private static List<Claim> GetClaimsFromDataList(List<string> dataList)
     {

@@ -6,10 +6,14 @@ namespace Velletec.MemoryCache.Client
   {
     const string HostsKey = "Houston.Environment.Hosts";
     const string AgentMappingFromDomainKey = "Houston.AgentMapping.FromDomain";
-    private readonly IConfigurationManager _configurationManager;
+    private readonly IConfigurationManager? _configurationManager;
     private readonly IIPGlobalProperties _ipGlobalProperties;
 
-    public EnvironmentInfo(IConfigurationManager configurationManager, IIPGlobalProperties iPGlobalProperties)
+    /// <summary>
+    /// Without a configuration manager (no meta service registered) the host list is empty and the
+    /// FQDN comes from the machine alone.
+    /// </summary>
+    public EnvironmentInfo(IIPGlobalProperties iPGlobalProperties, IConfigurationManager? configurationManager = null)
     {
       _configurationManager = configurationManager;
       _ipGlobalProperties = iPGlobalProperties;
@@ -30,6 +34,10 @@ namespace Velletec.MemoryCache.Client
 
     public IEnumerable<EnvironmentHost> GetHosts()
     {
+      if (_configurationManager == null)
+      {
+        return Enumerable.Empty<EnvironmentHost>();
+      }
       var reader = _configurationManager.GetSystemReader();
       return reader.Get<IEnumerable<EnvironmentHost>>(HostsKey);
     }

@@ -10,10 +10,10 @@ namespace Velletec.MemoryCache.Client
     /// <param name="ipGlobalProperties">The IPGlobalProperties instance.</param>
     /// <param name="configurationManager">The configuration manager instance.</param>
     /// <returns>Returns the FQDN of the current host.</returns>
-    public static string GetFqdn(this IIPGlobalProperties ipGlobalProperties, IConfigurationManager configurationManager)
+    public static string GetFqdn(this IIPGlobalProperties ipGlobalProperties, IConfigurationManager? configurationManager)
     {
       var domainName = ipGlobalProperties.DomainName;
-      if (string.IsNullOrEmpty(domainName))
+      if (string.IsNullOrEmpty(domainName) && configurationManager != null)
       {
         // Falls back to the configured domain name, blocking on the async reader. With neither
         // source, the bare host name is returned.

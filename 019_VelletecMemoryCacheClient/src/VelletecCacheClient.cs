@@ -224,6 +224,11 @@ internal class VelletecCacheClient : IVelletecCache, IDisposable
             {
                 return await client.ListCollectionAsync(collection, token).ConfigureAwait(false);
             }
+            catch (NotImplementedException)
+            {
+                // The in-memory client has no collections; another try would get the same client.
+                throw;
+            }
             catch
             {
                 continue;

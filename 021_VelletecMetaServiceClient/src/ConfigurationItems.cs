@@ -7,6 +7,8 @@ using System.Collections.Immutable;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
+using ConfigurationValueType = Velletec.MetaService.Client.Abstractions.ConfigurationValueType;
+using MetaKey = Velletec.MetaService.Client.Abstractions.MetaKey;
 
 namespace Velletec.MetaService.Client;
 

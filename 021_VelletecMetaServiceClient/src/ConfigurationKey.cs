@@ -11,7 +11,7 @@ internal class ConfigurationKey : IConfigurationKey
 {
   private readonly MetaKey _metaKey;
 
-  public ConfigurationKey(string key, ConfigurationValueType type = default, BindingType binding = BindingType.None, bool hasCulture = false, ValueRealm valueRealm = ValueRealm.ReadWrite)
+  public ConfigurationKey(string key, ConfigurationValueType type = default, BindingType binding = BindingType.Unknown, bool hasCulture = false, ValueRealm valueRealm = ValueRealm.SystemAndDomain)
   {
     _metaKey = new(key);
     if (_metaKey.IsEmpty) throw new ArgumentException("The key cannot be empty.", nameof(key));
@@ -27,6 +27,8 @@ internal class ConfigurationKey : IConfigurationKey
   public BindingType Binding { get; }
   public string Digest { get; }
   public bool HasCulture { get; }
+  public string Key => _metaKey.Key;
+  public int Level => _metaKey.Level;
   public ConfigurationValueType Type { get; }
   public ValueRealm ValueRealm { get; }
 }

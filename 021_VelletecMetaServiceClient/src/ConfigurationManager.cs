@@ -103,7 +103,7 @@ namespace Velletec.MetaService.Client
                 throw new ConfigurationDomainException("The domain ID cannot be null or empty.", nameof(domainId));
             }
             var res = await TryGetDomainAsync(domainId).ConfigureAwait(false);
-            if (!res.success)
+            if (!res.found)
             {
                 throw new InvalidConfigurationDomainException(domainId);
             }
@@ -161,18 +161,18 @@ namespace Velletec.MetaService.Client
         }
 
         /// <inheritdoc/>
-        public async Task<(bool success, IConfigurationDomain domain)> TryGetDomainAsync(string domainId)
+        public async Task<(bool found, IConfigurationDomain domain)> TryGetDomainAsync(string domainId)
         {
             ThrowIfDisposed();
             // A null or empty ID yields (false, null) instead of throwing. The system ID is
             // answered locally without querying the configuration source.
-            var res = string.IsNullOrEmpty(domainId)
-                ? (success: false, domain: null)
+            (bool found, IConfigurationDomain domain) res = string.IsNullOrEmpty(domainId)
+                ? (found: false, domain: null)
                 : ConfigurationDomain.IsSystem(domainId)
-                    ? (success: true, domain: ConfigurationDomain.System)
+                    ? (found: true, domain: ConfigurationDomain.System)
                     : await _configurationSource.TryGetConfigurationDomainAsync(domainId).ConfigureAwait(false);
             // Only successful lookups are decorated; on failure the domain stays null.
-            if (res.success)
+            if (res.found)
             {
                 res.domain = DecorateConfigurationDomain(res.domain);
             }

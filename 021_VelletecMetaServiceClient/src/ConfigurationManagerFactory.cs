@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Primitives;
 using Velletec.MetaService.Client.Abstractions;
 using Velletec.MetaService.Client.Events;
-using Velletec.MetaService.Client.Internal.Debounce;
 using Velletec.MetaService.Client.Options;
 using System;
 

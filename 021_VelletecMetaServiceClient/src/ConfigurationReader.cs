@@ -33,7 +33,7 @@ internal class ConfigurationReader : SimpleConfigurationReaderDecorator, IConfig
         return (T)await converter.ReadAsObjectAsync(this, configurationItem).ConfigureAwait(false);
     }
 
-    public async Task<(bool Success, T Result)> TryGetAsync<T>(string rootKey = null)
+    public async Task<(bool contains, T value)> TryGetAsync<T>(string rootKey = null)
     {
         var type = typeof(T);
         if (string.IsNullOrEmpty(rootKey))
@@ -65,7 +65,7 @@ internal class ConfigurationReader : SimpleConfigurationReaderDecorator, IConfig
         return result ?? Enumerable.Empty<T>();
     }
 
-    public async Task<(bool Success, IEnumerable<T> Result)> TryGetCollectionAsync<T>(string rootKey = null)
+    public async Task<(bool contains, IEnumerable<T> export)> TryGetCollectionAsync<T>(string rootKey = null)
     {
         var (success, result) = await TryGetAsync<List<T>>(rootKey).ConfigureAwait(false);
         if (!success)

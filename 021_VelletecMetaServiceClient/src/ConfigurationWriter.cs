@@ -35,14 +35,14 @@ internal class ConfigurationWriter : IConfigurationWriter, IBufferedConfiguratio
     /// </summary>
     public void AddKey(string key, ConfigurationValueType type, BindingType binding, bool hasCulture, ValueRealm valueRealm)
     {
-        _modifiedKeys.Add(new ModifiedConfigurationKey(ModifiedConfigurationAction.Create,
+        _modifiedKeys.Add(new ModifiedConfigurationKey(ModifiedConfigurationAction.Added,
             new ConfigurationKey(key, type, binding, hasCulture, valueRealm)));
     }
 
     public void AddValue(Visibility visibility, string key, string value, bool overrideExisting, Culture culture = null)
     {
         ThrowIfDisposed();
-        var item = new ModifiedConfigurationItem(ModifiedConfigurationAction.Create,
+        var item = new ModifiedConfigurationItem(ModifiedConfigurationAction.Added,
             new ConfigurationItem(visibility, key, value, ConfigurationValueType.String), overrideExisting, culture);
         _modifiedItems.Add(item);
     }
@@ -67,13 +67,13 @@ internal class ConfigurationWriter : IConfigurationWriter, IBufferedConfiguratio
     public void RemoveKey(string key)
     {
         // A delete carries only the key name; the service resolves the rest.
-        _modifiedKeys.Add(new ModifiedConfigurationKey(ModifiedConfigurationAction.Delete, new ConfigurationKey(key)));
+        _modifiedKeys.Add(new ModifiedConfigurationKey(ModifiedConfigurationAction.Deleted, new ConfigurationKey(key)));
     }
 
     public void RemoveValue(string key, Culture culture = null)
     {
         ThrowIfDisposed();
-        var item = new ModifiedConfigurationItem(ModifiedConfigurationAction.Delete,
+        var item = new ModifiedConfigurationItem(ModifiedConfigurationAction.Deleted,
             new ConfigurationItem(key, ConfigurationValueType.String), culture);
         _modifiedItems.Add(item);
     }
@@ -83,8 +83,8 @@ internal class ConfigurationWriter : IConfigurationWriter, IBufferedConfiguratio
         ThrowIfDisposed();
         // A Null-typed item with an empty value and the fallback culture marks a whole subtree
         // under rootKey for deletion.
-        var item = new ModifiedConfigurationItem(ModifiedConfigurationAction.Delete,
-            new ConfigurationItem(rootKey, string.Empty, ConfigurationValueType.Null), Culture.Fallback);
+        var item = new ModifiedConfigurationItem(ModifiedConfigurationAction.Deleted,
+            new ConfigurationItem(rootKey, string.Empty, ConfigurationValueType.Undefined), Culture.Fallback);
         _modifiedItems.Add(item);
     }
 
@@ -211,7 +211,7 @@ internal class ConfigurationWriter : IConfigurationWriter, IBufferedConfiguratio
         }
     }
 
-    public Task<(bool Success, IConfigurationWriteResult Result)> TryFlushAsync()
+    public Task<(bool success, IConfigurationWriteResult result)> TryFlushAsync()
     {
         ThrowIfDisposed();
         // With nothing buffered, returns an empty success without contacting the source.

@@ -46,7 +46,7 @@ internal class ScopedConfigurationReader : IConfigurationReader
 		return await reader.GetAsync<T>(rootKey).ConfigureAwait(false);
 	}
 	
-	public async Task<(bool valueFound, T? value)> TryGetAsync<T>(string? rootKey = default)
+	public async Task<(bool contains, T? value)> TryGetAsync<T>(string? rootKey = default)
 	{
 		var reader = await GetReaderAsync().ConfigureAwait(false);
 		return await reader.TryGetAsync<T>(rootKey).ConfigureAwait(false);
@@ -58,7 +58,7 @@ internal class ScopedConfigurationReader : IConfigurationReader
 		return await reader.GetCollectionAsync<T>(rootKey).ConfigureAwait(false);
 	}
 	
-	public async Task<(bool valueFound, IEnumerable<T> value)> TryGetCollectionAsync<T>(string? rootKey = default)
+	public async Task<(bool contains, IEnumerable<T> export)> TryGetCollectionAsync<T>(string? rootKey = default)
 	{
 		var reader = await GetReaderAsync().ConfigureAwait(false);
 		return await reader.TryGetCollectionAsync<T>(rootKey).ConfigureAwait(false);
@@ -78,13 +78,13 @@ internal class ScopedConfigurationReader : IConfigurationReader
 		return await reader.GetItemsAsync(key, depth, includeSelf).ConfigureAwait(false);
 	}
 			
-	public async Task<(bool valueFound, IConfigurationItem? value)> TryGetItemAsync(string key)
+	public async Task<(bool contains, IConfigurationItem? item)> TryGetItemAsync(string key)
 	{
 		var reader = await GetReaderAsync().ConfigureAwait(false);
 		return await reader.TryGetItemAsync(key).ConfigureAwait(false);
 	}
 			
-	public async Task<(bool valueFound, IEnumerable<IConfigurationItem>? value)> TryGetItemsAsync(string key, int depth, bool includeSelf)
+	public async Task<(bool contains, IEnumerable<IConfigurationItem>? items)> TryGetItemsAsync(string key, int depth, bool includeSelf)
 	{
 		var reader = await GetReaderAsync().ConfigureAwait(false);
 		return await reader.TryGetItemsAsync(key, depth, includeSelf).ConfigureAwait(false);

@@ -74,7 +74,7 @@ internal sealed class SimpleConfigurationReader
 		throw new ArgumentException($"The key '{key}' not found.");
 	}
 	
-	public async Task<(bool valueFound, IConfigurationItem? value)> TryGetItemAsync(string key)
+	public async Task<(bool contains, IConfigurationItem? item)> TryGetItemAsync(string key)
 	{
 		var (valueFound, values) = await TryGetItemsAsync(key, 0, true).ConfigureAwait(false);
 
@@ -86,7 +86,7 @@ internal sealed class SimpleConfigurationReader
 			: new(false, default);
 	}
 
-	public async Task<(bool valueFound, IEnumerable<IConfigurationItem>? value)> TryGetItemsAsync(string key,
+	public async Task<(bool contains, IEnumerable<IConfigurationItem>? items)> TryGetItemsAsync(string key,
 		int depth, bool includeSelf)
 	{
 		// Invalid input is reported as not found with an empty sequence rather than an exception.

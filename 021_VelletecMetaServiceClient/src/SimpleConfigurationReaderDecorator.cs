@@ -37,12 +37,12 @@ internal class SimpleConfigurationReaderDecorator : ISimpleConfigurationReader
 		return _simpleReader.GetItemsAsync(key, depth, includeSelf);
 	}
 			
-	public virtual Task<(bool valueFound, IConfigurationItem? value)> TryGetItemAsync(string key)
+	public virtual Task<(bool contains, IConfigurationItem? item)> TryGetItemAsync(string key)
 	{
 		return _simpleReader.TryGetItemAsync(key);
 	}
 
-	public virtual Task<(bool valueFound, IEnumerable<IConfigurationItem>? value)> TryGetItemsAsync(string key,
+	public virtual Task<(bool contains, IEnumerable<IConfigurationItem>? items)> TryGetItemsAsync(string key,
 		int depth, bool includeSelf)
 	{
 		return _simpleReader.TryGetItemsAsync(key, depth, includeSelf);

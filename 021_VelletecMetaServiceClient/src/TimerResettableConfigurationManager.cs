@@ -188,7 +188,7 @@ namespace Velletec.MetaService.Client
                     return;
                 }
 
-                _resetTask = Task.Factory.StartNew(ResetAsync, _cancellationTokenSource.Token, TaskCreationOptions.LongRunning | TaskCreationOptions.DenyChildAttach, TaskScheduler.Default);
+                _resetTask = Task.Factory.StartNew(ResetAsync, _cancellationTokenSource.Token, TaskCreationOptions.LongRunning | TaskCreationOptions.DenyChildAttach, TaskScheduler.Default).Unwrap();
             }
         }
 

@@ -77,7 +77,7 @@ internal class TransientConfigurationWriter : IConfigurationWriter {
         return _writer.FlushAsync();
     }
 
-    public Task<(bool, IConfigurationWriteResult)> TryFlushAsync() {
+    public Task<(bool success, IConfigurationWriteResult result)> TryFlushAsync() {
         return _writer.TryFlushAsync();
     }
     #endregion

@@ -40,6 +40,25 @@ namespace Velletec.MetaService.Client.Abstractions
         }
 
         /// <summary>
+        /// Adds (or replaces) the visible, culture-neutral value of a key.
+        /// </summary>
+        /// <param name="writer">Specifies the <see cref="IBufferedSimpleConfigurationItems"/> instance.</param>
+        /// <param name="key">Specifies the key.</param>
+        /// <param name="value">Specifies the value.</param>
+        /// <exception cref="ArgumentNullException">
+        /// <paramref name="writer"/> is <c>null</c>.
+        /// </exception>
+        public static void AddValue(this IBufferedSimpleConfigurationItems writer, string key, string value)
+        {
+            if (writer == null)
+            {
+                throw new ArgumentNullException(nameof(writer));
+            }
+
+            writer.AddValue(Visibility.Visible, key, value, true);
+        }
+
+        /// <summary>
         /// Tries to flush the changes.
         /// </summary>
         /// <param name="writer">Specifies the <see cref="IConfigurationWriter"/> instance.</param>

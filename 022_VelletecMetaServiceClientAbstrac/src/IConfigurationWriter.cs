@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 
 namespace Velletec.MetaService.Client.Abstractions
 {
-    public interface IConfigurationWriter : IBufferedConfigurationKeys, IBufferedConfigurationItems, IBufferedSimpleConfigurationItems, IDisposable
+    public interface IConfigurationWriter : IBufferedConfigurationKeys, IBufferedConfigurationItems, IBufferedSimpleConfigurationItems, IAsyncDisposable
     {
         /// <summary>
         /// Sends the buffered key and item changes in one batch.

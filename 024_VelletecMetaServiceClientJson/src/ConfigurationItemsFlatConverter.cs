@@ -66,8 +66,8 @@ public class ConfigurationItemsFlatConverter : JsonConverter<IEnumerable<IConfig
 					break;
 				// Folder and Object items carry no value of their own, so the flat form leaves
 				// them out entirely.
-				case ConfigurationValueType.Folder:
-				case ConfigurationValueType.Object:
+				case ConfigurationValueType.List:
+				case ConfigurationValueType.Node:
 					break;
 				case ConfigurationValueType.Password:
 					writer.WriteString(policy.ConvertName(item.Key), item.GetPassword());
@@ -75,7 +75,7 @@ public class ConfigurationItemsFlatConverter : JsonConverter<IEnumerable<IConfig
 				case ConfigurationValueType.String:
 					writer.WriteString(policy.ConvertName(item.Key), item.GetString());
 					break;
-				case ConfigurationValueType.Unknown:
+				case ConfigurationValueType.Undefined:
 					writer.WriteString(policy.ConvertName(item.Key), item.GetString());
 					break;
 				default:

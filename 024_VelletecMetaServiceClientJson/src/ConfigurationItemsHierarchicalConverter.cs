@@ -41,7 +41,7 @@ public class ConfigurationItemsHierarchicalConverter : JsonConverter<IEnumerable
 					// An object property becomes an Object item, and its name stays on the stack
 					// until its EndObject.
 					configurationItems.Add(new ConfigurationItem(new MetaKey(key.Reverse()),
-						ConfigurationValueType.Object));
+						ConfigurationValueType.Node));
 					continue;
 				}
 
@@ -50,9 +50,9 @@ public class ConfigurationItemsHierarchicalConverter : JsonConverter<IEnumerable
 				// "a.c" turns "a" into a Folder.
 				if (configurationItems.Count > 0 && configurationItems[^1].Level == key.Count) {
 					var index = configurationItems.FindLastIndex(x => x.Level == key.Count - 1);
-					if (index != -1 && configurationItems[index].Type != ConfigurationValueType.Folder) {
+					if (index != -1 && configurationItems[index].Type != ConfigurationValueType.List) {
 						configurationItems[index] = new ConfigurationItem(configurationItems[index].Key,
-							ConfigurationValueType.Folder);
+							ConfigurationValueType.List);
 					}
 				}
 
@@ -71,15 +71,14 @@ public class ConfigurationItemsHierarchicalConverter : JsonConverter<IEnumerable
 		IEnumerable<IConfigurationItem>? value,
 		JsonSerializerOptions options) {
 		value = value?.ToList() ?? [];
-		// Adds an Object item for every ancestor key of the root items, so a key such as "a.b.c"
-		// written with no "a" or "a.b" items still nests. Union drops duplicates, but only by the
-		// items' own equality.
+		// Adds an Object item for every missing ancestor key of any item, so a key such as "a.b.c"
+		// written with no "a" or "a.b" items still nests, at any depth.
 		value = value.Union(value
-			.GetRootItems()
 			.Select(x => x.Key.AsMetaKey())
 			.SelectMany(x => x.ParentKeys)
 			.Distinct(MetaKey.Comparer)
-			.Select(x => new ConfigurationItem(x, ConfigurationValueType.Object)));
+			.Except(value.Select(x => x.Key.AsMetaKey()), MetaKey.Comparer)
+			.Select(x => new ConfigurationItem(x, ConfigurationValueType.Node)));
 
 		var policy = options.PropertyNamingPolicy ?? JsonDefaultNamingPolicy.Instance;
 		writer.WriteStartObject();
@@ -113,8 +112,8 @@ public class ConfigurationItemsHierarchicalConverter : JsonConverter<IEnumerable
 			case ConfigurationValueType.Int:
 				writer.WriteNumber(namingPolicy.ConvertName(item.Name), item.GetInt());
 				break;
-			case ConfigurationValueType.Folder:
-			case ConfigurationValueType.Object:
+			case ConfigurationValueType.List:
+			case ConfigurationValueType.Node:
 				// Folder and Object are written the same way: a nested object holding the item's
 				// direct children.
 				writer.WriteStartObject(namingPolicy.ConvertName(item.Name));
@@ -131,7 +130,7 @@ public class ConfigurationItemsHierarchicalConverter : JsonConverter<IEnumerable
 			case ConfigurationValueType.String:
 				writer.WriteString(namingPolicy.ConvertName(item.Name), item.GetString());
 				break;
-			case ConfigurationValueType.Unknown:
+			case ConfigurationValueType.Undefined:
 				writer.WriteString(namingPolicy.ConvertName(item.Name), item.GetString());
 				break;
 			default:

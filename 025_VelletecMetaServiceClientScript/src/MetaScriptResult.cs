@@ -30,11 +30,11 @@ namespace Velletec.MetaService.Client.Script
             // Anything whose status is not Created counts as a failure, including updates.
             if (SystemResult.ModifiedKeyResults.Any() || SystemResult.ModifiedItemResults.Any())
             {
-                int created = SystemResult.ModifiedKeyResults.Count(k => k.Status == ModifiedConfigurationStatus.Created);
-                int failed = SystemResult.ModifiedKeyResults.Count(k => k.Status != ModifiedConfigurationStatus.Created);
+                int created = SystemResult.ModifiedKeyResults.Count(k => k.Status == ModifiedConfigurationStatus.Succeeded);
+                int failed = SystemResult.ModifiedKeyResults.Count(k => k.Status != ModifiedConfigurationStatus.Succeeded);
 
-                int itemsCreated = SystemResult.ModifiedItemResults.Count(k => k.Status == ModifiedConfigurationStatus.Created);
-                int itemsFailed = SystemResult.ModifiedItemResults.Count(k => k.Status != ModifiedConfigurationStatus.Created);
+                int itemsCreated = SystemResult.ModifiedItemResults.Count(k => k.Status == ModifiedConfigurationStatus.Succeeded);
+                int itemsFailed = SystemResult.ModifiedItemResults.Count(k => k.Status != ModifiedConfigurationStatus.Succeeded);
 
                 writer.WriteLine("---------------------------------------------");
                 writer.WriteLine("| System installation                       |");
@@ -52,8 +52,8 @@ namespace Velletec.MetaService.Client.Script
             {
                 foreach (var (domain, domainResult) in DomainResults)
                 {
-                    int created = domainResult.ModifiedItemResults.Count(k => k.Status == ModifiedConfigurationStatus.Created);
-                    int failed = domainResult.ModifiedItemResults.Count(k => k.Status != ModifiedConfigurationStatus.Created);
+                    int created = domainResult.ModifiedItemResults.Count(k => k.Status == ModifiedConfigurationStatus.Succeeded);
+                    int failed = domainResult.ModifiedItemResults.Count(k => k.Status != ModifiedConfigurationStatus.Succeeded);
 
                     writer.WriteLine();
                     writer.WriteLine("---------------------------------------------");
@@ -77,7 +77,7 @@ namespace Velletec.MetaService.Client.Script
         /// defaults.
         /// </summary>
         internal KeyConfiguration(KeyAction action, string key)
-            : this(action, key, ConfigurationValueType.Simple, default(BindingType), false, ValueRealm.None)
+            : this(action, key, ConfigurationValueType.Undefined, default(BindingType), false, ValueRealm.System)
         { }
 
         internal KeyConfiguration(KeyAction action, string key, ConfigurationValueType type, BindingType binding, bool hasCulture, ValueRealm valueRealm)
@@ -108,7 +108,7 @@ namespace Velletec.MetaService.Client.Script
         /// Used for removals, which carry no value and have visibility None.
         /// </summary>
         internal ItemConfiguration(ItemAction action, string key, Culture culture)
-            : this(action, key, null, culture, Visibility.None)
+            : this(action, key, null, culture, Visibility.Hidden)
         { }
 
         internal ItemConfiguration(ItemAction action, string key, string value, Culture culture, Visibility visibility)

@@ -16,7 +16,22 @@ public sealed class StubsFixture : IAsyncLifetime
 
     public int CachePort => Server.CachePort;
 
-    public async Task InitializeAsync() => _server = await StubServer.StartAsync(0, 0);
+    public string HttpsBaseAddress => Server.HttpsBaseAddress;
+
+    public async Task InitializeAsync()
+    {
+        // the stubs' HTTPS endpoint uses the ASP.NET Core development certificate, trusted the way .NET on Linux trusts it
+        using (var trust = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("dotnet", "dev-certs https --trust")
+        {
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+        }))
+        {
+            await trust!.WaitForExitAsync();
+        }
+
+        _server = await StubServer.StartAsync(0, 0);
+    }
 
     public async Task DisposeAsync()
     {

@@ -19,6 +19,8 @@ public static class AccessTokenHttpClientBuilderExtensions
         ArgumentNullException.ThrowIfNull(builder);
         // Registers the store the handler reads first.
         builder.Services.AddAccessTokenAccessor();
+        // The handler reads the current request through the context accessor.
+        builder.Services.AddHttpContextAccessor();
         // Each pipeline gets a new instance; the accessor still reaches the current request.
         return builder.AddHttpMessageHandler(services => new AccessTokenHandler(services.GetRequiredService<IHttpContextAccessor>()));
     }

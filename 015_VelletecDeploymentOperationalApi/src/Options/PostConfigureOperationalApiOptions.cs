@@ -73,7 +73,7 @@ internal class PostConfigureOperationalApiOptions
             }
             
             diagnostics = new SafeGetDiagnosticsQuery(diagnostics, _configurationManager, _sysLoggerFactory);
-            diagnostics = new StoreDomainInAccessor(diagnostics, _configurationManager, _domainAccessor);
+            diagnostics = new Diagnostics.StoreDomainInAccessor(diagnostics, _configurationManager, _domainAccessor);
             diagnostics = new AddDomainStepToResult(diagnostics);
             
             diagnostics = new AllDomainsGetDiagnosticsQuery(diagnostics, _configurationManager);
@@ -97,7 +97,7 @@ internal class PostConfigureOperationalApiOptions
                 options.DeleteCachedConfigurationsCommandFactory(serviceProvider);
 
             return new DeleteCachedConfigurationsBeforeInstallation(
-                new StoreDomainInAccessor(
+                new Installation.StoreDomainInAccessor(
                     new SafePerformInstallationCommand(
                         new LogFailedInstallationStep(performInstallationCommand, _configurationManager, _sysLoggerFactory),
                         _configurationManager, _sysLoggerFactory),

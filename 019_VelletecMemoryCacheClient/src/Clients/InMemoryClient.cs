@@ -9,6 +9,8 @@ namespace Velletec.MemoryCache.Client.Clients;
 /// </summary>
 internal class InMemoryClient : IInternalClient
 {
+    private const long MaxRelativeExpTime = 30 * 24 * 3600;
+
     private readonly IMemoryCache _memoryCache;
 
     public InMemoryClient(IMemoryCache memoryCache)
@@ -50,12 +52,14 @@ internal class InMemoryClient : IInternalClient
 
     public void Set(string key, byte[] data, long expTime)
     {
-        _memoryCache.Set(key, data,
-            new MemoryCacheEntryOptions
-            {
-                SlidingExpiration = TimeSpan.FromSeconds(expTime),
-                Size = data.Length
-            });
+        // expTime is read as the cache server reads it: up to 30 days it is a number of seconds
+        // from now, above that a Unix time; 0 means no expiry.
+        var entryOptions = new MemoryCacheEntryOptions { Size = data.Length };
+        if (expTime > MaxRelativeExpTime)
+            entryOptions.AbsoluteExpiration = DateTimeOffset.FromUnixTimeSeconds(expTime);
+        else if (expTime > 0)
+            entryOptions.AbsoluteExpirationRelativeToNow = TimeSpan.FromSeconds(expTime);
+        _memoryCache.Set(key, data, entryOptions);
     }
 
     public ValueTask SetAsync(string key, byte[] data, long expTime, CancellationToken cancellationToken = default)

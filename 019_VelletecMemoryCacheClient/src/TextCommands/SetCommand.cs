@@ -54,7 +54,7 @@ internal class SetCommand(string prefix, string key) : StorageCommand(prefix, ke
     public void ParseResponse(Stream stream)
     {
         Response response = ReadResponseLine(stream);
-        if (response.Status != Status.NoError)
+        if (response.Status != ResponseStatus.STORED)
             HandleError(response.Status, response.Parameters);
     }
 
@@ -65,7 +65,7 @@ internal class SetCommand(string prefix, string key) : StorageCommand(prefix, ke
     {
         var response = await ReadResponseLineAsync(stream, cancellationToken)
             .ConfigureAwait(false);
-        if (response.Status != Status.NoError)
+        if (response.Status != ResponseStatus.STORED)
             HandleError(response.Status, response.Parameters);
     }
 }

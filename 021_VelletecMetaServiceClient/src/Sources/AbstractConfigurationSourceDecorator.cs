@@ -22,7 +22,7 @@ internal abstract class AbstractConfigurationSourceDecorator : AbstractReadOnlyC
 
     #region IConfigurationSource members
 
-    public virtual Task<(bool, IConfigurationWriteResult?)> TryWriteConfigurationAsync(string domainId, IEnumerable<IModifiedConfigurationKey> modifiedKeys, IEnumerable<IModifiedConfigurationItem> modifiedItems) {
+    public virtual Task<(bool Succeeded, IConfigurationWriteResult? WriteResult)> TryWriteConfigurationAsync(string domainId, IEnumerable<IModifiedConfigurationKey> modifiedKeys, IEnumerable<IModifiedConfigurationItem> modifiedItems) {
         return _source.Value.TryWriteConfigurationAsync(domainId, modifiedKeys, modifiedItems);
     }
     #endregion

@@ -35,7 +35,7 @@ internal abstract class AbstractReadOnlyConfigurationSourceDecorator : IReadOnly
         return _source.Value.GetDomainsConfigurationItemsAsync(domains, key, culture, depth);
     }
 
-    public virtual Task<(bool, IConfigurationDomain?)> TryGetConfigurationDomainAsync(string domainId) {
+    public virtual Task<(bool Succeeded, IConfigurationDomain? Domain)> TryGetConfigurationDomainAsync(string domainId) {
         return _source.Value.TryGetConfigurationDomainAsync(domainId);
     }
     #endregion

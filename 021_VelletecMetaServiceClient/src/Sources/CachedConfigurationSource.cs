@@ -58,7 +58,7 @@ internal class CachedConfigurationSource : ConfigurationSourceDecorator
         return builder.Build();
     }
 
-    public override async Task<(bool success, IConfigurationDomain value)> TryGetConfigurationDomainAsync(string domainId)
+    public override async Task<(bool Succeeded, IConfigurationDomain? Domain)> TryGetConfigurationDomainAsync(string domainId)
     {
         var builder = await GetOrAddDomainsToCacheAsync().ConfigureAwait(false);
 
@@ -88,7 +88,7 @@ internal class CachedConfigurationSource : ConfigurationSourceDecorator
         return (success, domain);
     }
 
-    public override async Task<(bool success, IConfigurationWriteResult result)> TryWriteConfigurationAsync(string domainId, IEnumerable<IModifiedConfigurationKey> modifiedKeys, IEnumerable<IModifiedConfigurationItem> modifiedItems)
+    public override async Task<(bool Succeeded, IConfigurationWriteResult? WriteResult)> TryWriteConfigurationAsync(string domainId, IEnumerable<IModifiedConfigurationKey> modifiedKeys, IEnumerable<IModifiedConfigurationItem> modifiedItems)
     {
         var (success, configurationWriteResult) = await base.TryWriteConfigurationAsync(domainId, modifiedKeys, modifiedItems).ConfigureAwait(false);
 
@@ -131,7 +131,7 @@ internal class CachedConfigurationSource : ConfigurationSourceDecorator
 
     private async Task<IConfigurationDomains> PopulateDomainsCacheAsync()
     {
-        await using var _ = _events.PopulateDomainsCacheInTimeAsync().ConfigureAwait(false);
+        await using var __ = _events.PopulateDomainsCacheInTimeAsync().ConfigureAwait(false);
 
         var domains = await base.GetAllConfigurationDomainsAsync().ConfigureAwait(false);
 
@@ -228,7 +228,7 @@ internal class CachedConfigurationSource : ConfigurationSourceDecorator
     {
         return new ConfigurationItems.Builder
         {
-            new ConfigurationItem(rootKey, ConfigurationValueType.Json)
+            new ConfigurationItem(rootKey, ConfigurationValueType.Undefined)
         }.Build();
     }
 

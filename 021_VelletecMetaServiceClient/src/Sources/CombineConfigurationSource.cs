@@ -63,11 +63,11 @@ internal class CombineConfigurationSource : IConfigurationSource
         return Combine(primaryDomainsItems, secondaryDomainsItems);
     }
 
-    public async Task<(bool success, IConfigurationDomain value)> TryGetConfigurationDomainAsync(string domainId)
+    public async Task<(bool Succeeded, IConfigurationDomain? Domain)> TryGetConfigurationDomainAsync(string domainId)
     {
         var result = await _primarySource.TryGetConfigurationDomainAsync(domainId).ConfigureAwait(false);
 
-        if (result.success)
+        if (result.Succeeded)
         {
             return result;
         }
@@ -75,7 +75,7 @@ internal class CombineConfigurationSource : IConfigurationSource
         return await _secondarySource.TryGetConfigurationDomainAsync(domainId).ConfigureAwait(false);
     }
 
-    public async Task<(bool success, IConfigurationWriteResult result)> TryWriteConfigurationAsync(string domainId, IEnumerable<IModifiedConfigurationKey> modifiedKeys, IEnumerable<IModifiedConfigurationItem> modifiedItems)
+    public async Task<(bool Succeeded, IConfigurationWriteResult? WriteResult)> TryWriteConfigurationAsync(string domainId, IEnumerable<IModifiedConfigurationKey> modifiedKeys, IEnumerable<IModifiedConfigurationItem> modifiedItems)
     {
         // Inputs are materialised once, because the same sequences are passed to up to two writes.
         var primaryKeys = modifiedKeys?.ToList() ?? Enumerable.Empty<IModifiedConfigurationKey>();
@@ -173,7 +173,7 @@ internal class CombineConfigurationSource : IConfigurationSource
             {
                 results[i] = secondaryResults[i];
             }
-            else if (secondaryResults[i].Status != ModifiedConfigurationStatus.None && results[i].Status is ModifiedConfigurationStatus.None)
+            else if (secondaryResults[i].Status != ModifiedConfigurationStatus.Unknown && results[i].Status is ModifiedConfigurationStatus.Unknown)
             {
                 results[i] = secondaryResults[i];
             }

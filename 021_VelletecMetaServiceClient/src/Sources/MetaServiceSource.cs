@@ -119,7 +119,7 @@ internal class MetaServiceSource :
         }
     }
 
-    public async Task<(bool found, IConfigurationDomain? domain)> TryGetConfigurationDomainAsync(string domainId)
+    public async Task<(bool Succeeded, IConfigurationDomain? Domain)> TryGetConfigurationDomainAsync(string domainId)
     {
         // Every call downloads the full domain list; nothing is cached between calls.
         var domains = await GetAllConfigurationDomainsAsync().ConfigureAwait(false);
@@ -130,7 +130,7 @@ internal class MetaServiceSource :
 
     // IConfigurationSource
 
-    public async Task<(bool success, IConfigurationWriteResult? result)> TryWriteConfigurationAsync(
+    public async Task<(bool Succeeded, IConfigurationWriteResult? WriteResult)> TryWriteConfigurationAsync(
         string? domainId, IEnumerable<IModifiedConfigurationKey>? modifiedKeys,
         IEnumerable<IModifiedConfigurationItem>? modifiedItems)
     {
@@ -206,7 +206,7 @@ internal class MetaServiceSource :
     }
 
     private static (bool success, IConfigurationWriteResult result) CreateConfigurationWriteResult(
-        IEnumerable<StateListItem<MetaKey>> metaKeys, IEnumerable<StateListItem<ConfigurationValue>> values)
+        IEnumerable<StateListItem<Models.MetaKey>> metaKeys, IEnumerable<StateListItem<ConfigurationValue>> values)
     {
         var resultsKey = metaKeys.ToModifiedConfigurationKeyResultsKeyResult().ToList();
         var resultsItem = values.ToModifiedConfigurationItemResults().ToList();
@@ -259,7 +259,7 @@ internal class MetaServiceSource :
         return JsonConvert.DeserializeObject<T>(responseBody);
     }
 
-    private async Task<IEnumerable<StateListItem<MetaKey>>> WriteConfigurationKeys(
+    private async Task<IEnumerable<StateListItem<Models.MetaKey>>> WriteConfigurationKeys(
         IEnumerable<IModifiedConfigurationKey>? modifiedKeys)
     {
         // Materializing once lets Any() and the later conversion read the same items without
@@ -273,7 +273,7 @@ internal class MetaServiceSource :
 
         var models = modifiedKeys.ToModelStateListItems();
         const string requestUri = "api/administration/keys";
-        var results = await PostAsync<IEnumerable<StateListItem<MetaKey>>>(requestUri, models).ConfigureAwait(false);
+        var results = await PostAsync<IEnumerable<StateListItem<Models.MetaKey>>>(requestUri, models).ConfigureAwait(false);
         return results!;
     }
 

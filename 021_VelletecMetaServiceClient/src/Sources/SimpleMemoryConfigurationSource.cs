@@ -9,7 +9,7 @@ namespace Velletec.MetaService.Client.Sources;
 /// In-memory IUserConfigurationSource. Every public member takes _sync, so reads and writes are
 /// serialized. Items are held per domain, and the system domain "*" always has an item set.
 /// </summary>
-internal class SimpleMemoryConfigurationSource : IUserConfigurationSource
+internal class SimpleMemoryConfigurationSource : IConfigurationSource, IUserConfigurationSource
 {
     #region Declarations
 
@@ -132,14 +132,14 @@ internal class SimpleMemoryConfigurationSource : IUserConfigurationSource
         }
     }
 
-    public async Task<(bool Found, IConfigurationDomain? Domain)> TryGetConfigurationDomainAsync(string domainId)
+    public async Task<(bool Succeeded, IConfigurationDomain? Domain)> TryGetConfigurationDomainAsync(string domainId)
     {
         var domains = await GetAllConfigurationDomainsAsync().ConfigureAwait(false);
         return (domains.TryGetValue(domainId, out var domain), domain);
     }
 
     /// <inheritdoc />
-    public Task<(bool Succeeded, IConfigurationWriteResult Result)> TryWriteConfigurationAsync(string domainId, IEnumerable<IModifiedConfigurationKey> modifiedKeys,
+    public Task<(bool Succeeded, IConfigurationWriteResult? WriteResult)> TryWriteConfigurationAsync(string domainId, IEnumerable<IModifiedConfigurationKey> modifiedKeys,
         IEnumerable<IModifiedConfigurationItem> modifiedItems)
     {
         // Items are materialized before the lock so the sequence is enumerated only once, whether
@@ -175,8 +175,8 @@ internal class SimpleMemoryConfigurationSource : IUserConfigurationSource
         {
             var modifiedKeyResult = modifiedKey.Action switch
             {
-                ModifiedConfigurationAction.Add or ModifiedConfigurationAction.AddOrUpdate => AddOrUpdateKey(modifiedKey),
-                ModifiedConfigurationAction.Delete => DeletedKey(modifiedKey),
+                ModifiedConfigurationAction.Added or ModifiedConfigurationAction.Modified => AddOrUpdateKey(modifiedKey),
+                ModifiedConfigurationAction.Deleted => DeletedKey(modifiedKey),
                 _ => modifiedKey.ToFailedResult()
             };
 
@@ -195,8 +195,8 @@ internal class SimpleMemoryConfigurationSource : IUserConfigurationSource
         {
             var modifiedItemResult = modifiedItem.Action switch
             {
-                ModifiedConfigurationAction.Add or ModifiedConfigurationAction.AddOrUpdate => AddOrUpdateItem(domainId, domainItems, modifiedItem),
-                ModifiedConfigurationAction.Delete => DeletedItem(domainItems, modifiedItem),
+                ModifiedConfigurationAction.Added or ModifiedConfigurationAction.Modified => AddOrUpdateItem(domainId, domainItems, modifiedItem),
+                ModifiedConfigurationAction.Deleted => DeletedItem(domainItems, modifiedItem),
                 _ => modifiedItem.ToFailedResult()
             };
 
@@ -219,7 +219,7 @@ internal class SimpleMemoryConfigurationSource : IUserConfigurationSource
                 return modifiedKey.ToFailedResult("Failure - [MSR-?] ValidateTypeList");
             }
 
-            if(key.ValueRealm == ValueRealm.Machine)
+            if(key.ValueRealm == ValueRealm.SystemAndDomain)
             {
                 return modifiedKey.ToFailedResult("Failure - [MSR-27]");
             }
@@ -234,8 +234,8 @@ internal class SimpleMemoryConfigurationSource : IUserConfigurationSource
                 return modifiedKey.ToFailedResult("Failure - [MSR-80]");
             }
 
-            if(listKey.ValueRealm == ValueRealm.Global &&
-               key.ValueRealm != ValueRealm.Global)
+            if(listKey.ValueRealm == ValueRealm.Domain &&
+               key.ValueRealm != ValueRealm.Domain)
             {
                 return modifiedKey.ToFailedResult("Failure - [MSR-77]");
             }
@@ -299,7 +299,7 @@ internal class SimpleMemoryConfigurationSource : IUserConfigurationSource
         // A list or object item is deleted together with all its descendant items. The matches are
         // copied to a list first because the builder is modified inside the loop.
         if(key.Type == ConfigurationValueType.List ||
-           key.Type == ConfigurationValueType.Object)
+           key.Type == ConfigurationValueType.Node)
         {
             foreach(var childItem in domainItems.Values.Where(x => x.IsKeyEqualsOrDescendantOf(item.Key)).ToList())
             {
@@ -357,16 +357,16 @@ internal class SimpleMemoryConfigurationSource : IUserConfigurationSource
         {
             // Parsing uses the current culture and ignores the result. List and Object items must
             // hold an empty value, since they only group their children.
-            case ConfigurationValueType.Boolean when !bool.TryParse(item.Value, out var _):
+            case ConfigurationValueType.Bool when !bool.TryParse(item.Value, out var _):
                 failedResult = modifiedItem.ToFailedResult("Failure - [MSR-35]");
                 return false;
             case ConfigurationValueType.DateTime when !DateTime.TryParse(item.Value, out var _):
                 failedResult = modifiedItem.ToFailedResult("Failure - [MSR-35]");
                 return false;
-            case ConfigurationValueType.Integer when !int.TryParse(item.Value, out var _):
+            case ConfigurationValueType.Int when !int.TryParse(item.Value, out var _):
                 failedResult = modifiedItem.ToFailedResult("Failure - [MSR-35]");
                 return false;
-            case ConfigurationValueType.List or ConfigurationValueType.Object when !string.IsNullOrEmpty(item.Value):
+            case ConfigurationValueType.List or ConfigurationValueType.Node when !string.IsNullOrEmpty(item.Value):
                 failedResult = modifiedItem.ToFailedResult("Failure - [MSR-45]");
                 return false;
         }
@@ -386,8 +386,8 @@ internal class SimpleMemoryConfigurationSource : IUserConfigurationSource
             // have a non-empty system value. A Global list can't take items in the system domain.
             switch(listKey.ValueRealm)
             {
-                case ValueRealm.Application when !isSystem:
-                    if(key.ValueRealm == ValueRealm.Machine)
+                case ValueRealm.System when !isSystem:
+                    if(key.ValueRealm == ValueRealm.SystemAndDomain)
                     {
                         if(ExistsSystemValue(item)) break;
 
@@ -397,7 +397,7 @@ internal class SimpleMemoryConfigurationSource : IUserConfigurationSource
 
                     failedResult = modifiedItem.ToFailedResult("Failure - [MSR-30] [MSR-31] [MSR-79]");
                     return false;
-                case ValueRealm.Global when isSystem:
+                case ValueRealm.Domain when isSystem:
                     failedResult = modifiedItem.ToFailedResult("Failure - [MSR-30] [MSR-31] [MSR-79]");
                     return false;
             }
@@ -411,11 +411,11 @@ internal class SimpleMemoryConfigurationSource : IUserConfigurationSource
             // Application items belong only to the system domain, and Global items only outside
             // it. A Machine item outside the system domain needs a non-empty system value for the
             // same key first.
-            case ValueRealm.Application when !isSystem:
-            case ValueRealm.Global when isSystem:
+            case ValueRealm.System when !isSystem:
+            case ValueRealm.Domain when isSystem:
                 failedResult = modifiedItem.ToFailedResult("Failure - [MSR-36] [MSR-37] [MSR-82]");
                 return false;
-            case ValueRealm.Machine:
+            case ValueRealm.SystemAndDomain:
                 if(isSystem || ExistsSystemValue(item)) break;
 
                 failedResult = modifiedItem.ToResult(ModifiedConfigurationStatus.Failed, "Failure - [MSR-36] [MSR-37] [MSR-82]");
@@ -439,6 +439,25 @@ internal class SimpleMemoryConfigurationSource : IUserConfigurationSource
         return !string.IsNullOrEmpty(systemItem?.Value);
     }
 
+    /// <summary>
+    /// Index of the last ".n" that is a whole key part, so "a.n.nested.n.b" gives the second one and
+    /// ".nested" alone never matches.
+    /// </summary>
+    private static int GetLastListPartIndex(string key)
+    {
+        for (var index = key.LastIndexOf(".n", StringComparison.OrdinalIgnoreCase); index >= 0;
+             index = index == 0 ? -1 : key.LastIndexOf(".n", index - 1, StringComparison.OrdinalIgnoreCase))
+        {
+            var end = index + 2;
+            if (end == key.Length || key[end] == '.')
+            {
+                return index;
+            }
+        }
+
+        return -1;
+    }
+
     private bool FindFirstListKey(IConfigurationKey key, out IConfigurationKey listKey)
     {
         if(key.IsPartOfList())
@@ -446,7 +465,7 @@ internal class SimpleMemoryConfigurationSource : IUserConfigurationSource
             // Cutting at the last ".n" gives the owning list key. For example, "a.n.b.n.c" gives
             // "a.n.b", so nested lists resolve to the innermost one. The match counts only if that
             // key is registered and typed List.
-            var listKeyApproximation = key.Key.Substring(0, key.Key.LastIndexOf(".n", StringComparison.OrdinalIgnoreCase));
+            var listKeyApproximation = key.Key.Substring(0, GetLastListPartIndex(key.Key));
             if(_keysBuilder.TryGetValue(listKeyApproximation, out listKey) && listKey.Type == ConfigurationValueType.List)
             {
                 return true;

@@ -41,14 +41,14 @@ public class ConfigurationItemsFlatConverter : JsonConverter<IEnumerable<IConfig
 					writer.WritePropertyName(item.Key);
 					writer.WriteValue(item.GetString());
 					break;
-				case ConfigurationValueType.Unknown:
+				case ConfigurationValueType.Undefined:
 					writer.WritePropertyName(item.Key);
 					writer.WriteValue(item.GetString());
 					break;
 
 				// Folder and Object items have no scalar value and are left out of the flat form.
-				case ConfigurationValueType.Folder:
-				case ConfigurationValueType.Object:
+				case ConfigurationValueType.List:
+				case ConfigurationValueType.Node:
 					break;
 				default:
 					writer.WritePropertyName(item.Key);

@@ -13,14 +13,14 @@ public class ConfigurationItemsHierarchicalConverter : JsonConverter<IEnumerable
 		IEnumerable<IConfigurationItem>? value,
 		JsonSerializer serializer) {
 		value = value?.ToList() ?? [];
-		// Creates Object items for the missing ancestors of composite keys so that every root key
-		// nests under real parent objects.
+		// Creates Object items for the missing ancestors of composite keys, at any depth, so that
+		// every key nests under real parent objects.
 		value = value.Union(value
-			.GetRootItems()
 			.Select(x => x.Key.AsMetaKey())
 			.SelectMany(x => x.ParentKeys)
 			.Distinct(MetaKey.Comparer)
-			.Select(x => new ConfigurationItem(x, ConfigurationValueType.Object)));
+			.Except(value.Select(x => x.Key.AsMetaKey()), MetaKey.Comparer)
+			.Select(x => new ConfigurationItem(x, ConfigurationValueType.Node)));
 		writer.WriteStartObject();
 		var roots = value.GetRootItems();
 		foreach (var item in roots) {
@@ -56,15 +56,15 @@ public class ConfigurationItemsHierarchicalConverter : JsonConverter<IEnumerable
 				}
 
 				if (reader.TokenType == JsonToken.StartObject) {
-					items.Add(new ConfigurationItem(new MetaKey(key.Reverse()), ConfigurationValueType.Object));
+					items.Add(new ConfigurationItem(new MetaKey(key.Reverse()), ConfigurationValueType.Node));
 				} else {
 					// A second value at the same depth makes the nearest item one level up a
 					// Folder, the same rule the System.Text.Json reader follows.
 					if (items.Count > 0 && items[^1].Level == key.Count) {
 						var index = items.FindLastIndex(x => x.Level == key.Count - 1);
 						if (index != -1) {
-							if (items[index].Type != ConfigurationValueType.Folder) {
-								items[index] = new ConfigurationItem(items[index].Key, ConfigurationValueType.Folder);
+							if (items[index].Type != ConfigurationValueType.List) {
+								items[index] = new ConfigurationItem(items[index].Key, ConfigurationValueType.List);
 							}
 						}
 					}
@@ -102,8 +102,8 @@ public class ConfigurationItemsHierarchicalConverter : JsonConverter<IEnumerable
 				writer.WritePropertyName(item.Name);
 				writer.WriteValue(item.GetInt());
 				break;
-			case ConfigurationValueType.Folder:
-			case ConfigurationValueType.Object:
+			case ConfigurationValueType.List:
+			case ConfigurationValueType.Node:
 				// The property name goes first, then the nested object with the item's direct
 				// children.
 				writer.WritePropertyName(item.Name);
@@ -123,7 +123,7 @@ public class ConfigurationItemsHierarchicalConverter : JsonConverter<IEnumerable
 				writer.WritePropertyName(item.Name);
 				writer.WriteValue(item.GetString());
 				break;
-			case ConfigurationValueType.Unknown:
+			case ConfigurationValueType.Undefined:
 				writer.WritePropertyName(item.Name);
 				writer.WriteValue(item.GetString());
 				break;

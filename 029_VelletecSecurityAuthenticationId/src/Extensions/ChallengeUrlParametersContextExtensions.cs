@@ -22,13 +22,12 @@ namespace Velletec.Security.Authentication.IdpWeb.Extensions
             }
 #pragma warning restore IDE0016 // Use 'throw' expression
 
-            // The ?? chain stops only on null, so an empty string could end it early. Because of
-            // that, FirstWithValue is called with a single element, and an empty result becomes
-            // null.
+            // Each candidate is passed on its own, so an empty value early in the list does not
+            // hide the later ones.
             return FirstWithValue(
-                context.Properties.GetParameter<string>(parametersName) ??
-                getOptionsValue?.Invoke(context.Options) ??
-                context.Request.Query[parametersName].FirstOrDefault() ??
+                context.Properties.GetParameter<string>(parametersName),
+                getOptionsValue?.Invoke(context.Options),
+                context.Request.Query[parametersName].FirstOrDefault(),
                 context.Request.Cookies[cookieName]);
         }
 

@@ -6,6 +6,7 @@ using Providers;
 
 using MetaService.Client.Abstractions;
 using SysLog.Client.Providers;
+using IConfigurationManager = Velletec.MetaService.Client.Abstractions.IConfigurationManager;
 
 /// <summary>
 /// Fills every option left unset after configuration, so targets and providers never see a null

@@ -4,6 +4,7 @@ using System;
 using MetaService.Client.Abstractions;
 using Microsoft.Extensions.Configuration;
 using SysLog.Client.Abstractions;
+using IConfigurationManager = Velletec.MetaService.Client.Abstractions.IConfigurationManager;
 
 /// <summary>
 /// Resolves the log level lazily; the first Get reads configuration and later calls return that

@@ -108,7 +108,7 @@ public static class IdentityWebExtensions
 		// for more than one scheme.
 		builder.Services
 			.TryAddEnumerable(ServiceDescriptor.Singleton<IPostConfigureOptions<OpenIdConnectOptions>,
-				OpenIdConnectPostConfigureOptions>());
+				Cosmos.Authentication.OpenIdConnect.OpenIdConnectPostConfigureOptions>());
 
 		// no other cookie authentication is used -- configure the generic cookie handler
 		builder.Services

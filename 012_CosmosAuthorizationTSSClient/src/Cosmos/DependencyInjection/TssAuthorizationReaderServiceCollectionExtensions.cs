@@ -57,7 +57,10 @@ public static class TssAuthorizationReaderServiceCollectionExtensions
                     configurationDomainId));
                 descriptor.AddClaim(new Claim("http://schemas.zaltaria.net/2013/03/identity/claims/tssuserid", "HCWWeb"));
             });
-        });
+        })
+            // Signed with the back-end key the meta service holds, as the back-end creators are.
+            .ConfigureSigningCredentialsProvider(serviceProvider =>
+                new MetaServiceSigningCredentialsProvider(serviceProvider.GetRequiredService<IConfigurationManager>()));
 
         // Backend token for the resource agent keeps only the caller's domainid claim from the
         // current user, dropping the rest.

@@ -22,7 +22,7 @@ internal class ConfigurationValue
         Culture = modifiedItem.Culture.ToString();
         // OverrideExisting maps to AddValue and anything else to AddNewKey.
         // ToModifiedConfigurationItemResult reverses this mapping.
-        ImportCriteria = modifiedItem.OverrideExisting ? ImportCriteria.AddValue : ImportCriteria.AddNewKey;
+        ImportCriteria = modifiedItem.OverrideExisting ? ImportCriteria.AddValue : ImportCriteria.AddValueOnce;
     }
 
     public ConfigurationValue(IConfigurationItem item)

@@ -77,10 +77,10 @@ internal static class Extensions
             ItemResult.Unknown => ModifiedConfigurationStatus.Unknown,
             ItemResult.Succeeded => ModifiedConfigurationStatus.Succeeded,
             ItemResult.Failed => ModifiedConfigurationStatus.Failed,
-            ItemResult.Failed_AlreadyExists => ModifiedConfigurationStatus.Failed_AlreadyExists,
-            ItemResult.Failed_DoesNotExist => ModifiedConfigurationStatus.Failed_DoesNotExist,
-            ItemResult.Failed_DataValidation => ModifiedConfigurationStatus.Failed_DataValidation,
-            ItemResult.Failed_ReferenceValidation => ModifiedConfigurationStatus.Failed_ReferenceValidation,
+            ItemResult.Failed_AlreadyExists => ModifiedConfigurationStatus.FailedAlreadyExists,
+            ItemResult.Failed_DoesNotExist => ModifiedConfigurationStatus.FailedDoesNotExist,
+            ItemResult.Failed_DataValidation => ModifiedConfigurationStatus.FailedDataValidation,
+            ItemResult.Failed_ReferenceValidation => ModifiedConfigurationStatus.FailedReferenceValidation,
             _ => throw new ArgumentOutOfRangeException(nameof(itemResult), itemResult, null),
         };
     }
@@ -111,7 +111,7 @@ internal static class Extensions
         {
             ValueRealm.System => Abstractions.ValueRealm.System,
             ValueRealm.Domain => Abstractions.ValueRealm.Domain,
-            ValueRealm.System | ValueRealm.Domain => Abstractions.ValueRealm.All,
+            ValueRealm.System | ValueRealm.Domain => Abstractions.ValueRealm.SystemAndDomain,
             _ => throw new ArgumentOutOfRangeException(nameof(valueRealm), valueRealm, null),
         };
     }
@@ -234,7 +234,7 @@ internal static class Extensions
         {
             Abstractions.ValueRealm.System => ValueRealm.System,
             Abstractions.ValueRealm.Domain => ValueRealm.Domain,
-            Abstractions.ValueRealm.All => ValueRealm.System | ValueRealm.Domain,
+            Abstractions.ValueRealm.SystemAndDomain => ValueRealm.System | ValueRealm.Domain,
             _ => throw new ArgumentOutOfRangeException(nameof(valueRealm), valueRealm, null),
         };
     }

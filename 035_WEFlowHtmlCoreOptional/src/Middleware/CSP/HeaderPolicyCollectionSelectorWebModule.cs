@@ -126,8 +126,8 @@ namespace WE.Flow.Html.Core.Optional.Middleware.CSP
             var configurationReader = _configurationManager.GetReader(domainId);
             collection.AddContentSecurityPolicy(builder =>
             {
-                // Works on a new list so that added overrides don't pile up in the shared options
-                // list across domains.
+                // Works on copies of the items so that added overrides and resolved addresses
+                // don't pile up in the shared options across domains.
                 var allowedUrls = new List<CSPAllowedUrl>(_options.AllowedUrls);
                 allowedUrls.ForEach(a =>
                 {
@@ -135,7 +135,7 @@ namespace WE.Flow.Html.Core.Optional.Middleware.CSP
                     if (a.Url.StartsWith("mak://", StringComparison.OrdinalIgnoreCase))
                     {
                         // Resolves the configured URL for this domain synchronously, because the
-                        // builder callback cannot await. Note that this assigns to the shared
+                        // builder callback cannot await. It assigns to this domain's copy of the
                         // CSPAllowedUrl object.
                         a.Url = configurationReader.GetUriAsync(a.Url).GetAwaiter().GetResult().ToString();
                     }

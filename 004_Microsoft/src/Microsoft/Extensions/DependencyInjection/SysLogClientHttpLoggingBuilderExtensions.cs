@@ -18,6 +18,8 @@ namespace Microsoft.Extensions.DependencyInjection
             if (builder is null)
                 throw new ArgumentNullException(nameof(builder));
 
+            // The request-aware provider reads the request through the accessor.
+            builder.Services.AddHttpContextAccessor();
             builder.Services.ConfigureOptions<ConfigureSysLogClientOptions>();
 
             builder.AddSysLog();

@@ -17,6 +17,8 @@ namespace Microsoft.Extensions.DependencyInjection
             if (services is null)
                 throw new ArgumentNullException(nameof(services));
 
+            // The request-aware provider reads the request through the accessor.
+            services.AddHttpContextAccessor();
             services.ConfigureOptions<ConfigureSysLogClientOptions>();
             services.AddSysLog();
 

@@ -59,7 +59,7 @@ public class AccessTokenHandler : DelegatingHandler
         // With Bearer as the default scheme the session lookup is skipped; only the store can
         // supply a token.
         if (authenticationService is AuthenticationService authenticationService1
-            && authenticationService1.Options?.DefaultAuthenticateScheme == "Bearer")
+            && (authenticationService1.Options?.DefaultAuthenticateScheme ?? authenticationService1.Options?.DefaultScheme) == "Bearer")
         {
             return (false, null);
         }

@@ -2,6 +2,7 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using System.Web;
 using Cosmos.Domain.Enums;
+using Cosmos.Domain.Reflection;
 using Cosmos.Domain.ValueObjects;
 using Velletec.MetaService.Client.Abstractions;
 
@@ -334,7 +335,7 @@ internal class ResourceAgentClient(HttpClient httpClient, IConfigurationManager 
                 // pass through unchanged.
                 if ((c.ClaimType == "http://schemas.zaltaria.net/2013/03/identity/claims/personid" || c.ClaimType == "http://schemas.zaltaria.net/2013/03/identity/claims/tssssn") &&
                     PersonId.TryCreate(c.Value, out PersonId personId) &&
-                    personId.Type == PersonIdType.SocialSecurityNumber)
+                    personId.Type == PersonIdType.Ssn)
                 {
                     // The claim object itself is changed, not a copy.
                     c.Value = personId.Id;

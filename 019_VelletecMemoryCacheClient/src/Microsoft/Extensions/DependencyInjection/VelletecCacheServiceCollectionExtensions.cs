@@ -25,6 +25,9 @@ namespace Microsoft.Extensions.DependencyInjection
         throw new ArgumentNullException(nameof(services));
       }
 
+      // IOptions<VelletecCacheOptions> must resolve even without a setupAction.
+      services.AddOptions();
+
       // Add the lowest config options to the services
       if (setupAction != null)
       {

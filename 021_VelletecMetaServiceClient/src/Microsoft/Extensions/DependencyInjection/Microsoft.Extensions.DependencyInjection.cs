@@ -46,7 +46,7 @@ namespace Microsoft.Extensions.DependencyInjection
             // Replace wins over an earlier cache registration, so the cache always comes from the
             // options.
             services.Replace(
-                ServiceDescriptor.Singleton(
+                ServiceDescriptor.Singleton<Options.ICacheOptions>(
                     x => x.GetRequiredService<IOptions<Options.MetaServiceClientOptions>>().Value.Cache));
 
             #endregion
@@ -77,7 +77,7 @@ namespace Microsoft.Extensions.DependencyInjection
             services.Replace(ServiceDescriptor.Singleton<IConfigurationSource, Sources.ConfigurationSourceFactory>());
             // The memory source is taken from the options unless one is already registered.
             services.TryAdd(
-                ServiceDescriptor.Singleton(
+                ServiceDescriptor.Singleton<Options.IMemorySourceOptions>(
                     x => x.GetRequiredService<IOptions<Options.MetaServiceClientOptions>>().Value.MemorySource));
 
             // Configuration writer
@@ -100,8 +100,8 @@ namespace Microsoft.Extensions.DependencyInjection
 
             // Cache and reset events are singletons taken from the options, so every consumer
             // shares the same event objects.
-            services.Replace(ServiceDescriptor.Singleton(x => x.GetRequiredService<IOptions<Options.MetaServiceClientOptions>>().Value.Events.Cache));
-            services.Replace(ServiceDescriptor.Singleton(x => x.GetRequiredService<IOptions<Options.MetaServiceClientOptions>>().Value.Events.Reset));
+            services.Replace(ServiceDescriptor.Singleton<Velletec.MetaService.Client.Events.ICacheEvents>(x => x.GetRequiredService<IOptions<Options.MetaServiceClientOptions>>().Value.Events.Cache));
+            services.Replace(ServiceDescriptor.Singleton<Velletec.MetaService.Client.Events.IResetEvents>(x => x.GetRequiredService<IOptions<Options.MetaServiceClientOptions>>().Value.Events.Reset));
 
             #endregion
 
@@ -120,7 +120,7 @@ namespace Microsoft.Extensions.DependencyInjection
             // Unit-testing settings also come from the options and replace any earlier
             // registration.
             services.Replace(
-                ServiceDescriptor.Singleton(
+                ServiceDescriptor.Singleton<Options.IUnitTestingOptions>(
                     x => x.GetRequiredService<IOptions<Options.MetaServiceClientOptions>>().Value.UnitTesting));
 
             services.Replace(ServiceDescriptor.Singleton<IUserConfigurationSource, Sources.UserConfigurationSourceFactory>());
@@ -192,7 +192,7 @@ namespace Microsoft.Extensions.DependencyInjection
                     var systemConfig = sp.GetRequiredService<IConfiguration>();
                     // Without an override configuration, the system configuration is returned
                     // unchanged.
-                    var overrideConfig = sp.GetKeyedService<IConfiguration>(Abstractions.ValueRealm.Override);
+                    var overrideConfig = sp.GetKeyedService<IConfiguration>("Domain");
 
                     // Sources added later win, so override values take precedence over system
                     // values for the same key.

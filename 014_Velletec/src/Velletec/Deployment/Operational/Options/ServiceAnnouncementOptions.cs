@@ -60,10 +60,11 @@ namespace Velletec.Deployment.Operational.Options
             }
 
             // Only reached with exactly one value; quality parameters are parsed as part of that
-            // media type.
+            // media type. The API types are tested against the request's type (not the other way
+            // round), so "*/*" and "application/*" count as API while "text/html" does not.
             var requestMediaType = new MediaType(acceptHeaderValues[0]);
 
-            return ApiMediaTypes.Any(apiMediaType => requestMediaType.IsSubsetOf(apiMediaType));
+            return ApiMediaTypes.Any(apiMediaType => apiMediaType.IsSubsetOf(requestMediaType));
         }
         
         /// <summary>

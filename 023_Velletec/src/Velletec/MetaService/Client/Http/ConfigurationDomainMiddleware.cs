@@ -11,6 +11,10 @@ using Velletec.MetaService.Client.Http.Options;
 
 namespace Velletec.MetaService.Client.Http
 {
+    /// <summary>
+    /// Middleware that attempts to establish the current configuration domain
+    /// for a request.
+    /// </summary>
     public class ConfigurationDomainMiddleware
     {
         private readonly RequestDelegate _next;
@@ -50,7 +54,7 @@ namespace Velletec.MetaService.Client.Http
                 if (_options.RequiresDomain)
                 {
                     var eventContext = new ConfigurationDomainContext(context, null);
-                    await _options.Events.OnConfigurationDomainMissing(eventContext);
+                    await _options.Events.ConfigurationDomainMissing(eventContext);
                     if (eventContext.Handled)
                     {
                         return;
@@ -64,7 +68,7 @@ namespace Velletec.MetaService.Client.Http
             if (!success)
             {
                 var eventContext = new ConfigurationDomainContext(context, domainId);
-                await _options.Events.OnInvalidConfigurationDomain(eventContext);
+                await _options.Events.InvalidConfigurationDomain(eventContext);
                 if (eventContext.Handled)
                 {
                     return;

@@ -1,0 +1,19 @@
+namespace Velletec.Deployment.Operational.Api.Installation.Models;
+
+/// <summary>
+/// The outcome of an installation: its main step, which holds the others.
+/// </summary>
+public class InstallationResult
+{
+    public InstallationResult(InstallationStep mainStep)
+    {
+        MainStep = mainStep ?? throw new ArgumentNullException(nameof(mainStep));
+    }
+
+    public InstallationResult(InstallationStepBuilder mainStep)
+        : this((mainStep ?? throw new ArgumentNullException(nameof(mainStep))).Build())
+    {
+    }
+
+    public InstallationStep MainStep { get; }
+}

@@ -1,0 +1,114 @@
+using System.Globalization;
+using System.Net;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Velletec.MetaService.Client.Options;
+using Velletec.Http.MessageHandlers;
+
+namespace BackEnd.Tests.SysLog;
+
+public class MessageHandlerTests
+{
+    /// <summary>Answers every request with the given status and keeps the last request.</summary>
+    private sealed class Recorder(HttpStatusCode status = HttpStatusCode.OK) : HttpMessageHandler
+    {
+        public HttpRequestMessage? Last { get; private set; }
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            Last = request;
+            return Task.FromResult(new HttpResponseMessage(status) { Content = new StringContent("body text") });
+        }
+    }
+
+    private static HttpClient Client(Recorder recorder, Action<IHttpClientBuilder> handlers, Action<IServiceCollection>? services = null)
+    {
+        var collection = new ServiceCollection();
+        services?.Invoke(collection);
+        var builder = collection.AddHttpClient("test").ConfigurePrimaryHttpMessageHandler(() => recorder);
+        handlers(builder);
+        return collection.BuildServiceProvider().GetRequiredService<IHttpClientFactory>().CreateClient("test");
+    }
+
+    [Fact]
+    public async Task UserAgentHandlerSendsTheApplicationKey()
+    {
+        var recorder = new Recorder();
+        var client = Client(recorder, b => b.AddUserAgentHandler(), s =>
+        {
+            s.AddSingleton<IConfiguration>(new ConfigurationBuilder().Build());
+            s.AddMetaService(o => o.ApplicationKey("UaTestApp").UseInUnitTesting(ConfigurationSource.Empty));
+        });
+
+        await client.GetAsync("http://127.0.0.1/x");
+
+        Assert.Equal("UaTestApp", recorder.Last!.Headers.UserAgent.ToString());
+    }
+
+    [Fact]
+    public async Task LocalizationHandlerSendsTheCultures()
+    {
+        var recorder = new Recorder();
+        var client = Client(recorder, b => b.AddLocalizationHandler(o =>
+            o.CurrentCulture = new CurrentCulture(new CultureInfo("fi-FI"), new CultureInfo("en-US"))));
+
+        await client.GetAsync("http://127.0.0.1/x");
+
+        Assert.Equal("fi-FI", recorder.Last!.Headers.GetValues("X-API-Culture").Single());
+        Assert.Equal("en-US", recorder.Last.Headers.GetValues("X-API-UICulture").Single());
+    }
+
+    [Fact]
+    public async Task ConfigurationDomainHandlerSendsTheDomainInHeaderAndQuery()
+    {
+        var recorder = new Recorder();
+        var client = Client(recorder, b => b.AddConfigurationDomainHandler(o => o.DomainId = "d1"));
+
+        await client.GetAsync("http://127.0.0.1/x?a=1");
+
+        Assert.Equal("d1", recorder.Last!.Headers.GetValues("X-API-Domain").Single());
+        Assert.Equal("?a=1&domain=d1", recorder.Last.RequestUri!.Query);
+    }
+
+    [Fact]
+    public async Task ExistingValuesAreKeptWhenNotOverriding()
+    {
+        var recorder = new Recorder();
+        var client = Client(recorder, b => b.AddConfigurationDomainHandler(o =>
+        {
+            o.DomainId = "d1";
+            o.OverrideCurrent = false;
+        }));
+        var request = new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1/x?domain=d2");
+        request.Headers.Add("X-API-Domain", "d2");
+
+        await client.SendAsync(request);
+
+        Assert.Equal("d2", recorder.Last!.Headers.GetValues("X-API-Domain").Single());
+        Assert.Equal("?domain=d2", recorder.Last.RequestUri!.Query);
+    }
+
+    [Fact]
+    public async Task WithoutADomainTheRequestIsLeftAlone()
+    {
+        var recorder = new Recorder();
+        var client = Client(recorder, b => b.AddConfigurationDomainHandler(o => o.DomainId = null));
+
+        await client.GetAsync("http://127.0.0.1/x");
+
+        Assert.False(recorder.Last!.Headers.Contains("X-API-Domain"));
+        Assert.Equal(string.Empty, recorder.Last.RequestUri!.Query);
+    }
+
+    [Fact]
+    public async Task ApiFaultHandlerTurnsAFailureIntoAnException()
+    {
+        var client = Client(new Recorder(HttpStatusCode.Conflict), b => b.AddApiFaultHandler());
+
+        var e = await Assert.ThrowsAsync<HttpRequestException>(() => client.GetAsync("http://127.0.0.1/x"));
+
+        Assert.Equal(HttpStatusCode.Conflict, e.StatusCode);
+        Assert.Contains("body text", e.Message);
+    }
+}

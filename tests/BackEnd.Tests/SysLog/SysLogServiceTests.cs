@@ -1,0 +1,42 @@
+using System.Text.Json;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Stubs;
+using Velletec.SysLog.Client.Options;
+
+namespace BackEnd.Tests.SysLog;
+
+[Collection("stubs")]
+public class SysLogServiceTests(StubsFixture f)
+{
+    [Fact]
+    public async Task ILoggerEntriesAtTheLevelReachTheSysLogServiceAtTheMetaKey()
+    {
+        const string applicationKey = "SysLogTestApp";
+        var services = SysLogTestServices.Services(new Dictionary<string, string?>
+        {
+            ["ApplicationKey"] = applicationKey,
+            ["MetaServiceUri"] = f.MetaServiceUri,
+        });
+        services.AddMetaService();
+        services.AddLogging(b => b.AddSysLog(o => o.WriteSynchronous()));
+        var marker = Guid.NewGuid().ToString("N");
+
+        using (var sp = services.BuildServiceProvider())
+        {
+            var logger = sp.GetRequiredService<ILogger<SysLogServiceTests>>();
+            // Common.Services.SysLog.Level in the stub's meta data is 4 (Warning).
+            logger.LogInformation("below the level {Marker}", marker);
+            logger.LogWarning("request refused {Marker}", marker);
+        }
+
+        using var http = new HttpClient();
+        var json = await http.GetStringAsync($"{f.BaseAddress}/syslog/api/syslog/v1/items?applicationKey={applicationKey}");
+        var entries = JsonSerializer.Deserialize<List<SysLogStub.LogEntry>>(json, new JsonSerializerOptions(JsonSerializerDefaults.Web))!;
+        var entry = Assert.Single(entries, e => e.Message!.Contains(marker));
+        Assert.Equal($"request refused {marker}", entry.Message);
+        Assert.Equal(4, entry.LogLevel);
+        Assert.Equal(typeof(SysLogServiceTests).FullName, entry.Source);
+        Assert.Contains(entry.Context!, c => c.Key == "Marker" && c.Value == marker);
+    }
+}
