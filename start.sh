@@ -6,6 +6,8 @@ cd "$(dirname "$0")"
 # the OpenID Connect stand-in serves HTTPS with the ASP.NET Core development certificate: trust it
 dotnet dev-certs https --trust >/dev/null 2>&1 || true
 export SSL_CERT_DIR="$HOME/.aspnet/dev-certs/trust:${SSL_CERT_DIR:-/etc/ssl/certs}"
+# the pass phrase that Titan (Velletec.Security.Cryptography) decrypts the meta service's client secrets with
+export VELLETEC_TITAN_KEY="${VELLETEC_TITAN_KEY:-backend-dev-titan-key}"
 dotnet build BackEnd.slnx -v q -nologo
 dotnet run --no-build --project stubs/Stubs.csproj &
 stubs=$!

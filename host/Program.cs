@@ -1,10 +1,14 @@
 // The back end's start: creates the libraries' real classes through their own AddX/UseX extension methods.
 using Microsoft.AspNetCore.Authentication;
 using Velletec.MetaService.Client.Abstractions;
+using Velletec.AspNetCore.Builder;
 using Velletec.MetaService.Client.Configuration;
 using Velletec.SysLog.Client.Options;
 using Cosmos.AspNetCore.Builder;
 using Cosmos.DependencyInjection;
+using WE.Flow.Html.Core.Optional.Antiforgery;
+using WE.Flow.Html.Core.Optional.Middleware;
+using WE.Flow.Html.Core.Optional.Middleware.CSP;
 var builder = WebApplication.CreateBuilder(args);
 // Meta service (issue 2): configuration values come from the meta service (keys ApplicationKey, MetaServiceUri,
 // MetaServiceBasePath, DomainId); IConfiguration also reads "Common:*", "Public:Address:*" and "Domains:{id}:*" from it.
@@ -33,12 +37,26 @@ builder.Services
         o.CorrelationCookie.SecurePolicy = Microsoft.AspNetCore.Http.CookieSecurePolicy.SameAsRequest;
         o.CorrelationCookie.SameSite = Microsoft.AspNetCore.Http.SameSiteMode.Lax;
         o.DomainId = builder.Configuration["DomainId"];
+    })
+    // OpenID Connect (issue 10): beside it, the "WESECookie" cookie with code + PKCE sign-in at the authority the meta
+    // key Public.Address.IdentityWeb_Public names; the access token is refreshed when less than 5 minutes remain.
+    .AddIdentityWeb(o =>
+    {
+        // The host runs on plain http, so the correlation and nonce cookies can't be Secure-only.
+        o.CorrelationCookie.SecurePolicy = Microsoft.AspNetCore.Http.CookieSecurePolicy.SameAsRequest;
+        o.NonceCookie.SecurePolicy = Microsoft.AspNetCore.Http.CookieSecurePolicy.SameAsRequest;
     });
 
 // Cosmos (issue 8): the resource agent client, and outgoing calls that carry the caller's access token.
 builder.Services.AddResourceAgentClient();
 builder.Services.AddAccessTokenAccessor();
 builder.Services.AddHttpClient("access-token").AddAccessTokenHandler();
+// Claims (issue 9): a signed-in user's claims are enriched from TSS: through the TSS service (meta
+// Public.Address.we_tss_service) in a domain whose Common.Databases.TSS.Source is set, else through the resource agent;
+// plus the EC Common API's claims (Public.Address.we_ec_common_api), cached, filtered, with the identity's own.
+builder.Services.AddTssAuthorizationReader();
+builder.Services.AddClaimsProvider(Cosmos.Api.Client.ResourceAgent.Realm.Common,
+    o => o.ClaimsProviderFactories.Add(Cosmos.Authorization.ClaimsProvider.ClaimsProviderOptions.CreateEcCommonApiClaimsProvider));
 // Memory cache (issue 5): no endpoints given, so they come from the meta key Common.Services.MemoryCache and this
 // host's roles; keys are stored as "{ApplicationKey}_{key}", so the collection of this host is its ApplicationKey.
 builder.Services.AddVelletecCache();
@@ -49,17 +67,40 @@ builder.Services.AddMetaServiceInHttpContext();
 builder.Services.AddHealthChecks().AddCheck<BackEnd.Host.MetaDomainsHealthCheck>("meta-domains",
     tags: [Velletec.Deployment.Operational.HealthChecks.HealthCheckTags.Infrastructure]);
 
+// Operational (issue 6): the operational API controller (api/v1/operational: cached-configurations, application-informations,
+// diagnostics over the health checks above, install), Brotli/Gzip compression, and per-domain security headers whose CSP
+// resolves mak:// addresses through the meta service and adds the domain's own list under Common.Web.Csp.
+builder.Services.AddOperationalApi();
+builder.Services.AddStaticCompression();
+builder.Services.AddSecurityHeadersSuitableForFlow(o =>
+{
+    o.AllowedUrls.Add(new CSPAllowedUrl { Target = CSPTarget.ConnectSrc, Url = "mak://meta_service" });
+    o.UrlWhitelistKey = "Common.Web.Csp";
+});
+
 var app = builder.Build();
 app.Services.InitializeMetaServiceConfigurationProvider();
 
 // Runtime (issue 3): forwarded headers and the client-certificate header, when the meta key
 // Common.Web.RuntimeContext.{runtime context}.UseLoadBalancerHeaders is true for this host's context.
-Velletec.AspNetCore.Builder.HttpOverridesApplicationBuilderExtensions.UseLoadBalancerHeaders(app);
+app.UseLoadBalancerHeaders();
+// Operational (issue 6): a 302 becomes 360 for "ajax-no-cross-domain-redirect: true"; compression; security headers;
+// the maintenance / relocation announcement (meta Common.Features.[System_]ServiceAnnouncement_*; api/v1/operational
+// passes); *.map refused unless the domain's Common.Features.Flow_SourceMaps is on; ./dist served at /dist; POSTs under
+// /flow need the LEGACY-TOKEN cookie and a matching X-LEGACY-TOKEN header.
+app.UseAjaxNoCrossDomainRedirect();
+app.UseStaticCompression();
+app.UseSecurityHeaders();
+app.UseServiceAnnouncement();
+app.UseSourceMapProtection();
+app.UseDistFolder();
+app.UseWhen(context => context.Request.Path.StartsWithSegments("/flow"), flow => flow.UseValidateAntiforgery());
 app.UseAuthentication();
 // Each request's configuration domain: the user's domainid claim, a bearer JWT, ?domain=, X-API-Domain, the metadomain
 // cookie or the host name under Common.Environment.DomainHostName; checked with the meta service and kept for the
 // request (and in the cookie). A request without one goes on without a domain; an unknown one is refused.
-app.UseConfigurationDomain(o =>
+// The operational API (issue 6) reads ?domain= itself (AllDomains included), so it is left out here.
+app.UseWhen(c => !c.Request.Path.StartsWithSegments("/api/v1/operational"), domains => domains.UseConfigurationDomain(o =>
 {
     o.RequiresDomain = false;
     o.Events.OnInvalidConfigurationDomain = async context =>
@@ -68,7 +109,7 @@ app.UseConfigurationDomain(o =>
         await context.Response.WriteAsync($"Unknown configuration domain '{context.DomainId}'.");
         context.HandleResponse();
     };
-});
+}));
 app.UseAuthorization();
 // A page that needs a signed-in user: the claims of the current user (IPrincipalProvider gives the request's user).
 app.MapGet("/me", (Velletec.Security.Principal.Abstractions.IPrincipalProvider principals) =>
@@ -154,6 +195,27 @@ agent.MapDelete("/files/{**path}", async (string path, Cosmos.Api.Client.Resourc
     await client.DeleteFileAsync(path);
     return Results.Ok();
 });
+// TSS reader (issue 9): whether the signed-in user has a URL matching ?filter= ('*' wildcard; 403 when not), and the
+// roles that hold a URL, in the user's domain.
+var tss = app.MapGroup("/tss").RequireAuthorization();
+tss.MapGet("/access", async (string filter, System.Security.Claims.ClaimsPrincipal user, Cosmos.Authorization.TSS.Client.ITssAuthorizationReader reader) =>
+    await reader.HasAccessToUrl(user.FindFirst("http://schemas.zaltaria.net/2013/03/identity/claims/tssuserid")?.Value ?? "", filter)
+        ? Results.Text("allowed") : Results.StatusCode(StatusCodes.Status403Forbidden));
+tss.MapGet("/roles", async (string url, Cosmos.Authorization.TSS.Client.ITssAuthorizationReader reader) =>
+    Results.Json((await reader.GetRoleClaimsByUrlAsync(url)).Select(c => c.Value)));
+// OpenID Connect sign-in (issue 10): the claims of the user of the "WESECookie" cookie (each request may refresh its
+// access token, or sign it out when the refresh is refused); without one, a challenge through the OpenID Connect stand-in.
+app.MapGet("/oidc/me", async (HttpContext context) =>
+{
+    var result = await context.AuthenticateAsync(Cosmos.Authentication.OpenIdConnect.CosmosOpenIdConnectAuthenticationDefaults.CookieAuthenticationScheme);
+    if (!result.Succeeded)
+    {
+        await context.ChallengeAsync(Microsoft.AspNetCore.Authentication.OpenIdConnect.OpenIdConnectDefaults.AuthenticationScheme,
+            new AuthenticationProperties { RedirectUri = context.Request.Path + context.Request.QueryString });
+        return;
+    }
+    await context.Response.WriteAsJsonAsync(result.Principal!.Claims.Select(c => new { c.Type, c.Value }));
+});
 // Access-token forwarding: /token/forward calls /token/echo through a client with AddAccessTokenHandler;
 // the token is ?token= (set on IAccessTokenAccessor) or else the signed-in user's saved access_token.
 app.MapGet("/token/echo", (HttpRequest request) => request.Headers.Authorization.ToString());
@@ -190,8 +252,16 @@ runtime.MapGet("json/{domainId}/{key}", async (Velletec.MetaService.Client.Abstr
 runtime.MapPost("scripts", async (Velletec.MetaService.Client.Abstractions.IConfigurationManager m, HttpRequest request) =>
 {
     var script = await new StreamReader(request.Body).ReadToEndAsync();
-    var parsed = await new Velletec.MetaService.Client.Script.MetaScriptParser()
-        .ParseScriptsAsync(new Velletec.MetaService.Client.Script.Providers.StringScriptProvider(script, "request"));
+    List<Velletec.MetaService.Client.Script.ScriptParseResult> parsed;
+    try
+    {
+        parsed = await new Velletec.MetaService.Client.Script.MetaScriptParser()
+            .ParseScriptsAsync(new Velletec.MetaService.Client.Script.Providers.StringScriptProvider(script, "request"));
+    }
+    catch (Velletec.MetaService.Client.Script.ParseException e)
+    {
+        return Results.Text(e.Message, statusCode: 400);
+    }
     var summary = new StringWriter();
     var success = true;
     foreach (var result in parsed)
@@ -202,5 +272,9 @@ runtime.MapPost("scripts", async (Velletec.MetaService.Client.Abstractions.IConf
     }
     return Results.Text(summary.ToString(), statusCode: success ? 200 : 400);
 });
+
+// Operational (issue 6): the operational API, and a POST that the antiforgery check guards.
+app.MapControllers();
+app.MapPost("/flow/save", () => "saved");
 
 app.Run();

@@ -205,7 +205,7 @@ public static class OidcStub
                 case "client_credentials":
                     var requested = form["scope"].ToString().Split(' ', StringSplitOptions.RemoveEmptyEntries);
                     if (requested.Any(s => !client.Scopes.Contains(s))) return Results.Json(new { error = "invalid_scope" }, statusCode: 400);
-                    var scope = string.Join(' ', requested.Length > 0 ? requested : client.Scopes);
+                    var scope = string.Join(' ', requested.Length > 0 ? requested : client.Scopes.ToArray());
                     return Tokens(request, client, new Grant(client.ClientId, null, scope, [], now, null, null, null, 0), withIdToken: false);
 
                 default:

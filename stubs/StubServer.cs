@@ -80,6 +80,7 @@ public sealed class StubServer : IAsyncDisposable
         ResourceAgentStub.Map(app, data);
         ClaimsApiStub.Map(app, data);
         IdpStub.Map(app, data);
+        OidcStub.Map(app, data);
         SysLogStub.Map(app, data);
 
         await MemoryCacheStub.StartAsync(cachePort, server.Stopping).ConfigureAwait(false);

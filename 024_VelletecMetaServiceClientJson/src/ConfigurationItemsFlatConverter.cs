@@ -64,7 +64,7 @@ public class ConfigurationItemsFlatConverter : JsonConverter<IEnumerable<IConfig
 				case ConfigurationValueType.Int:
 					writer.WriteNumber(policy.ConvertName(item.Key), item.GetInt());
 					break;
-				// Folder and Object items carry no value of their own, so the flat form leaves
+				// List and Node items carry no value of their own, so the flat form leaves
 				// them out entirely.
 				case ConfigurationValueType.List:
 				case ConfigurationValueType.Node:

@@ -38,7 +38,7 @@ public class ConfigurationItemsHierarchicalConverter : JsonConverter<IEnumerable
 				}
 
 				if (reader.TokenType == JsonTokenType.StartObject) {
-					// An object property becomes an Object item, and its name stays on the stack
+					// An object property becomes a Node item, and its name stays on the stack
 					// until its EndObject.
 					configurationItems.Add(new ConfigurationItem(new MetaKey(key.Reverse()),
 						ConfigurationValueType.Node));
@@ -46,8 +46,8 @@ public class ConfigurationItemsHierarchicalConverter : JsonConverter<IEnumerable
 				}
 
 				// If the last item sits at the same depth, this value is a sibling, so the nearest
-				// item one level up is made a Folder. For example, after "a.b" (level 2), reading
-				// "a.c" turns "a" into a Folder.
+				// item one level up is made a List. For example, after "a.b" (level 2), reading
+				// "a.c" turns "a" into a List.
 				if (configurationItems.Count > 0 && configurationItems[^1].Level == key.Count) {
 					var index = configurationItems.FindLastIndex(x => x.Level == key.Count - 1);
 					if (index != -1 && configurationItems[index].Type != ConfigurationValueType.List) {
@@ -71,7 +71,7 @@ public class ConfigurationItemsHierarchicalConverter : JsonConverter<IEnumerable
 		IEnumerable<IConfigurationItem>? value,
 		JsonSerializerOptions options) {
 		value = value?.ToList() ?? [];
-		// Adds an Object item for every missing ancestor key of any item, so a key such as "a.b.c"
+		// Adds a Node item for every missing ancestor key of any item, so a key such as "a.b.c"
 		// written with no "a" or "a.b" items still nests, at any depth.
 		value = value.Union(value
 			.Select(x => x.Key.AsMetaKey())
@@ -114,7 +114,7 @@ public class ConfigurationItemsHierarchicalConverter : JsonConverter<IEnumerable
 				break;
 			case ConfigurationValueType.List:
 			case ConfigurationValueType.Node:
-				// Folder and Object are written the same way: a nested object holding the item's
+				// List and Node are written the same way: a nested object holding the item's
 				// direct children.
 				writer.WriteStartObject(namingPolicy.ConvertName(item.Name));
 				var children = items.GetItems(item.Key);

@@ -27,7 +27,7 @@ namespace Velletec.MetaService.Client.Script
 
         public void WriteTo(TextWriter writer)
         {
-            // Anything whose status is not Created counts as a failure, including updates.
+            // Anything whose status is not Succeeded counts as a failure.
             if (SystemResult.ModifiedKeyResults.Any() || SystemResult.ModifiedItemResults.Any())
             {
                 int created = SystemResult.ModifiedKeyResults.Count(k => k.Status == ModifiedConfigurationStatus.Succeeded);
@@ -105,7 +105,7 @@ namespace Velletec.MetaService.Client.Script
         { }
 
         /// <summary>
-        /// Used for removals, which carry no value and have visibility None.
+        /// Used for removals, which carry no value and have visibility Hidden.
         /// </summary>
         internal ItemConfiguration(ItemAction action, string key, Culture culture)
             : this(action, key, null, culture, Visibility.Hidden)

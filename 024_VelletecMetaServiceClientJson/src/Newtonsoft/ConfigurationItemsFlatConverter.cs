@@ -46,7 +46,7 @@ public class ConfigurationItemsFlatConverter : JsonConverter<IEnumerable<IConfig
 					writer.WriteValue(item.GetString());
 					break;
 
-				// Folder and Object items have no scalar value and are left out of the flat form.
+				// List and Node items have no scalar value and are left out of the flat form.
 				case ConfigurationValueType.List:
 				case ConfigurationValueType.Node:
 					break;

@@ -13,7 +13,7 @@ public class ConfigurationItemsHierarchicalConverter : JsonConverter<IEnumerable
 		IEnumerable<IConfigurationItem>? value,
 		JsonSerializer serializer) {
 		value = value?.ToList() ?? [];
-		// Creates Object items for the missing ancestors of composite keys, at any depth, so that
+		// Creates Node items for the missing ancestors of composite keys, at any depth, so that
 		// every key nests under real parent objects.
 		value = value.Union(value
 			.Select(x => x.Key.AsMetaKey())
@@ -59,7 +59,7 @@ public class ConfigurationItemsHierarchicalConverter : JsonConverter<IEnumerable
 					items.Add(new ConfigurationItem(new MetaKey(key.Reverse()), ConfigurationValueType.Node));
 				} else {
 					// A second value at the same depth makes the nearest item one level up a
-					// Folder, the same rule the System.Text.Json reader follows.
+					// List, the same rule the System.Text.Json reader follows.
 					if (items.Count > 0 && items[^1].Level == key.Count) {
 						var index = items.FindLastIndex(x => x.Level == key.Count - 1);
 						if (index != -1) {

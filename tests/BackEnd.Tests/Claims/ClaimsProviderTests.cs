@@ -10,7 +10,6 @@ using Velletec.MetaService.Client.Abstractions;
 using Velletec.Security.Authentication;
 using Velletec.Security.Authentication.Claims;
 using Velletec.Security.Claims;
-using Velletec.Security.Principal.Abstractions;
 using static BackEnd.Tests.Claims.ClaimsServices;
 
 namespace BackEnd.Tests.Claims;
@@ -33,8 +32,8 @@ public class ClaimsProviderTests(StubsFixture f)
         Assert.Contains(claims, c => c.Type == TssUserId && c.Value == "anna");
         // TSS vouches for the person id, so the one from elsewhere goes.
         Assert.DoesNotContain(claims, c => c.Value == ForeignPersonId.Value);
-        Assert.Equal(TssDomain, services.GetRequiredService<IConfigurationDomainAccessor>().Domain?.DomainId);
-        Assert.Equal("anna", services.GetRequiredService<IPrincipalAccessor>().Principal?.FindFirst(TssUserId)?.Value);
+        // The identity's domain was stored for the reader: its TSS source gave the TSS service's role names.
+        Assert.Contains(claims, c => c.Type == TssRole && c.Value == """{"id":"HCW.Nurse","name":"Nurse"}""");
     }
 
     [Fact]

@@ -128,7 +128,7 @@ namespace WE.Flow.Html.Core.Optional.Middleware.CSP
             {
                 // Works on copies of the items so that added overrides and resolved addresses
                 // don't pile up in the shared options across domains.
-                var allowedUrls = new List<CSPAllowedUrl>(_options.AllowedUrls);
+                var allowedUrls = _options.AllowedUrls.Select(a => new CSPAllowedUrl { Target = a.Target, Url = a.Url }).ToList();
                 allowedUrls.ForEach(a =>
                 {
                     // NOTE: Urls might reference dynamically changeable values in which case we have to evaluate them here

@@ -1,0 +1,2 @@
+console.log('BackEnd.Host dist');
+//# sourceMappingURL=app.js.map
