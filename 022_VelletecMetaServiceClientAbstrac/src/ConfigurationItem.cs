@@ -127,15 +127,6 @@ namespace Velletec.MetaService.Client.Abstractions
             }
 
             /// <summary>
-            /// Sets the visibility.
-            /// </summary>
-            public Builder Visibility(Abstractions.Visibility visibility)
-            {
-                _visibility = visibility;
-                return this;
-            }
-
-            /// <summary>
             /// Gets the key set so far.
             /// </summary>
             public string GetKey() => _key;

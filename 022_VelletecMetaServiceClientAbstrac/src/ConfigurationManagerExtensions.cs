@@ -65,14 +65,6 @@ namespace Velletec.MetaService.Client.Abstractions
         }
 
         /// <summary>
-        /// Gets a reader of a domain for a culture, falling back to system values.
-        /// </summary>
-        public static IConfigurationReader GetReader(this IConfigurationManager manager, string domainId, CultureInfo culture)
-        {
-            return Wait(manager.GetReaderAsync(domainId, culture));
-        }
-
-        /// <summary>
         /// Gets a writer of a domain.
         /// </summary>
         public static IConfigurationWriter GetWriter(this IConfigurationManager manager, string domainId)
@@ -107,14 +99,6 @@ namespace Velletec.MetaService.Client.Abstractions
         public static IEnumerable<IConfigurationDomain> ListDomains(this IConfigurationManager manager)
         {
             return Wait(NotNull(manager).ListDomainsAsync());
-        }
-
-        /// <summary>
-        /// Gets a domain.
-        /// </summary>
-        public static IConfigurationDomain GetDomain(this IConfigurationManager manager, string domainId)
-        {
-            return Wait(NotNull(manager).GetDomainAsync(domainId));
         }
 
         /// <summary>

@@ -94,18 +94,10 @@ namespace Velletec.MetaService.Client.Abstractions
         /// <summary>
         /// Tries to get the <see cref="int"/> value of a key.
         /// </summary>
-        public static Task<(bool contains, int value)> TryGetIntAsync(this ISimpleConfigurationReader reader, string key)
-        {
-            return TryGetAsync(reader, key, x => x.GetInt());
-        }
-
-        /// <summary>
-        /// Tries to get the <see cref="int"/> value of a key.
-        /// </summary>
         public static bool TryGetInt(this ISimpleConfigurationReader reader, string key, out int value)
         {
             bool contains;
-            (contains, value) = Wait(reader.TryGetIntAsync(key));
+            (contains, value) = Wait(TryGetAsync(reader, key, x => x.GetInt()));
             return contains;
         }
 
@@ -153,14 +145,6 @@ namespace Velletec.MetaService.Client.Abstractions
         public static Task<(bool contains, IEnumerable<IConfigurationItem> items)> TryGetItemsAsync(this ISimpleConfigurationReader reader, string key)
         {
             return NotNull(reader).TryGetItemsAsync(key, 1, false);
-        }
-
-        /// <summary>
-        /// Tries to get the descendants of a key down to <paramref name="depth"/> levels (without the key's own item).
-        /// </summary>
-        public static Task<(bool contains, IEnumerable<IConfigurationItem> items)> TryGetItemsAsync(this ISimpleConfigurationReader reader, string key, int depth)
-        {
-            return NotNull(reader).TryGetItemsAsync(key, depth, false);
         }
 
         /// <summary>

@@ -444,19 +444,9 @@ internal class SimpleMemoryConfigurationSource : IConfigurationSource, IUserConf
     /// ".nested" alone never matches.
     /// </summary>
     private static int GetLastListPartIndex(string key)
-    {
-        for (var index = key.LastIndexOf(".n", StringComparison.OrdinalIgnoreCase); index >= 0;
-             index = index == 0 ? -1 : key.LastIndexOf(".n", index - 1, StringComparison.OrdinalIgnoreCase))
-        {
-            var end = index + 2;
-            if (end == key.Length || key[end] == '.')
-            {
-                return index;
-            }
-        }
-
-        return -1;
-    }
+        => key.EndsWith(".n", StringComparison.OrdinalIgnoreCase)
+            ? key.Length - 2
+            : key.LastIndexOf(".n.", StringComparison.OrdinalIgnoreCase);
 
     private bool FindFirstListKey(IConfigurationKey key, out IConfigurationKey listKey)
     {
