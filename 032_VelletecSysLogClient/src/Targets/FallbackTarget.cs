@@ -31,24 +31,12 @@ internal class FallbackTarget : ISysLoggerTarget
 	public async Task WriteAsync(IEnumerable<ISysLoggerItem> items, CancellationToken cancellationToken = default)
 	{
 		// Materialised once, as the entries may have to be enumerated a second time.
-		var list = items.ToList();
-		IEnumerable<ISysLoggerItem> failedItems;
+		var failedItems = await _primary.TryWriteAsync(items.ToList(), cancellationToken).ConfigureAwait(false);
 
-		try
+		if (failedItems is not null)
 		{
-			await _primary.WriteAsync(list, cancellationToken).ConfigureAwait(false);
-			return;
+			await _fallback.WriteAsync(failedItems, cancellationToken).ConfigureAwait(false);
 		}
-		catch (TargetWriteException exception)
-		{
-			failedItems = exception.FailedItems;
-		}
-		catch (Exception)
-		{
-			failedItems = list;
-		}
-
-		await _fallback.WriteAsync(failedItems, cancellationToken).ConfigureAwait(false);
 	}
 
 	public void Dispose()

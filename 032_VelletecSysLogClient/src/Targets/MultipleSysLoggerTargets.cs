@@ -39,17 +39,9 @@ internal class MultipleSysLoggerTargets : ISysLoggerTarget
 				continue;
 			}
 
-			try
+			if (await target.TryWriteAsync(accepted, cancellationToken).ConfigureAwait(false) is { } failed)
 			{
-				await target.WriteAsync(accepted, cancellationToken).ConfigureAwait(false);
-			}
-			catch (TargetWriteException exception)
-			{
-				failedItems.AddRange(exception.FailedItems);
-			}
-			catch (Exception)
-			{
-				failedItems.AddRange(accepted);
+				failedItems.AddRange(failed);
 			}
 		}
 

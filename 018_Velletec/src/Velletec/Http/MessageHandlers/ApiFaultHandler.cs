@@ -21,9 +21,7 @@ public class ApiFaultHandler : DelegatingHandler
             return response;
         }
 
-        var body = response.Content == null
-            ? string.Empty
-            : await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
+        var body = await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
 
         using (response)
         {
