@@ -10,8 +10,8 @@ namespace Velletec.MemoryCache.Client
     private readonly IIPGlobalProperties _ipGlobalProperties;
 
     /// <summary>
-    /// Without a configuration manager (no meta service registered) the host list is empty and the
-    /// FQDN comes from the machine alone.
+    /// Without a configuration manager (no meta service registered) the FQDN comes from the machine
+    /// alone.
     /// </summary>
     public EnvironmentInfo(IIPGlobalProperties iPGlobalProperties, IConfigurationManager? configurationManager = null)
     {
@@ -34,10 +34,6 @@ namespace Velletec.MemoryCache.Client
 
     public IEnumerable<EnvironmentHost> GetHosts()
     {
-      if (_configurationManager == null)
-      {
-        return Enumerable.Empty<EnvironmentHost>();
-      }
       var reader = _configurationManager.GetSystemReader();
       return reader.Get<IEnumerable<EnvironmentHost>>(HostsKey);
     }

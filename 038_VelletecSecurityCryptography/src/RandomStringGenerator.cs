@@ -14,11 +14,7 @@ public static class RandomStringGenerator
     /// </summary>
     public static string Generate(int length)
     {
-        if (length < 0)
-        {
-            throw new ArgumentOutOfRangeException(nameof(length));
-        }
-
+        // GetString throws ArgumentOutOfRangeException for a negative length.
         return RandomNumberGenerator.GetString(Characters, length);
     }
 }
