@@ -17,26 +17,24 @@ public class MetaServiceSigningCredentialsProvider : ISigningCredentialsProvider
     public const string BackendSigningKeyMetaKey = "Common.Security.BackendJwt.SigningKey";
 
     private readonly IConfigurationManager _configurationManager;
-    private readonly string _metaKey;
 
     /// <summary>
     /// Initializes a new instance of <see cref="MetaServiceSigningCredentialsProvider"/>.
     /// </summary>
-    public MetaServiceSigningCredentialsProvider(IConfigurationManager configurationManager, string metaKey = BackendSigningKeyMetaKey)
+    public MetaServiceSigningCredentialsProvider(IConfigurationManager configurationManager)
     {
         _configurationManager = configurationManager ?? throw new ArgumentNullException(nameof(configurationManager));
-        _metaKey = metaKey ?? throw new ArgumentNullException(nameof(metaKey));
     }
 
     /// <inheritdoc />
     public async Task<SigningCredentials> GetSigningCredentialsAsync()
     {
         var reader = await _configurationManager.GetSystemReaderAsync().ConfigureAwait(false);
-        var (found, value) = await reader.TryGetStringAsync(_metaKey).ConfigureAwait(false);
+        var (found, value) = await reader.TryGetStringAsync(BackendSigningKeyMetaKey).ConfigureAwait(false);
 
         if (!found || string.IsNullOrEmpty(value))
         {
-            throw new InvalidOperationException($"The meta service has no value for '{_metaKey}', the signing key of backend tokens.");
+            throw new InvalidOperationException($"The meta service has no value for '{BackendSigningKeyMetaKey}', the signing key of backend tokens.");
         }
 
         var key = new SymmetricSecurityKey(Convert.FromBase64String(value));
