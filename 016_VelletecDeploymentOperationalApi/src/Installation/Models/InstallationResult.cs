@@ -5,14 +5,9 @@ namespace Velletec.Deployment.Operational.Api.Installation.Models;
 /// </summary>
 public class InstallationResult
 {
-    public InstallationResult(InstallationStep mainStep)
-    {
-        MainStep = mainStep ?? throw new ArgumentNullException(nameof(mainStep));
-    }
-
     public InstallationResult(InstallationStepBuilder mainStep)
-        : this((mainStep ?? throw new ArgumentNullException(nameof(mainStep))).Build())
     {
+        MainStep = (mainStep ?? throw new ArgumentNullException(nameof(mainStep))).Build();
     }
 
     public InstallationStep MainStep { get; }

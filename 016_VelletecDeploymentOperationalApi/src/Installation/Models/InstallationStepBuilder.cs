@@ -32,14 +32,11 @@ public class InstallationStepBuilder
         return this;
     }
 
-    public InstallationStepBuilder AddStep(InstallationStep step)
+    public InstallationStepBuilder AddStep(InstallationStepBuilder step)
     {
-        _steps.Add(step ?? throw new ArgumentNullException(nameof(step)));
+        _steps.Add((step ?? throw new ArgumentNullException(nameof(step))).Build());
         return this;
     }
-
-    public InstallationStepBuilder AddStep(InstallationStepBuilder step) =>
-        AddStep((step ?? throw new ArgumentNullException(nameof(step))).Build());
 
     public InstallationStepBuilder Succeeded()
     {
