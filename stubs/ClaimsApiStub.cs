@@ -10,8 +10,6 @@ namespace Stubs;
 
 public static class ClaimsApiStub
 {
-    private static readonly JsonSerializerOptions Web = new(JsonSerializerDefaults.Web);
-
     // The claim names a backend token may carry the user under (short outbound names and long ones).
     private static readonly string[] UserClaimTypes =
     [
@@ -21,15 +19,12 @@ public static class ClaimsApiStub
 
     public static void Map(WebApplication app, StubData data)
     {
-        var users = JsonSerializer.Deserialize<ClaimsData>(data.Read("claims-api.json"), Web)?.Users ?? [];
+        var users = data.Read<ClaimsData>("claims-api.json").Users;
         var g = app.MapGroup("/claims-api");
 
         g.MapGet("api/v1/claims", (HttpRequest request) =>
         {
-            var header = request.Headers.Authorization.ToString();
-            var payload = header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase)
-                ? TssStub.JwtPayload(header["Bearer ".Length..].Trim())
-                : null;
+            var payload = Bearer.Payload(request);
             if (payload is null) return Results.Unauthorized();
 
             var names = UserClaimTypes

@@ -11,7 +11,6 @@
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text;
-using System.Text.Json;
 using Microsoft.AspNetCore.WebUtilities;
 
 namespace Stubs;
@@ -22,7 +21,7 @@ public static class IdpStub
 
     public static void Map(WebApplication app, StubData data)
     {
-        var users = JsonSerializer.Deserialize<IdpData>(data.Read("idp-users.json"), new JsonSerializerOptions(JsonSerializerDefaults.Web))?.Users ?? [];
+        var users = data.Read<IdpData>("idp-users.json").Users;
         var identities = new ConcurrentDictionary<string, Identity>(StringComparer.OrdinalIgnoreCase);
         var artifacts = new ConcurrentDictionary<string, string>(StringComparer.Ordinal);
         var g = app.MapGroup("/idp");

@@ -21,11 +21,9 @@ public static class OidcStub
 {
     private const string RegistrationScope = "ClientRegistrationApi";
 
-    private static readonly JsonSerializerOptions Web = new(JsonSerializerDefaults.Web);
-
     public static void Map(WebApplication app, StubData data)
     {
-        var oidc = JsonSerializer.Deserialize<OidcData>(data.Read("oidc.json"), Web) ?? new OidcData();
+        var oidc = data.Read<OidcData>("oidc.json");
         var clients = new ConcurrentDictionary<string, OidcClient>(oidc.Clients.ToDictionary(c => c.ClientId), StringComparer.Ordinal);
         var codes = new ConcurrentDictionary<string, Grant>(StringComparer.Ordinal);
         var refreshTokens = new ConcurrentDictionary<string, Grant>(StringComparer.Ordinal);

@@ -18,7 +18,6 @@
 // Every call needs a bearer JWT for the audience WE.Agent.Web (401), the X-API-Domain header and a User-Agent (400).
 // An unknown realm is 404. Ids compare case-insensitively.
 using System.Collections.Concurrent;
-using System.Text.Json;
 using System.Text.RegularExpressions;
 
 namespace Stubs;
@@ -27,18 +26,16 @@ public static class ResourceAgentStub
 {
     private const string Audience = "WE.Agent.Web";
 
-    private static readonly JsonSerializerOptions Web = new(JsonSerializerDefaults.Web);
-
     public static void Map(WebApplication app, StubData data)
     {
-        var agent = JsonSerializer.Deserialize<AgentData>(data.Read("resource-agent.json"), Web) ?? new AgentData();
+        var agent = data.Read<AgentData>("resource-agent.json");
         var files = new ConcurrentDictionary<string, StoredFile>(StringComparer.OrdinalIgnoreCase);
 
         var g = app.MapGroup("/resource-agent");
         g.AddEndpointFilter(async (context, next) =>
         {
             var request = context.HttpContext.Request;
-            if (!TssStub.HasBearerFor(request, Audience)) return Results.Unauthorized();
+            if (!Bearer.IsFor(request, Audience)) return Results.Unauthorized();
             if (string.IsNullOrEmpty(request.Headers["X-API-Domain"])) return Results.BadRequest("The X-API-Domain header is missing.");
             if (string.IsNullOrEmpty(request.Headers.UserAgent)) return Results.BadRequest("The User-Agent header is missing.");
             return await next(context);

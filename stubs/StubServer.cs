@@ -3,6 +3,7 @@
 // memory cache server listens on TCP. Their data is read from the files in data/ at start.
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json;
 
 namespace Stubs;
 
@@ -33,6 +34,10 @@ public sealed class StubData
             .Replace("{stubs-https}", HttpsBaseAddress)
             .Replace("{stubs}", BaseAddress)
             .Replace("{cache-port}", CachePort.ToString());
+
+    /// <summary>Reads a JSON data file (camelCase or PascalCase names), with the placeholders replaced.</summary>
+    public T Read<T>(string fileName) where T : new() =>
+        JsonSerializer.Deserialize<T>(Read(fileName), new JsonSerializerOptions(JsonSerializerDefaults.Web)) ?? new T();
 }
 
 /// <summary>Starts all stubs: HTTP on 127.0.0.1:httpPort, HTTPS on 127.0.0.1:httpsPort (the development certificate) and the cache server on 127.0.0.1:cachePort (0: a free port).</summary>

@@ -7,8 +7,6 @@
 //   POST api/v1/lifecare-data/any-url      whether the user has a URL matching AnyUrlFilter ('*' wildcard)
 //   POST api/v2/lifecare-data/user-role    "Kind|..." rows for a user (all or one role) or for a role alone
 // Every call needs a bearer JWT for the audience WE.Platform.TSS.Service (401 otherwise).
-using System.Text;
-using System.Text.Json;
 using System.Text.RegularExpressions;
 
 namespace Stubs;
@@ -21,14 +19,12 @@ public static class TssStub
     private const int UserType = 2;
     private const int RoleType = 3;
 
-    private static readonly JsonSerializerOptions Web = new(JsonSerializerDefaults.Web);
-
     public static void Map(WebApplication app, StubData data)
     {
-        var tss = JsonSerializer.Deserialize<TssData>(data.Read("tss.json"), Web) ?? new TssData();
+        var tss = data.Read<TssData>("tss.json");
         var g = app.MapGroup("/tss");
         g.AddEndpointFilter(async (context, next) =>
-            HasBearerFor(context.HttpContext.Request, Audience) ? await next(context) : Results.Unauthorized());
+            Bearer.IsFor(context.HttpContext.Request, Audience) ? await next(context) : Results.Unauthorized());
 
         g.MapGet("api/v1/user-ids/{identity}", (string identity) => Results.Text(tss.FindUser(identity)?.Id ?? string.Empty));
 
@@ -133,34 +129,6 @@ public static class TssStub
     /// <summary>'*' matches any text, everything else literally, case-insensitive.</summary>
     private static Regex Wildcard(string pattern) =>
         new("^" + Regex.Escape(pattern).Replace("\\*", ".*") + "$", RegexOptions.IgnoreCase);
-
-    /// <summary>A bearer JWT whose payload names the audience (the signature is the IdP's business, not checked here).</summary>
-    internal static bool HasBearerFor(HttpRequest request, string audience)
-    {
-        var header = request.Headers.Authorization.ToString();
-        if (!header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase)) return false;
-        var payload = JwtPayload(header["Bearer ".Length..].Trim());
-        if (payload is null || !payload.Value.TryGetProperty("aud", out var aud)) return false;
-        return aud.ValueKind == JsonValueKind.Array
-            ? aud.EnumerateArray().Any(a => a.GetString() == audience)
-            : aud.GetString() == audience;
-    }
-
-    internal static JsonElement? JwtPayload(string jwt)
-    {
-        var parts = jwt.Split('.');
-        if (parts.Length < 2) return null;
-        try
-        {
-            var b64 = parts[1].Replace('-', '+').Replace('_', '/');
-            b64 = b64.PadRight(b64.Length + (4 - b64.Length % 4) % 4, '=');
-            return JsonDocument.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(b64))).RootElement.Clone();
-        }
-        catch (Exception e) when (e is FormatException or JsonException)
-        {
-            return null;
-        }
-    }
 
     private sealed class TssData
     {

@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Configuration;
 using Stubs;
 
 namespace BackEnd.Tests;
@@ -17,6 +18,18 @@ public sealed class StubsFixture : IAsyncLifetime
     public int CachePort => Server.CachePort;
 
     public string HttpsBaseAddress => Server.HttpsBaseAddress;
+
+    /// <summary>The configuration keys of an application of these tests: its ApplicationKey, the stubs' meta service and (when given) its DomainId.</summary>
+    public Dictionary<string, string?> Settings(string? domainId = null)
+    {
+        var settings = new Dictionary<string, string?> { ["ApplicationKey"] = "BackEnd.Tests", ["MetaServiceUri"] = MetaServiceUri };
+        if (domainId != null) settings["DomainId"] = domainId;
+        return settings;
+    }
+
+    /// <summary>An IConfiguration of <see cref="Settings"/>.</summary>
+    public IConfiguration Configuration(string? domainId = null) =>
+        new ConfigurationBuilder().AddInMemoryCollection(Settings(domainId)).Build();
 
     public async Task InitializeAsync()
     {

@@ -24,11 +24,7 @@ internal static class ClaimsServices
     public static ServiceProvider Build(StubsFixture stubs, string? domainId, Action<IServiceCollection> add)
     {
         var configuration = new ConfigurationBuilder()
-            .AddInMemoryCollection(new Dictionary<string, string?>
-            {
-                ["ApplicationKey"] = "BackEnd.Tests",
-                ["MetaServiceUri"] = stubs.MetaServiceUri,
-            })
+            .AddInMemoryCollection(stubs.Settings())
             .AddMetaService()
             .Build();
         var services = new ServiceCollection()

@@ -3,7 +3,6 @@ using System.Security.Claims;
 using Cosmos.Authorization;
 using Cosmos.Authorization.TSS.Client;
 using Cosmos.DependencyInjection;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using static BackEnd.Tests.Claims.ClaimsServices;
 
@@ -99,11 +98,7 @@ public class TssAuthorizationReaderTests(StubsFixture f)
     public async Task Configuration_that_does_not_read_the_meta_service_is_refused()
     {
         var services = new ServiceCollection()
-            .AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-            {
-                ["ApplicationKey"] = "BackEnd.Tests",
-                ["MetaServiceUri"] = f.MetaServiceUri,
-            }).Build())
+            .AddSingleton(f.Configuration())
             .AddLogging();
         services.AddMetaService();
         services.AddSingleton<Velletec.MetaService.Client.Abstractions.IConfigurationDomainIdProvider>(

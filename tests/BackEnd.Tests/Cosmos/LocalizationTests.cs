@@ -2,45 +2,32 @@ using System.Globalization;
 using System.Security.Claims;
 using Cosmos.AspNetCore.Builder;
 using Cosmos.AspNetCore.Localization;
+using BackEnd.Tests.Runtime;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
 using Velletec.MetaService.Client.Abstractions;
 
 namespace BackEnd.Tests.Cosmos;
 
-/// <summary>UseLocalization in a small app on a free 127.0.0.1 port whose meta service is the stubs' one.</summary>
+/// <summary>UseLocalization in a <see cref="RuntimeHost"/> app.</summary>
 [Collection("stubs")]
 public class LocalizationTests(StubsFixture stubs)
 {
-    private async Task<(WebApplication App, HttpClient Client)> StartAsync(ApplicationType type)
-    {
-        var builder = WebApplication.CreateBuilder();
-        builder.Logging.ClearProviders();
-        builder.WebHost.UseUrls("http://127.0.0.1:0");
-        builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?>
+    private Task<RuntimeHost> StartAsync(ApplicationType type) =>
+        RuntimeHost.StartAsync(stubs, b => b.Services.AddMetaServiceInHttpContext(), app =>
         {
-            ["ApplicationKey"] = "BackEnd.Tests",
-            ["MetaServiceUri"] = stubs.MetaServiceUri,
+            // Stands in for authentication: "?user=" signs the request in as that user.
+            app.Use((context, next) =>
+            {
+                if (context.Request.Query.TryGetValue("user", out var user))
+                    context.User = new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.Name, user.ToString())], "test"));
+                return next(context);
+            });
+            app.UseConfigurationDomain();
+            app.UseLocalization(type);
+            app.MapGet("/", (IConfigurationDomainProvider domains) =>
+                $"{CultureInfo.CurrentCulture.Name}|{CultureInfo.CurrentUICulture.Name}|{domains.Get().DefaultCulture.Name}");
         });
-        builder.Services.AddMetaServiceInHttpContext();
-        var app = builder.Build();
-        // Stands in for authentication: "?user=" signs the request in as that user.
-        app.Use((context, next) =>
-        {
-            if (context.Request.Query.TryGetValue("user", out var user))
-                context.User = new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.Name, user.ToString())], "test"));
-            return next(context);
-        });
-        app.UseConfigurationDomain();
-        app.UseLocalization(type);
-        app.MapGet("/", (IConfigurationDomainProvider domains) =>
-            $"{CultureInfo.CurrentCulture.Name}|{CultureInfo.CurrentUICulture.Name}|{domains.Get().DefaultCulture.Name}");
-        await app.StartAsync();
-        return (app, new HttpClient(new HttpClientHandler { UseCookies = false }) { BaseAddress = new Uri(app.Urls.First()) });
-    }
 
     private static async Task<string[]> GetAsync(HttpClient client, string uri, string? header = null, string? cookie = null)
     {
@@ -55,8 +42,8 @@ public class LocalizationTests(StubsFixture stubs)
     [Fact]
     public async Task Api_takes_the_ui_culture_from_the_query_or_header_and_the_culture_from_the_domain()
     {
-        var (app, client) = await StartAsync(ApplicationType.Api);
-        await using var _ = app;
+        await using var host = await StartAsync(ApplicationType.Api);
+        var client = host.Client;
 
         var query = await GetAsync(client, "/?domain=1001&uiculture=sv-SE", header: "de-DE");
         var header = await GetAsync(client, "/?domain=1001", header: "de-DE");
@@ -72,8 +59,8 @@ public class LocalizationTests(StubsFixture stubs)
     [Fact]
     public async Task Web_remembers_the_choice_in_the_cookie_and_the_user_configuration()
     {
-        var (app, client) = await StartAsync(ApplicationType.Web);
-        await using var _ = app;
+        await using var host = await StartAsync(ApplicationType.Web);
+        var client = host.Client;
         var user = "loc-" + Guid.NewGuid().ToString("N");
 
         using var first = await client.GetAsync($"/?domain=1001&user={user}&uiculture=nb-NO");

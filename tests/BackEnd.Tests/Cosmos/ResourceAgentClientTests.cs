@@ -4,7 +4,6 @@ using System.Text;
 using Cosmos.Api.Client.ResourceAgent;
 using Cosmos.DependencyInjection;
 using Cosmos.Domain.Reflection;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace BackEnd.Tests.Cosmos;
@@ -18,15 +17,9 @@ public class ResourceAgentClientTests(StubsFixture stubs)
 
     private IResourceAgentClient CreateClient()
     {
-        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["ApplicationKey"] = "BackEnd.Tests",
-            ["MetaServiceUri"] = stubs.MetaServiceUri,
-            ["DomainId"] = "1001",
-        }).Build();
         var services = new ServiceCollection()
             .AddLogging()
-            .AddSingleton<IConfiguration>(configuration)
+            .AddSingleton(stubs.Configuration("1001"))
             .AddMetaService()
             .AddResourceAgentClient();
         return services.BuildServiceProvider().GetRequiredService<IResourceAgentClient>();

@@ -11,17 +11,10 @@ namespace BackEnd.Tests.MemoryCache;
 [Collection("stubs")]
 public class CacheSharedTests(StubsFixture f)
 {
-    private static IConfiguration Configuration(string metaServiceUri) =>
-        new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["ApplicationKey"] = "BackEnd.Tests",
-            ["MetaServiceUri"] = metaServiceUri,
-        }).Build();
-
     [Fact]
     public void Cache_configuration_is_read_from_the_meta_service()
     {
-        var configuration = Configuration(f.MetaServiceUri).GetCacheConfiguration();
+        var configuration = f.Configuration().GetCacheConfiguration();
 
         Assert.Equal(f.CachePort, configuration.Port);
         Assert.Equal(["127.0.0.1"], configuration.Networks.Single(n => n.Name == "Unknown").Hosts);
@@ -30,7 +23,9 @@ public class CacheSharedTests(StubsFixture f)
     [Fact]
     public void Without_a_meta_service_the_defaults_are_taken_only_when_allowed()
     {
-        var configuration = Configuration(f.BaseAddress + "/no-meta-here/");
+        var settings = f.Settings();
+        settings["MetaServiceUri"] = f.BaseAddress + "/no-meta-here/";
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(settings).Build();
 
         Assert.Equal(11211, configuration.GetCacheConfiguration(requireMetaService: false).Port);
         Assert.Throws<InvalidOperationException>(() => configuration.GetCacheConfiguration());
@@ -52,6 +47,6 @@ public class CacheSharedTests(StubsFixture f)
             await writer.FlushAsync();
         }
 
-        Assert.Equal("AB12CD", Configuration(f.MetaServiceUri).GetCertificateThumbprint());
+        Assert.Equal("AB12CD", f.Configuration().GetCertificateThumbprint());
     }
 }

@@ -15,13 +15,13 @@ public class MetaServiceJobTests(StubsFixture f)
     [Fact]
     public async Task AddMetaService_TakesItsOptionsFromTheConfigurationKeys()
     {
-        var settings = Settings(f, domainId: "1002");
+        var settings = f.Settings("1002");
         settings["MetaServiceUri"] = f.BaseAddress;
         settings["MetaServiceBasePath"] = "meta/";
         using var services = Create(settings);
 
         var manager = services.GetRequiredService<IConfigurationManager>();
-        Assert.Equal(ApplicationKey, manager.ApplicationKey);
+        Assert.Equal("BackEnd.Tests", manager.ApplicationKey);
         Assert.Equal("1002", services.GetRequiredService<IConfigurationDomainIdProvider>().Get());
         var reader = await manager.GetSystemReaderAsync();
         Assert.Equal("Back end host", await reader.GetStringAsync("BackEnd.Host.Title"));
@@ -127,7 +127,7 @@ public class MetaServiceJobTests(StubsFixture f)
     [Fact]
     public void ConfigurationProvider_ReadsDomainAndAddressKeysAndWritesThrough()
     {
-        var configuration = new ConfigurationBuilder().AddInMemoryCollection(Settings(f)).AddMetaService().Build();
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(f.Settings("1001")).AddMetaService().Build();
         var services = new ServiceCollection()
             .AddSingleton<IConfiguration>(configuration)
             .AddMetaService(o => o.RemoveCache())

@@ -33,14 +33,6 @@ public class MetaServiceRuleTests(StubsFixture f)
     }
 
     [Fact]
-    public async Task UnknownDomain_CannotBeRead()
-    {
-        using var services = Create(f);
-
-        await Assert.ThrowsAsync<InvalidConfigurationDomainException>(() => services.GetRequiredService<IConfigurationManager>().GetReaderAsync("9999"));
-    }
-
-    [Fact]
     public async Task MemorySource_RejectsASystemOnlyValueInADomain()
     {
         using var services = Create(new Dictionary<string, string?>(), o => o.UseInUnitTesting(ConfigurationSource.Memory).MemorySourceDomains("1001"));

@@ -7,15 +7,6 @@ namespace BackEnd.Tests.MetaService;
 /// <summary>Builds services the way a user does: configuration keys + services.AddMetaService(...).</summary>
 internal static class MetaServiceTestHost
 {
-    public const string ApplicationKey = "BackEnd.Tests";
-
-    public static Dictionary<string, string?> Settings(StubsFixture f, string domainId = "1001") => new()
-    {
-        ["ApplicationKey"] = ApplicationKey,
-        ["MetaServiceUri"] = f.MetaServiceUri,
-        ["DomainId"] = domainId,
-    };
-
     public static ServiceProvider Create(IDictionary<string, string?> settings, Action<MetaServiceClientOptions>? configure = null)
     {
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(settings).Build();
@@ -30,5 +21,5 @@ internal static class MetaServiceTestHost
         return services.BuildServiceProvider();
     }
 
-    public static ServiceProvider Create(StubsFixture f, Action<MetaServiceClientOptions>? configure = null) => Create(Settings(f), configure);
+    public static ServiceProvider Create(StubsFixture f, Action<MetaServiceClientOptions>? configure = null) => Create(f.Settings("1001"), configure);
 }

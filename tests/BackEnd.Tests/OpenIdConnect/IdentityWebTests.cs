@@ -32,11 +32,7 @@ public class IdentityWebTests(StubsFixture f)
         var builder = WebApplication.CreateBuilder();
         builder.Logging.ClearProviders();
         builder.WebHost.UseUrls("http://127.0.0.1:0");
-        builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["ApplicationKey"] = "BackEnd.Tests",
-            ["MetaServiceUri"] = f.MetaServiceUri,
-        }).AddMetaService();
+        builder.Configuration.AddInMemoryCollection(f.Settings()).AddMetaService();
         builder.Services.AddMetaService();
         builder.Services.AddSysLog();
         builder.Services.AddTssAuthorizationReader().AddClaimsProvider(Realm.Common);

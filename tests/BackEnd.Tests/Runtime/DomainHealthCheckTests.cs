@@ -1,4 +1,3 @@
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Diagnostics.HealthChecks;
 using Velletec.Deployment.Operational.HealthChecks;
@@ -27,12 +26,7 @@ public class DomainHealthCheckTests(StubsFixture stubs)
     public async Task A_HealthCheck_runs_over_the_providers_domain_or_else_every_domain(string? domainId)
     {
         var services = new ServiceCollection()
-            .AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-            {
-                ["ApplicationKey"] = "BackEnd.Tests",
-                ["MetaServiceUri"] = stubs.MetaServiceUri,
-                ["DomainId"] = domainId,
-            }).Build())
+            .AddSingleton(stubs.Configuration(domainId))
             .AddLogging()
             .AddMetaService();
         services.AddHealthChecks().AddCheck<DomainsCheck>("domains", tags: [HealthCheckTags.Application]);

@@ -1,4 +1,3 @@
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Velletec.MetaService.Client.Abstractions;
 using IConfigurationManager = Velletec.MetaService.Client.Abstractions.IConfigurationManager;
@@ -11,11 +10,7 @@ namespace BackEnd.Tests.Runtime;
 public class MetaScriptInstallerTests(StubsFixture stubs)
 {
     private IConfigurationManager Manager() => new ServiceCollection()
-        .AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["ApplicationKey"] = "BackEnd.Tests",
-            ["MetaServiceUri"] = stubs.MetaServiceUri,
-        }).Build())
+        .AddSingleton(stubs.Configuration())
         .AddMetaService()
         .BuildServiceProvider()
         .GetRequiredService<IConfigurationManager>();

@@ -28,12 +28,9 @@ internal sealed class RuntimeHost : IAsyncDisposable
         var builder = WebApplication.CreateBuilder();
         builder.Logging.ClearProviders();
         builder.WebHost.UseUrls("http://127.0.0.1:0");
-        builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["ApplicationKey"] = "BackEnd.Tests",
-            ["MetaServiceUri"] = stubs.MetaServiceUri,
-            ["DeployRoles"] = deployRoles,
-        });
+        var settings = stubs.Settings();
+        settings["DeployRoles"] = deployRoles;
+        builder.Configuration.AddInMemoryCollection(settings);
         services(builder);
         var app = builder.Build();
         app.Use(async (context, next) =>

@@ -101,13 +101,4 @@ public class ArtifactTests(StubsFixture f)
         var token = await services.GetRequiredService<IArtifactResolver>().ResolveAsync(seen[0]!.Parameter!);
         Assert.Equal(identityKey, token.IdentityKey);
     }
-
-    private sealed class Capture(List<AuthenticationHeaderValue?> seen) : HttpMessageHandler
-    {
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-        {
-            seen.Add(request.Headers.Authorization);
-            return Task.FromResult(new HttpResponseMessage(System.Net.HttpStatusCode.OK));
-        }
-    }
 }
