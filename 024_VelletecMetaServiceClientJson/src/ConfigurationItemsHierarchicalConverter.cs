@@ -25,9 +25,12 @@ public class ConfigurationItemsHierarchicalConverter : JsonConverter<IEnumerable
 		var key = new Stack<string>();
 		while (reader.Read()) {
 			if (reader.TokenType == JsonTokenType.EndObject) {
-				// Closing an object drops the name of the object that just ended; TryPop keeps the
-				// closing root object from throwing on an empty stack.
-				key.TryPop(out _);
+				// Closing an object drops the name of the object that just ended; the root object's
+				// close finds the stack empty and ends the read there, on its own EndObject.
+				if (!key.TryPop(out _)) {
+					break;
+				}
+
 				continue;
 			}
 

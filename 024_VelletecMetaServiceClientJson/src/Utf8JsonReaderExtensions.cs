@@ -14,19 +14,19 @@ internal static class Utf8JsonReaderExtensions {
 		switch (reader.TokenType) {
 			case JsonTokenType.String:
 				value = reader.GetString();
-				// Any string that DateTime.TryParse accepts under the current culture counts as a
-				// date, so date-like text changes kind on a round trip.
-				type = DateTime.TryParse(value, out _) ? ConfigurationValueType.DateTime : ConfigurationValueType.String;
+				// Only ISO 8601 text counts as a date, as on the Newtonsoft side, so other date-like
+				// text such as "1.2.3" or "12:30" stays a String whatever the culture.
+				type = reader.TryGetDateTime(out _) ? ConfigurationValueType.DateTime : ConfigurationValueType.String;
 				break;
 			case JsonTokenType.Number:
 				if (reader.TryGetInt32(out var intValue)) {
-					value = Convert.ToString(intValue);
+					value = Convert.ToString(intValue, System.Globalization.CultureInfo.InvariantCulture);
 					type = ConfigurationValueType.Int;
 				} else if (reader.TryGetInt64(out var longValue)) {
-					value = Convert.ToString(longValue);
+					value = Convert.ToString(longValue, System.Globalization.CultureInfo.InvariantCulture);
 					type = ConfigurationValueType.String;
 				} else if (reader.TryGetUInt64(out var unsignedLongValue)) {
-					value = Convert.ToString(unsignedLongValue);
+					value = Convert.ToString(unsignedLongValue, System.Globalization.CultureInfo.InvariantCulture);
 					type = ConfigurationValueType.String;
 				} else {
 					// Invariant culture keeps the decimal point as "." whatever the thread

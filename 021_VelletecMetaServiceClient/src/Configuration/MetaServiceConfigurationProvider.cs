@@ -250,7 +250,7 @@ namespace Velletec.MetaService.Client.Configuration
                 return childKeys;
             }
 
-            if (!IsTopLevelWhiteListed(parentPath))
+            if (!IsTopLevelWhiteListed(key))
             {
                 return childKeys;
             }

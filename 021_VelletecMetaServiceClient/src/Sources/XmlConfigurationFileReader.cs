@@ -76,6 +76,7 @@ internal static class XmlConfigurationFileReader
                     break;
 
                 case XmlNodeType.Text:
+                case XmlNodeType.CDATA:
                     // Text belongs to the element opened last, which is the newest builder entry.
                     builder[^1].Value(reader.Value).Type(localConfigurationValueType);
 

@@ -66,8 +66,12 @@ public class ConfigurationItemsFlatConverter : JsonConverter<IEnumerable<IConfig
 		bool hasExistingValue,
 		JsonSerializer serializer) {
 		var items = new List<IConfigurationItem>();
-		// JObject.Load takes in the whole object, so the reader ends up past it; a null token here
-		// throws instead of giving an empty collection.
+		// A JSON null gives an empty collection, as the other converters do.
+		if (reader.TokenType == JsonToken.Null) {
+			return items;
+		}
+
+		// JObject.Load takes in the whole object, so the reader ends up past it.
 		foreach (var (key, value) in JObject.Load(reader)) {
 			// A nested object or array property reaches GetValueAndType, which decides how it is
 			// handled.

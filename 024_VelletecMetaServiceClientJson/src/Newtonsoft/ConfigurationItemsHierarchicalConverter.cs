@@ -43,9 +43,12 @@ public class ConfigurationItemsHierarchicalConverter : JsonConverter<IEnumerable
 		var key = new Stack<string>();
 		while (reader.Read()) {
 			if (reader.TokenType == JsonToken.EndObject) {
-				// Closing an object drops its name from the path; TryPop keeps the root's closing
-				// brace from throwing.
-				key.TryPop(out _);
+				// Closing an object drops its name from the path; the root's closing brace finds the
+				// stack empty and ends the read there.
+				if (!key.TryPop(out _)) {
+					break;
+				}
+
 				continue;
 			}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Newtonsoft.Json.Linq;
 using Velletec.MetaService.Client.Abstractions;
 
@@ -13,7 +14,11 @@ internal static class JTokenExtensions
     /// </summary>
     public static (string value, ConfigurationValueType type) GetValueAndType(this JToken token)
     {
-        var rawValue = token.ToString();
+        // Invariant culture keeps numbers and dates the same whatever the thread culture; dates
+        // are written as round-trip "o" text.
+        var rawValue = token is JValue value
+            ? value.ToString(token.Type == JTokenType.Date ? "o" : null, CultureInfo.InvariantCulture)
+            : token.ToString();
 
         // Integers outside the int range, such as 3000000000, fail int.TryParse and are reported
         // as String.

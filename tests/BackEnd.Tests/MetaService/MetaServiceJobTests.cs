@@ -177,13 +177,14 @@ public class MetaServiceJobTests(StubsFixture f)
         }
 
         var file = Path.Combine(Path.GetTempPath(), $"meta-{Guid.NewGuid():N}.xml");
-        await File.WriteAllTextAsync(file, "<MetaService><Offline><Greeting>Hello from the developer file</Greeting><Retries ValueType=\"Int\">5</Retries></Offline></MetaService>");
+        await File.WriteAllTextAsync(file, "<MetaService><Offline><Greeting>Hello from the developer file</Greeting><Retries ValueType=\"Int\">5</Retries><Footer ValueType=\"Html\"><![CDATA[<b>Hi</b> & bye]]></Footer></Offline></MetaService>");
         using var developer = Create(new Dictionary<string, string?> { ["MetaServiceLocal"] = new Uri(file).AbsoluteUri }, o => o.UseInUnitTesting());
         var developerReader = await developer.GetRequiredService<IConfigurationManager>().GetSystemReaderAsync();
 
         Assert.Equal("green", await (await memoryManager.GetReaderAsync("1001")).GetStringAsync("Offline.Color"));
         Assert.Equal("Hello from the developer file", await developerReader.GetStringAsync("Offline.Greeting"));
         Assert.Equal(5, await developerReader.GetIntAsync("Offline.Retries"));
+        Assert.Equal("<b>Hi</b> & bye", (await developerReader.GetItemAsync("Offline.Footer")).Value);
         File.Delete(file);
     }
 

@@ -1,7 +1,10 @@
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Velletec.MetaService.Client.Abstractions;
+using Velletec.MetaService.Client.Configuration;
 using Velletec.MetaService.Client.Options;
 using static BackEnd.Tests.MetaService.MetaServiceTestHost;
+using IConfigurationManager = Velletec.MetaService.Client.Abstractions.IConfigurationManager;
 
 namespace BackEnd.Tests.MetaService;
 
@@ -18,6 +21,31 @@ public class MetaServiceRuleTests(StubsFixture f)
         Assert.Equal(new Uri(f.MetaServiceUri), await reader.GetUriAsync("mak://meta_service"));
         Assert.Equal(new Uri("https://example.org/x"), await reader.GetUriAsync("https://example.org/x"));
         Assert.False((await reader.TryGetUriAsync("mak://no_such_service")).contains);
+    }
+
+    [Fact]
+    public async Task IndexKeyedList_IsReadInNumericIndexOrder()
+    {
+        using var services = Create(f);
+        var manager = services.GetRequiredService<IConfigurationManager>();
+        var values = Enumerable.Range(1, 11).Select(i => $"v{i}").ToList();
+        await using (var writer = await manager.GetWriterAsync("1002"))
+        {
+            writer.AddValues(Visibility.Visible, "Tests.Many", values, true);
+        }
+
+        Assert.Equal(values, await (await manager.GetReaderAsync("1002")).GetCollectionAsync<string>("Tests.Many"));
+    }
+
+    [Fact]
+    public void ConfigurationProvider_ListsTheChildrenOfADomainSectionUnderTheTopLevelKeys()
+    {
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(f.Settings("1001"))
+            .AddMetaService(s => { s.WithTopLevelKey("Common"); s.WithTopLevelKey("Public"); }).Build();
+        using var services = new ServiceCollection().AddSingleton<IConfiguration>(configuration).AddMetaService(o => o.RemoveCache()).BuildServiceProvider();
+        services.InitializeMetaServiceConfigurationProvider();
+
+        Assert.Contains("Greeting", configuration.GetSection("Domains:1002:Common:Test").GetChildren().Select(c => c.Key));
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json;
 using Velletec.MetaService.Client.Abstractions;
 using Velletec.MetaService.Client.Json;
@@ -54,5 +55,48 @@ public class JsonConverterTests
         Assert.Equal(ConfigurationValueType.List, items[0].Type);
         Assert.Equal(ConfigurationValueType.Bool, items[1].Type);
         Assert.Equal(ConfigurationValueType.DateTime, items[2].Type);
+    }
+
+    [Fact]
+    public void Numbers_and_dates_are_read_as_invariant_text_and_only_ISO_text_is_a_date()
+    {
+        var saved = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("nb-NO");
+        try
+        {
+            var options = new JsonSerializerOptions { Converters = { new ConfigurationItemsFlatConverter() } };
+            var items = JsonSerializer.Deserialize<IEnumerable<IConfigurationItem>>("""{"n":-5,"ver":"1.2.3","t":"12:30","s":"3/4"}""", options)!;
+            var newtonsoft = Newtonsoft.Json.JsonConvert.DeserializeObject<IEnumerable<IConfigurationItem>>("""{"when":"2020-01-02T03:04:05Z","f":1.5}""", new Nj.ConfigurationItemsFlatConverter())!;
+
+            Assert.Equal("n=-5:Int;ver=1.2.3:String;t=12:30:String;s=3/4:String", Values(items));
+            Assert.Equal("when=2020-01-02T03:04:05.0000000Z:DateTime;f=1.5:String", Values(newtonsoft));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = saved;
+        }
+    }
+
+    public sealed class Holder
+    {
+        public IEnumerable<IConfigurationItem>? Items { get; set; }
+        public string? Other { get; set; }
+    }
+
+    [Theory]
+    [InlineData("System.Text.Json", """{"Items":{"a":{"b":1}},"Other":"x"}""", "a.b=1:Int")]
+    [InlineData("Newtonsoft", """{"Items":{"a":{"b":1}},"Other":"x"}""", "a.b=1:Int")]
+    [InlineData("Newtonsoft flat", """{"Items":null,"Other":"x"}""", "")]
+    public void A_converter_on_a_property_reads_its_own_value_only(string converter, string json, string expected)
+    {
+        var holder = converter switch
+        {
+            "System.Text.Json" => JsonSerializer.Deserialize<Holder>(json, new JsonSerializerOptions { Converters = { new ConfigurationItemsHierarchicalConverter() } })!,
+            "Newtonsoft" => Newtonsoft.Json.JsonConvert.DeserializeObject<Holder>(json, new Nj.ConfigurationItemsHierarchicalConverter())!,
+            _ => Newtonsoft.Json.JsonConvert.DeserializeObject<Holder>(json, new Nj.ConfigurationItemsFlatConverter())!,
+        };
+
+        Assert.Equal(expected, Values(holder.Items!));
+        Assert.Equal("x", holder.Other);
     }
 }
