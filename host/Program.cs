@@ -21,7 +21,6 @@ builder.Services.AddMetaService();
 builder.Logging.AddSysLogInHttpContext(o => o.FallbackTo(SysLoggerTarget.Stdout));
 builder.Services.AddRuntimeInformation();
 // Security (issue 7): users sign in through the identity provider's portal (IdP web) and are kept in a cookie.
-builder.Services.AddHttpContextAccessor();
 builder.Services.AddPrincipalProviderInAspNetCore();
 builder.Services.AddAuthorization();
 builder.Services

@@ -73,7 +73,7 @@ public class PrincipalTests
     [Fact]
     public void Principal_provider_in_asp_net_core_gives_the_request_user_after_the_accessor()
     {
-        var services = new ServiceCollection().AddHttpContextAccessor().AddPrincipalProviderInAspNetCore().BuildServiceProvider();
+        var services = new ServiceCollection().AddPrincipalProviderInAspNetCore().BuildServiceProvider();
         var provider = services.GetRequiredService<IPrincipalProvider>();
         var user = new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.Name, "anna")], "Cookies"));
 

@@ -20,6 +20,7 @@ public static class VelletecPrincipalAspNetCoreServiceCollectionExtensions
       new HttpContextPrincipalProvider(x.GetService<IHttpContextAccessor>()) }));
 
     services.AddPrincipalProvider();
+    services.AddHttpContextAccessor();
 
     return services;
   }
