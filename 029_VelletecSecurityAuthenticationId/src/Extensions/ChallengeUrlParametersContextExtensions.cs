@@ -5,8 +5,8 @@ namespace Velletec.Security.Authentication.IdpWeb.Extensions
     internal static class ChallengeUrlParametersContextExtensions
     {
         /// <summary>
-        /// Precedence runs from challenge properties to the options value, then the query string,
-        /// then the cookie. The first non-empty value wins, so an empty property does not hide a
+        /// Precedence runs from challenge properties to the query string, then the cookie, then
+        /// the options value. The first non-empty value wins, so an empty property does not hide a
         /// cookie value.
         /// </summary>
         public static string? GetValue(
@@ -26,9 +26,9 @@ namespace Velletec.Security.Authentication.IdpWeb.Extensions
             // hide the later ones.
             return FirstWithValue(
                 context.Properties.GetParameter<string>(parametersName),
-                getOptionsValue?.Invoke(context.Options),
                 context.Request.Query[parametersName].FirstOrDefault(),
-                context.Request.Cookies[cookieName]);
+                context.Request.Cookies[cookieName],
+                getOptionsValue?.Invoke(context.Options));
         }
 
         private static string? FirstWithValue(params string?[]? strings)

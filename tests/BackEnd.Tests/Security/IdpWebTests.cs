@@ -92,6 +92,20 @@ public class IdpWebTests(StubsFixture f)
         Assert.Contains($"{VelletecClaimTypes.IdentityKey}=", claims);
     }
 
+    [Theory]
+    [InlineData("/me?domain=1002", null)]
+    [InlineData("/me", "metadomain=1002")]
+    public async Task The_domain_the_request_asks_for_wins_over_the_configured_one(string url, string? cookie)
+    {
+        var (app, client) = await StartAsync();
+        await using var _ = app;
+        if (cookie != null) client.DefaultRequestHeaders.Add("Cookie", cookie);
+
+        var (_, response) = await FollowAsync(client, url);
+
+        Assert.Contains($"{VelletecClaimTypes.DomainId}=1002", await response.Content.ReadAsStringAsync());
+    }
+
     [Fact]
     public async Task App_and_portal_sign_out_clear_the_session()
     {
