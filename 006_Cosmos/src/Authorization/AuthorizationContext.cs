@@ -74,9 +74,9 @@ public class AuthorizationContext : Dictionary<string, string>
             {
                 case JsonTokenType.Number:
                     {
-                        // Whole numbers keep their digits (42 becomes "42"). Others use invariant
-                        // culture (1.5 becomes "1.5").
-                        return reader.TryGetInt64(out long val) ? val.ToString() : reader.GetDouble().ToString(CultureInfo.InvariantCulture);
+                        // Whole numbers keep their digits (42 becomes "42"). Both use invariant
+                        // culture (-42 becomes "-42", 1.5 becomes "1.5").
+                        return reader.TryGetInt64(out long val) ? val.ToString(CultureInfo.InvariantCulture) : reader.GetDouble().ToString(CultureInfo.InvariantCulture);
                     }
                 case JsonTokenType.True:
                 case JsonTokenType.False:

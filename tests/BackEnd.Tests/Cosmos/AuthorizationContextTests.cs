@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Security.Claims;
 using Cosmos.AspNetCore.Http;
 using Cosmos.Authorization;
@@ -43,6 +44,17 @@ public class AuthorizationContextTests
         var context = new AuthorizationContext("{\"a\":42,\"b\":1.5,\"c\":true,\"d\":null}");
 
         Assert.Equal(new[] { "42", "1.5", "True", null }, new[] { context["a"], context["b"], context["c"], context["d"] });
+    }
+
+    [Theory]
+    [InlineData("sv-SE")]
+    [InlineData("nb-NO")]
+    [InlineData("fi-FI")]
+    public void Negative_whole_numbers_keep_the_plain_minus_in_every_culture(string culture)
+    {
+        CultureInfo.CurrentCulture = new CultureInfo(culture);
+
+        Assert.Equal("-42", new AuthorizationContext("{\"a\":-42}")["a"]);
     }
 
     [Fact]
