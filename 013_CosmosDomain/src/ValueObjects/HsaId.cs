@@ -73,9 +73,7 @@ public class HsaId : PersonId
          return ParseResult.Fail(HsaIdParseResultStatus.InvalidFormat);
       }
 
-      // Leading and trailing whitespace is part of the match value, so it is kept; only case is
-      // normalised.
-      return ParseResult.Success(match.Value.ToUpper());
+      return ParseResult.Success(match.Value.Trim().ToUpper());
    }
 
    /// <summary>

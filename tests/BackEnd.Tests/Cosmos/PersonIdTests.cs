@@ -107,6 +107,16 @@ public class PersonIdTests
         Assert.Equal(PersonIdParseResultStatus.InvalidFormat, exception.Status);
     }
 
+    [Theory]
+    [InlineData(" SE2321000016-A1B2 ")]
+    [InlineData("\tse2321000016-a1b2\n")]
+    public void Hsa_id_drops_surrounding_whitespace(string id)
+    {
+        Assert.Equal("SE2321000016-A1B2", new HsaId(id).Id);
+        Assert.True(PersonId.TryCreate(id, Options("sv-SE"), out var personId));
+        Assert.Equal("SE2321000016-A1B2", personId!.Id);
+    }
+
     [Fact]
     public void Person_id_follows_the_culture_region()
     {
