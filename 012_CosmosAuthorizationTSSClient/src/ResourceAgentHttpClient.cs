@@ -34,9 +34,7 @@ internal class ResourceAgentHttpClient : IResourceAgentHttpClient
         CancellationToken cancellationToken = default)
     {
         var configurationDomainId = _domainIdProvider.Get();
-        // User id and filter are inserted without escaping, so reserved characters in them change
-        // the path or query.
-        var url = $"tss/v1/products/{Realm.Common}/users/{userId}/anyurl?domain={configurationDomainId}&urlFilter={urlFilter}";
+        var url = $"tss/v1/products/{Realm.Common}/users/{Uri.EscapeDataString(userId)}/anyurl?domain={configurationDomainId}&urlFilter={Uri.EscapeDataString(urlFilter)}";
         var uri = new Uri(GetBaseAddress(), url);
 
         HttpRequestMessage request = new(HttpMethod.Get, uri);

@@ -60,6 +60,17 @@ public class TssAuthorizationReaderTests(StubsFixture f)
     }
 
     [Theory]
+    [InlineData("care/*", true)]
+    [InlineData("care/*&x=1", false)]
+    [InlineData("care/journal&a", false)]
+    public async Task The_resource_agent_matches_the_whole_url_filter(string filter, bool expected)
+    {
+        using var services = Reader(AgentDomain, out var reader);
+
+        Assert.Equal(expected, await reader.HasAccessToUrl("anna", filter));
+    }
+
+    [Theory]
     [InlineData(TssDomain)]
     [InlineData(AgentDomain)]
     public async Task Only_professionals_get_claims(string domainId)
