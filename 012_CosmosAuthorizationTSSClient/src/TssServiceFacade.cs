@@ -251,9 +251,9 @@ internal class TssServiceFacade(ITssServiceHttpClient tssServiceHttpClient, ILog
     {
         var claims = new List<Claim>();
         // Each row is a pipe-delimited record whose first column selects the handler; a row such
-        // as "Role|Admin" splits into ["Role", "Admin"]. A value containing '|' would be split
-        // into extra columns.
-        var columnsList = dataList.Select(row => row.Split('|'));
+        // as "Role|Admin" splits into ["Role", "Admin"]. The fifth column, the value, keeps the
+        // rest of the row, '|' included.
+        var columnsList = dataList.Select(row => row.Split('|', 5));
 
         foreach (var columns in columnsList)
         {
@@ -393,9 +393,8 @@ internal class TssServiceFacade(ITssServiceHttpClient tssServiceHttpClient, ILog
 
         var parentFunctionCodeOrHomeUrl = columns[1];
 
-        var urlParts = columns[2].Split('?');
-        // Only the first '?' separates path from query; "home?a=1?b" yields "home+a=1", dropping
-        // the text after the second '?'. With no '?', the path is used as is.
+        var urlParts = columns[2].Split('?', 2);
+        // Only the first '?' separates path from query. With no '?', the path is used as is.
         var url = urlParts.Length > 1 ? urlParts[0] + "+" + urlParts[1] : urlParts[0];
 
         // The claim value joins parent code and url with '+', e.g. "P1" and "app/x?id=2" give

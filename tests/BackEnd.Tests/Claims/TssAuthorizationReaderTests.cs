@@ -95,6 +95,20 @@ public class TssAuthorizationReaderTests(StubsFixture f)
         Assert.DoesNotContain(byContext, c => c.Type == ClaimTypes.Role && c.Value == "HCW.Nurse");
     }
 
+    [Theory]
+    [InlineData("/function", "P1+care/x+next=/y?z=1")]
+    [InlineData("/tssuserdescription", "Nurse | ward 12")]
+    [InlineData("/tsspersonname", "Dave | Dahl")]
+    [InlineData("/tssrole", """{"id":"HCW.Ward","name":"Ward | 12"}""")]
+    public async Task TSS_values_keep_their_second_question_mark_and_their_pipes(string type, string value)
+    {
+        using var services = Reader(TssDomain, out var reader);
+
+        var claims = await reader.GetClaimsAsync(Professional("dave"), AuthorizationContext.Empty);
+
+        Assert.Contains(claims, c => c.Type.EndsWith(type) && c.Value == value);
+    }
+
     [Fact]
     public async Task A_user_disabled_in_TSS_gets_the_locked_claim()
     {
