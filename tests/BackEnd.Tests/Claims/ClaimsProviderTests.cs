@@ -56,13 +56,16 @@ public class ClaimsProviderTests(StubsFixture f)
         Assert.DoesNotContain(claims, c => c.Type == ClaimTypes.Role && c.Value == "HCW.Nurse");
     }
 
-    [Fact]
-    public async Task The_API_claims_provider_reads_the_claims_API_for_the_user_of_its_token()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task The_API_claims_provider_reads_the_claims_API_for_the_user_of_its_token(bool useCache)
     {
         using var services = Build(f, null, s => s.AddApiClaimsProvider(o =>
         {
             o.ApiBaseUriMetaKey = "mak://we_claims_api";
             o.Audience = "WE.Claims.Api";
+            o.UseCache = useCache;
         }));
         var provider = services.GetRequiredService<IAuthorizationClaimsProvider>();
         var identity = Professional("anna", new Claim(DomainIdClaim, TssDomain));

@@ -52,6 +52,7 @@ namespace Cosmos.DependencyInjection
             services.Configure(configure);
 
             services.AddBackendJwtCreator(ApiClaimsJwtCreatorName, claimsProviderOptions);
+            services.AddMemoryCache(); // IMemoryCache
 
             // Handlers run in the order they are added. The 120 second timeout covers each whole
             // request to the claims API.
