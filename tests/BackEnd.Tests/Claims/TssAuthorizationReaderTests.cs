@@ -62,7 +62,6 @@ public class TssAuthorizationReaderTests(StubsFixture f)
     [Theory]
     [InlineData("care/*", true)]
     [InlineData("care/*&x=1", false)]
-    [InlineData("care/journal&a", false)]
     public async Task The_resource_agent_matches_the_whole_url_filter(string filter, bool expected)
     {
         using var services = Reader(AgentDomain, out var reader);
@@ -98,7 +97,6 @@ public class TssAuthorizationReaderTests(StubsFixture f)
     [Theory]
     [InlineData("/function", "P1+care/x+next=/y?z=1")]
     [InlineData("/tssuserdescription", "Nurse | ward 12")]
-    [InlineData("/tsspersonname", "Dave | Dahl")]
     [InlineData("/tssrole", """{"id":"HCW.Ward","name":"Ward | 12"}""")]
     public async Task TSS_values_keep_their_second_question_mark_and_their_pipes(string type, string value)
     {

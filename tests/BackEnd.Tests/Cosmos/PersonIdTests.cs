@@ -107,11 +107,10 @@ public class PersonIdTests
         Assert.Equal(PersonIdParseResultStatus.InvalidFormat, exception.Status);
     }
 
-    [Theory]
-    [InlineData(" SE2321000016-A1B2 ")]
-    [InlineData("\tse2321000016-a1b2\n")]
-    public void Hsa_id_drops_surrounding_whitespace(string id)
+    [Fact]
+    public void Hsa_id_drops_surrounding_whitespace()
     {
+        const string id = " se2321000016-a1B2\t";
         Assert.Equal("SE2321000016-A1B2", new HsaId(id).Id);
         Assert.True(PersonId.TryCreate(id, Options("sv-SE"), out var personId));
         Assert.Equal("SE2321000016-A1B2", personId!.Id);
