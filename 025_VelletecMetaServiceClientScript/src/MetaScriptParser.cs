@@ -115,7 +115,18 @@ namespace Velletec.MetaService.Client.Script
             }
 
             if (reader.TryPeek(out byte nextByte) && nextByte == (byte)'\r')
+            {
+                // A '\r' that ends the data may have its '\n' in the next read, so the line waits
+                // for it rather than count that '\n' as one more line.
+                if (reader.Remaining == 1 && !noMoreData)
+                {
+                    reader.Rewind(readOnlyLineBuffer.Length);
+                    line = null;
+                    return false;
+                }
+
                 reader.Advance(1);
+            }
 
             if (reader.TryPeek(out nextByte) && nextByte == (byte)'\n')
                 reader.Advance(1);

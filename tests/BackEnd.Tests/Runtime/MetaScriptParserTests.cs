@@ -35,4 +35,16 @@ public class MetaScriptParserTests
         Assert.Equal(line.ToString(), error.Data["LineNumber"]);
         Assert.Contains(message, error.Message);
     }
+
+    [Fact]
+    public async Task A_CRLF_split_across_reads_counts_as_one_line_ending()
+    {
+        // The first line fills the 4 KB read up to its '\r', so the '\n' comes in the next read.
+        var script = "//" + new string('x', 4093) + "\r\nBogus|x";
+
+        var error = await Assert.ThrowsAsync<ParseException>(() =>
+            new MetaScriptParser().ParseScriptsAsync(new StringScriptProvider(script, "inline")));
+
+        Assert.Equal("2", error.Data["LineNumber"]);
+    }
 }
