@@ -150,8 +150,11 @@ internal class VelletecCacheClient : IVelletecCache, IDisposable
                 var seconds = 3600L;
                 if (options.AbsoluteExpirationRelativeToNow.HasValue)
                 {
-                    // Fractional seconds are truncated, so 1.9 s becomes 1 s.
-                    seconds = (long)options.AbsoluteExpirationRelativeToNow!.Value.TotalSeconds;
+                    // Fractional seconds are rounded up, so 0.5 s becomes 1 s rather than 0 (never).
+                    // Over 30 days the server reads the number as a Unix time, so that is sent.
+                    seconds = (long)Math.Ceiling(options.AbsoluteExpirationRelativeToNow!.Value.TotalSeconds);
+                    if (seconds > 30 * 24 * 3600)
+                        seconds += DateTimeOffset.UtcNow.ToUnixTimeSeconds();
                 }
                 else if (options.AbsoluteExpiration.HasValue)
                 {
@@ -187,7 +190,9 @@ internal class VelletecCacheClient : IVelletecCache, IDisposable
                 var seconds = 3600L;
                 if (options.AbsoluteExpirationRelativeToNow.HasValue)
                 {
-                    seconds = (long)options.AbsoluteExpirationRelativeToNow!.Value.TotalSeconds;
+                    seconds = (long)Math.Ceiling(options.AbsoluteExpirationRelativeToNow!.Value.TotalSeconds);
+                    if (seconds > 30 * 24 * 3600)
+                        seconds += DateTimeOffset.UtcNow.ToUnixTimeSeconds();
                 }
                 else if (options.AbsoluteExpiration.HasValue)
                 {

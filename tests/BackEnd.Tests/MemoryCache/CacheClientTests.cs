@@ -62,6 +62,32 @@ public class CacheClientTests(StubsFixture f)
         Assert.Equal("d", await cache.GetStringAsync("default"));
     }
 
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task Tcp_cache_keeps_an_expiry_over_30_days_and_ends_one_under_a_second(bool sync)
+    {
+        using var provider = Tcp(sync ? "expirysync" : "expiryasync");
+        var cache = provider.GetRequiredService<IVelletecCache>();
+        var days31 = new DistributedCacheEntryOptions { AbsoluteExpirationRelativeToNow = TimeSpan.FromDays(31) };
+        var ms500 = new DistributedCacheEntryOptions { AbsoluteExpirationRelativeToNow = TimeSpan.FromMilliseconds(500) };
+        if (sync)
+        {
+            cache.SetString("long", "l", days31);
+            cache.SetString("short", "s", ms500);
+        }
+        else
+        {
+            await cache.SetStringAsync("long", "l", days31);
+            await cache.SetStringAsync("short", "s", ms500);
+        }
+
+        await Task.Delay(1200);
+
+        Assert.Equal("l", await cache.GetStringAsync("long"));
+        Assert.Null(await cache.GetStringAsync("short"));
+    }
+
     [Fact]
     public async Task List_collection_gives_the_keys_written_under_that_prefix()
     {
