@@ -97,8 +97,11 @@ namespace Velletec.MemoryCache.Client
           remoteEndPoint = new DnsEndPoint(endpoint.Host, endpoint.Port, AddressFamily.InterNetwork);
         }
 
-        // Create a connection pool
-        var connectionPool = new Pool.ConnectionPool(remoteEndPoint.ToString(), (p) => new TcpCacheConnection(remoteEndPoint, p, _loggerFactory), options.DefaultMinPoolSize.Value, options.DefaultMaxPoolSize.Value, options.DefaultTimeoutMs.Value);
+        // Create a connection pool with the endpoint's own settings, or the defaults where it has none (0)
+        var connectionPool = new Pool.ConnectionPool(remoteEndPoint.ToString(), (p) => new TcpCacheConnection(remoteEndPoint, p, _loggerFactory),
+          endpoint.MinPoolSize > 0 ? endpoint.MinPoolSize : options.DefaultMinPoolSize.Value,
+          endpoint.MaxPoolSize > 0 ? endpoint.MaxPoolSize : options.DefaultMaxPoolSize.Value,
+          endpoint.TimeoutMs > 0 ? endpoint.TimeoutMs : options.DefaultTimeoutMs.Value);
 
         connectionPool.Start();
         _connectionPools.Add(connectionPool);

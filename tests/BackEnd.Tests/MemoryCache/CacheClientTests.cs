@@ -142,6 +142,20 @@ public class CacheClientTests(StubsFixture f)
     }
 
     [Fact]
+    public async Task An_endpoints_own_pool_sizes_and_timeout_serve_concurrent_calls()
+    {
+        // With the defaults (one connection, 1 ms to lease it) most of these calls would time out.
+        using var provider = Tcp("pool", o =>
+        {
+            o.DefaultTimeoutMs = 1;
+            (o.EndPoints[0].MinPoolSize, o.EndPoints[0].MaxPoolSize, o.EndPoints[0].TimeoutMs) = (2, 5, 5000);
+        });
+        var cache = provider.GetRequiredService<IVelletecCache>();
+
+        await Task.WhenAll(Enumerable.Range(0, 20).Select(i => cache.SetAsync($"k{i}", new byte[65536])));
+    }
+
+    [Fact]
     public async Task Without_any_endpoint_the_in_memory_client_serves_the_calls()
     {
         using var provider = new ServiceCollection().AddVelletecCache().BuildServiceProvider();
