@@ -2,6 +2,7 @@ using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Stubs;
+using Velletec.SysLog.Client.Abstractions;
 using Velletec.SysLog.Client.Options;
 
 namespace BackEnd.Tests.SysLog;
@@ -38,5 +39,26 @@ public class SysLogServiceTests(StubsFixture f)
         Assert.Equal(4, entry.LogLevel);
         Assert.Equal(typeof(SysLogServiceTests).FullName, entry.Source);
         Assert.Contains(entry.Context!, c => c.Key == "Marker" && c.Value == marker);
+    }
+
+    [Theory]
+    [InlineData(SysLogFacility.System)]
+    [InlineData(SysLogFacility.Integration)]
+    [InlineData(SysLogFacility.Diagnostics)]
+    [InlineData(SysLogFacility.Billing)]
+    public async Task EntriesOfEveryFacilityReachTheSysLogService(SysLogFacility facility)
+    {
+        var services = SysLogTestServices.Services(f.Settings());
+        services.AddMetaService();
+        services.AddSysLog(o => o.WriteSynchronous());
+        string id;
+
+        using (var sp = services.BuildServiceProvider())
+            id = sp.GetRequiredService<ISysLoggerFactory>().CreateLogger(facility, "FacilitySrc", null).LogError("facility");
+
+        using var http = new HttpClient();
+        var json = await http.GetStringAsync($"{f.BaseAddress}/syslog/api/syslog/v1/items?correlationId={id}");
+        var entry = Assert.Single(JsonSerializer.Deserialize<List<SysLogStub.LogEntry>>(json, new JsonSerializerOptions(JsonSerializerDefaults.Web))!);
+        Assert.Equal((int)facility, entry.Facility);
     }
 }

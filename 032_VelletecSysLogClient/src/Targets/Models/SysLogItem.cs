@@ -76,8 +76,7 @@ internal class SysLogItem
 	}
 
 	/// <summary>
-	/// Only Application and Security are mapped; any other facility throws
-	/// ArgumentOutOfRangeException and fails the whole batch's serialisation.
+	/// Maps every facility one to one; a value outside the enum throws.
 	/// </summary>
 	private static SysLogFacility ToFacility(ISysLoggerItem item)
 	{
@@ -85,8 +84,16 @@ internal class SysLogItem
 		{
 			case Abstractions.SysLogFacility.Application:
 				return SysLogFacility.Application;
+			case Abstractions.SysLogFacility.System:
+				return SysLogFacility.System;
 			case Abstractions.SysLogFacility.Security:
 				return SysLogFacility.Security;
+			case Abstractions.SysLogFacility.Integration:
+				return SysLogFacility.Integration;
+			case Abstractions.SysLogFacility.Diagnostics:
+				return SysLogFacility.Diagnostics;
+			case Abstractions.SysLogFacility.Billing:
+				return SysLogFacility.Billing;
 			default:
 				throw new ArgumentOutOfRangeException(nameof(item.Facility), item.Facility, null);
 		}
