@@ -56,11 +56,11 @@ internal class SysLoggerItem : ISysLoggerItem
     {
         // The ToList materializes the input once, so a lazy source is not enumerated again.
         context = (context ?? Enumerable.Empty<KeyValuePair<string, string>>()).ToList();
-        // Blank or null keys are dropped. Keys are trimmed afterwards, so " a" and "a" collapse;
-        // with differing case they may then collide and throw.
+        // Blank or null keys are dropped. Keys are trimmed afterwards, so " a" and "a" collapse,
+        // also with differing case; the later value wins.
         context = context.Where(HasValidKey).Select(TrimKeyAndValue);
 
-        return new SysLoggerContext(context);
+        return new SysLoggerContext().Union(context);
     }
 
     private static string GetOrCreateNewCorrelationId(SysLoggerContext? context = null)

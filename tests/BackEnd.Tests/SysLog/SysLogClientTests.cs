@@ -50,6 +50,19 @@ public class SysLogClientTests
         Assert.Equal(SysLogLevel.Debug, Assert.Single(_t.Written).LogLevel);
     }
 
+    [Theory]
+    [InlineData(" a")]
+    [InlineData("A ")]
+    public void ContextKeysThatMatchOnceTrimmedKeepTheLaterValue(string laterKey)
+    {
+        using var sp = _t.Build(o => o.UseInUnitTesting());
+
+        sp.GetRequiredService<ISysLoggerFactory>().CreateLogger("Src")
+            .Log(SysLogLevel.Warning, "m", null, [new("a", "1"), new(laterKey, "2")]);
+
+        Assert.Equal("2", Assert.Single(_t.Written).Context["a"]);
+    }
+
     [Fact]
     public void CorrelationIdInTheContextIsReused()
     {
