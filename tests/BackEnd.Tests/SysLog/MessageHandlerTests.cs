@@ -102,6 +102,32 @@ public class MessageHandlerTests
     }
 
     [Fact]
+    public async Task EachClientsHandlersKeepTheirOwnSettings()
+    {
+        var services = new ServiceCollection();
+        var recorders = new Dictionary<string, Recorder>();
+        var cases = new[] { ("1001", "fi-FI"), ("1002", "sv-SE") };
+        foreach (var (name, culture) in cases)
+        {
+            recorders[name] = new Recorder();
+            services.AddHttpClient(name).ConfigurePrimaryHttpMessageHandler(() => recorders[name])
+                .AddConfigurationDomainHandler(o => o.DomainId = name)
+                .AddUserAgentHandler(o => o.UserAgent = "ua" + name)
+                .AddLocalizationHandler(o => o.CurrentCulture = new CurrentCulture(new CultureInfo(culture), new CultureInfo(culture)));
+        }
+        var factory = services.BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
+        var clients = recorders.Keys.ToDictionary(name => name, factory.CreateClient);
+
+        foreach (var (name, culture) in cases)
+        {
+            await clients[name].GetAsync("http://127.0.0.1/x");
+            var sent = recorders[name].Last!.Headers;
+            Assert.Equal((name, "ua" + name, culture),
+                (sent.GetValues("X-API-Domain").Single(), sent.UserAgent.ToString(), sent.GetValues("X-API-Culture").Single()));
+        }
+    }
+
+    [Fact]
     public async Task ApiFaultHandlerTurnsAFailureIntoAnException()
     {
         var client = Client(new Recorder(HttpStatusCode.Conflict), b => b.AddApiFaultHandler());

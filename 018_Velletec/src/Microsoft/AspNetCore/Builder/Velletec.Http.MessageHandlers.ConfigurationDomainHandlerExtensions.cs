@@ -57,9 +57,9 @@ public static partial class VelletecMessageHandlersHttpClientBuilderExtensions
 
         builder.AddHttpMessageHandler(serviceProvider =>
         {
-            // Options registered in the container are used as the starting point; otherwise
-            // defaults are built. The configure action then edits that instance.
-            var options = serviceProvider.GetService<IOptions<ConfigurationDomainHandlerOptions>>()?.Value;
+            // A fresh copy of the options registered in the container is the starting point;
+            // otherwise defaults are built. The configure action then edits that copy.
+            var options = serviceProvider.GetService<IOptionsFactory<ConfigurationDomainHandlerOptions>>()?.Create(Options.DefaultName);
             if (options == null)
             {
                 options = new ConfigurationDomainHandlerOptions();

@@ -58,9 +58,9 @@ public static partial class VelletecMessageHandlersHttpClientBuilderExtensions
 
         builder.AddHttpMessageHandler(serviceProvider =>
         {
-            // Falls back to defaults, whose retriever reads the current cultures, when no options
-            // are registered.
-            var options = serviceProvider.GetService<IOptions<LocalizationHandlerOptions>>()?.Value;
+            // A fresh copy of the registered options; falls back to defaults, whose retriever reads
+            // the current cultures, when no options are registered.
+            var options = serviceProvider.GetService<IOptionsFactory<LocalizationHandlerOptions>>()?.Create(Options.DefaultName);
             if (options == null)
             {
                 options = new LocalizationHandlerOptions();

@@ -60,9 +60,9 @@ public static partial class VelletecMessageHandlersHttpClientBuilderExtensions
 
         builder.AddHttpMessageHandler(serviceProvider =>
         {
-            // Registered options serve as the base; the configure action then edits them in place
-            // before the fallback below.
-            var options = serviceProvider.GetService<IOptions<UserAgentHandlerOptions>>()?.Value;
+            // A fresh copy of the registered options serves as the base; the configure action then
+            // edits that copy before the fallback below.
+            var options = serviceProvider.GetService<IOptionsFactory<UserAgentHandlerOptions>>()?.Create(Options.DefaultName);
             if (options == null)
             {
                 options = new UserAgentHandlerOptions();
