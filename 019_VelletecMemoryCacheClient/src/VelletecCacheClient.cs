@@ -145,25 +145,7 @@ internal class VelletecCacheClient : IVelletecCache, IDisposable
             using var client = GetClientAsync(key, failedPools).GetAwaiter().GetResult();
             try
             {
-                // Entries with no absolute expiry default to one hour; sliding expiration is not
-                // used.
-                var seconds = 3600L;
-                if (options.AbsoluteExpirationRelativeToNow.HasValue)
-                {
-                    // Fractional seconds are rounded up, so 0.5 s becomes 1 s rather than 0 (never).
-                    // Over 30 days the server reads the number as a Unix time, so that is sent.
-                    seconds = (long)Math.Ceiling(options.AbsoluteExpirationRelativeToNow!.Value.TotalSeconds);
-                    if (seconds > 30 * 24 * 3600)
-                        seconds += DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-                }
-                else if (options.AbsoluteExpiration.HasValue)
-                {
-                    // An absolute expiry is sent as Unix seconds instead of a relative number of
-                    // seconds.
-                    seconds = options.AbsoluteExpiration!.Value.ToUnixTimeSeconds();
-                }
-
-                client.Set(key, value, seconds);
+                client.Set(key, value, GetExpirySeconds(options));
                 break;
             }
             catch
@@ -171,6 +153,32 @@ internal class VelletecCacheClient : IVelletecCache, IDisposable
                 continue;
             }
         }
+    }
+
+    /// <summary>
+    /// The expiry sent with a Set or SetAsync, in the server's exptime form.
+    /// </summary>
+    private static long GetExpirySeconds(DistributedCacheEntryOptions options)
+    {
+        // Entries with no absolute expiry default to one hour; sliding expiration is not
+        // used.
+        var seconds = 3600L;
+        if (options.AbsoluteExpirationRelativeToNow.HasValue)
+        {
+            // Fractional seconds are rounded up, so 0.5 s becomes 1 s rather than 0 (never).
+            // Over 30 days the server reads the number as a Unix time, so that is sent.
+            seconds = (long)Math.Ceiling(options.AbsoluteExpirationRelativeToNow!.Value.TotalSeconds);
+            if (seconds > InMemoryClient.MaxRelativeExpTime)
+                seconds += DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        }
+        else if (options.AbsoluteExpiration.HasValue)
+        {
+            // An absolute expiry is sent as Unix seconds instead of a relative number of
+            // seconds.
+            seconds = options.AbsoluteExpiration!.Value.ToUnixTimeSeconds();
+        }
+
+        return seconds;
     }
 
     public void Set<T>(string key, T value, DistributedCacheEntryOptions options)
@@ -187,19 +195,7 @@ internal class VelletecCacheClient : IVelletecCache, IDisposable
             using var client = await GetClientAsync(key, failedPools);
             try
             {
-                var seconds = 3600L;
-                if (options.AbsoluteExpirationRelativeToNow.HasValue)
-                {
-                    seconds = (long)Math.Ceiling(options.AbsoluteExpirationRelativeToNow!.Value.TotalSeconds);
-                    if (seconds > 30 * 24 * 3600)
-                        seconds += DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-                }
-                else if (options.AbsoluteExpiration.HasValue)
-                {
-                    seconds = options.AbsoluteExpiration!.Value.ToUnixTimeSeconds();
-                }
-
-                await client.SetAsync(key, value, seconds, cancellationToken).ConfigureAwait(false);
+                await client.SetAsync(key, value, GetExpirySeconds(options), cancellationToken).ConfigureAwait(false);
                 break;
             }
             catch

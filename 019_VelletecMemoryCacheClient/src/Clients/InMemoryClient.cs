@@ -9,7 +9,10 @@ namespace Velletec.MemoryCache.Client.Clients;
 /// </summary>
 internal class InMemoryClient : IInternalClient
 {
-    private const long MaxRelativeExpTime = 30 * 24 * 3600;
+    /// <summary>
+    /// An exptime above this many seconds (30 days) is a Unix time, as on the cache server.
+    /// </summary>
+    internal const long MaxRelativeExpTime = 30 * 24 * 3600;
 
     private readonly IMemoryCache _memoryCache;
 
