@@ -132,8 +132,10 @@ internal sealed class SimpleConfigurationReader
 		
 		if (!includeSelf)	{	configurations.Remove(key);	}
 
-		// Results are sorted by key so callers get a stable order regardless of source order.
-		return new(true, configurations.Build().Values.OrderBy(x => x.Key));
+		// Results are sorted by key so callers get a stable order regardless of source order. Keys
+		// are compared part by part, index parts as numbers, so key.2 comes before key.10.
+		return new(true, configurations.Build().Values.OrderBy(x => x.Key.Replace('.', ':'),
+			Microsoft.Extensions.Configuration.ConfigurationKeyComparer.Instance));
 	}
 	#endregion
 }

@@ -43,13 +43,6 @@ namespace Velletec.MetaService.Client.Serialization.Converters
 
             var itemConverter = _options.GetConverter(typeof(TElement));
 
-            // The reader sorts keys as text; index-keyed entries are put in numeric index order
-            // (key.2 before key.10), identity-keyed entries keep the reader's order.
-            if (_itemIdentityProperty is null)
-            {
-                items = items.OrderBy(x => int.TryParse(x.Key.Substring(x.Key.LastIndexOf('.') + 1), out var index) ? index : int.MaxValue);
-            }
-
             foreach (var subItem in items)
             {
                 list.Add((TElement)await itemConverter.ReadAsObjectAsync(reader, subItem).ConfigureAwait(false));
