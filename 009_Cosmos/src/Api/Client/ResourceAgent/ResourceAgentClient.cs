@@ -207,7 +207,8 @@ internal class ResourceAgentClient(HttpClient httpClient, IConfigurationManager 
             // The caller keeps ownership of dataStream. It is read while the request is sent, so
             // it must stay open until the returned task completes.
             HttpContent content = new StreamContent(dataStream);
-            await _client.PostAsync(requestUri, content, cancellationToken);
+            using var response = await _client.PostAsync(requestUri, content, cancellationToken);
+            response.EnsureSuccessStatusCode();
         }
 
         return CreateAsync();
@@ -221,7 +222,8 @@ internal class ResourceAgentClient(HttpClient httpClient, IConfigurationManager 
         {
             var baseAddress = await GetBaseAddressAsync();
             var requestUri = new Uri(baseAddress, $"api/v2/files?filePath={Uri.EscapeDataString(filePath)}");
-            await _client.DeleteAsync(requestUri, cancellationToken);
+            using var response = await _client.DeleteAsync(requestUri, cancellationToken);
+            response.EnsureSuccessStatusCode();
         }
 
         return DeleteAsync();
