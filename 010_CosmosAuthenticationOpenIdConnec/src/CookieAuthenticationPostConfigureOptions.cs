@@ -75,6 +75,7 @@ internal class CookieAuthenticationPostConfigureOptions : IPostConfigureOptions<
 				if (ex.Message == "invalid_grant")
 				{
 					// The refresh token has expired -- remove the cookie such that a sign-in will be initiated
+					context.RejectPrincipal();
 					await context.HttpContext.SignOutAsync("WESECookie");
 				}
 				else

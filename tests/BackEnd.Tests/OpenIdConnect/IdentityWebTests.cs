@@ -128,11 +128,11 @@ public class IdentityWebTests(StubsFixture f)
         await using var _app = app;
 
         // The stand-in gives erik 2-minute access tokens whose refresh tokens are expired at once: the first request
-        // after the sign-in tries a refresh, gets invalid_grant and removes the cookie.
+        // after the sign-in tries a refresh, gets invalid_grant, is rejected and removes the cookie.
         var (_, me) = await SignInAsync(client, "erik");
         var after = await client.GetAsync("/me");
 
-        Assert.Equal(HttpStatusCode.OK, me.StatusCode);
+        Assert.Equal(HttpStatusCode.Redirect, me.StatusCode);
         Assert.DoesNotContain(cookies.GetCookies(client.BaseAddress!), c => c.Name.StartsWith(".AspNetCore.WESECookie"));
         Assert.Equal(HttpStatusCode.Redirect, after.StatusCode);
         Assert.StartsWith(f.HttpsBaseAddress + "/oidc/connect/authorize", after.Headers.Location!.ToString());
