@@ -59,6 +59,7 @@ namespace Cosmos.Authorization.ClaimsProvider
 
             // Send request
             var message = await _client.SendAsync(request);
+            message.EnsureSuccessStatusCode();
 
             // Read string
             var claimsJson = await message.Content.ReadAsStringAsync();
