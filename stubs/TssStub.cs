@@ -1,7 +1,7 @@
 // Stands in for the TSS service (WE.Platform.TSS.Service), the security service that holds users,
 // roles, groups, URLs and functions. Base address: the meta key Public.Address.we_tss_service
 // (IConfiguration "Public:Address:we_tss_service") -> {stubs}/tss/. Serves, from data/tss.json:
-//   GET  api/v1/user-ids/{identity}        the TSS user id (text) of a user id or person id, "" when unknown
+//   GET  api/v1/user-ids/{identity}        the TSS user id (a JSON string) of a user id or person id, "" when unknown
 //   POST api/v1/authorities/query          users/roles whose id matches ObjectIdPattern, with their object data
 //   POST api/v1/containments/query         the enabled roles that contain the URL SubjectObjectId
 //   POST api/v1/lifecare-data/any-url      whether the user has a URL matching AnyUrlFilter ('*' wildcard)
@@ -26,7 +26,7 @@ public static class TssStub
         g.AddEndpointFilter(async (context, next) =>
             Bearer.IsFor(context.HttpContext.Request, Audience) ? await next(context) : Results.Unauthorized());
 
-        g.MapGet("api/v1/user-ids/{identity}", (string identity) => Results.Text(tss.FindUser(identity)?.Id ?? string.Empty));
+        g.MapGet("api/v1/user-ids/{identity}", (string identity) => Results.Json(tss.FindUser(identity)?.Id ?? string.Empty));
 
         g.MapPost("api/v1/authorities/query", (AuthorityQuery query) =>
         {

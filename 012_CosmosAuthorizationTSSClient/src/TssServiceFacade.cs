@@ -50,7 +50,7 @@ internal class TssServiceFacade(ITssServiceHttpClient tssServiceHttpClient, ILog
     {
         var jsonUserId = await _tssServiceHttpClient.GetStringAsync("api/v1/user-ids/" + identity);
 
-        var userId = jsonUserId;
+        var userId = string.IsNullOrEmpty(jsonUserId) ? jsonUserId : JsonSerializer.Deserialize<string>(jsonUserId);
 
         if (string.IsNullOrEmpty(userId))
         {
