@@ -44,6 +44,10 @@ public class MessageHandlerTests
         await client.GetAsync("http://127.0.0.1/x");
 
         Assert.Equal("UaTestApp", recorder.Last!.Headers.UserAgent.ToString());
+
+        var configured = new Recorder();
+        await Client(configured, b => b.AddUserAgentHandler(o => o.UserAgent = "BackEnd/1.0")).GetAsync("http://127.0.0.1/x");
+        Assert.Equal("BackEnd/1.0", configured.Last!.Headers.UserAgent.ToString());
     }
 
     [Fact]

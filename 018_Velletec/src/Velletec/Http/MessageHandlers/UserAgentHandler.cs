@@ -44,9 +44,9 @@ public class UserAgentHandler : DelegatingHandler
             request.Headers.UserAgent.Clear();
 
             var userAgent = _options.UserAgentRetriever!.Invoke();
-            // ProductHeaderValue validates the string as a product token, so values with spaces or
-            // separators throw here.
-            request.Headers.UserAgent.Add(new ProductInfoHeaderValue(new ProductHeaderValue(userAgent)));
+            // ProductInfoHeaderValue.Parse reads the string as a single product, such as name or
+            // name/version, so other values throw here.
+            request.Headers.UserAgent.Add(ProductInfoHeaderValue.Parse(userAgent));
         }
 
         return await base.SendAsync(request, cancellationToken);
