@@ -19,6 +19,7 @@ namespace Velletec.MemoryCache.Client.TextCommands
             // uses to mark the end of a request line.
             string commandLine = "delete " + Key + "\r\n";
             stream.Write(Encoding.ASCII.GetBytes(commandLine));
+            stream.Flush();
             // The trace event is raised only after the write returns, so a write that throws is
             // never counted.
             MemoryCacheClientEventSource.Log.DeleteCommand();
@@ -28,6 +29,7 @@ namespace Velletec.MemoryCache.Client.TextCommands
         {
             string commandLine = "delete " + Key + "\r\n";
             await stream.WriteAsync(Encoding.ASCII.GetBytes(commandLine), cancellationToken).ConfigureAwait(false);
+            await stream.FlushAsync(cancellationToken).ConfigureAwait(false);
             MemoryCacheClientEventSource.Log.DeleteCommand();
         }
 
