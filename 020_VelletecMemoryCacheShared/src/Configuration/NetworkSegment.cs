@@ -8,7 +8,7 @@ namespace Velletec.MemoryCache.Shared.Configuration
     {
         public NetworkSegment()
         {
-            // Hosts starts non-null so Equals and GetHashCode can use Count and Sum without
+            // Hosts starts non-null so Equals and GetHashCode can use Count and Aggregate without
             // checks.
             Hosts = new List<string>();
         }
@@ -34,7 +34,7 @@ namespace Velletec.MemoryCache.Shared.Configuration
         }
         public override int GetHashCode()
         {
-            return (Name ?? "").GetHashCode() + Hosts.Sum((host) => { return host.GetHashCode(); });
+            return unchecked((Name ?? "").GetHashCode() + Hosts.Aggregate(0, (sum, host) => unchecked(sum + host.GetHashCode())));
         }
     }
 }
