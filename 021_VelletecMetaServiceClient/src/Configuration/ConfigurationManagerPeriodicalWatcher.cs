@@ -57,7 +57,15 @@ namespace Velletec.MetaService.Client.Configuration
         private void Change(object state)
         {
             // If Watch was never called there is no source, and the tick does nothing.
-            this._cancellationTokenSource?.Cancel();
+            var source = this._cancellationTokenSource;
+            try
+            {
+                source?.Cancel();
+            }
+            catch (ObjectDisposedException)
+            {
+                // The source was replaced and released by Watch; its tokens are never cancelled.
+            }
         }
     }
 }
