@@ -216,7 +216,14 @@ namespace Velletec.MetaService.Client.Configuration
                         .Skip(applicationKeyLevel)
                         .Select(keyPart => keyPart.Replace('_', '.'));
 
-                    data[ConfigurationPath.Combine(keyParts)] = configurationKeyValue;
+                    string dataKey = ConfigurationPath.Combine(keyParts);
+
+                    if (ExcludeKey(dataKey))
+                    {
+                        continue;
+                    }
+
+                    data[dataKey] = configurationKeyValue;
                 }
             }
 
