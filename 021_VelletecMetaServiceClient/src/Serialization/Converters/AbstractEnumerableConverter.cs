@@ -63,8 +63,8 @@ namespace Velletec.MetaService.Client.Serialization.Converters
 
             var itemConverter = _options.GetConverter(typeof(TElement));
 
-            // The two write modes differ: identity mode does not clear existing entries, so an
-            // item dropped from the collection stays stored; index mode clears the key first.
+            // Both write modes clear the existing entries under the key first, so an item
+            // dropped from the collection is not left stored.
             if (_itemIdentityProperty is not null)
             {
                 WriteWithIdentityKeys(items, visibility, key, values, itemConverter, overrideExisting, culture);
@@ -83,6 +83,9 @@ namespace Velletec.MetaService.Client.Serialization.Converters
             bool overrideExisting,
             Culture? culture)
         {
+            // Clear existing before we write new
+            items.RemoveValues(key);
+
             foreach (var value in values)
             {
                 // Get and validate the identity value - this enforces the mandatory Name convention
