@@ -317,9 +317,8 @@ public readonly struct MetaKey : IEquatable<MetaKey>
     /// <returns>A new instances with both instances added.</returns>
     public static MetaKey operator +(MetaKey metaKey1, MetaKey metaKey2)
     {
-        // Union keeps the first occurrence of each part using case-sensitive default equality. For
-        // example, "a.b" + "b.c" gives "a.b.c", and "a.a" + "b" gives "a.b". The array conversion
-        // then sanitizes the parts.
-        return metaKey1.KeyParts.Union(metaKey2.KeyParts).ToArray();
+        // Concat keeps every part of both keys in order. For example, "a.b" + "b.c" gives
+        // "a.b.b.c", and "a.a" + "b" gives "a.a.b". The array conversion then sanitizes the parts.
+        return metaKey1.KeyParts.Concat(metaKey2.KeyParts).ToArray();
     }
 }
