@@ -128,9 +128,10 @@ namespace Velletec.MetaService.Client.Http
                 var auth = context.Request.Headers.Authorization;
                 if (auth.Count > 0)
                 {
-                    var tokenString = auth.ToString().Split(' ')[1];
+                    var parts = auth.ToString().Split(' ');
+                    var tokenString = parts.Length > 1 ? parts[1] : null;
                     var handler = new JwtSecurityTokenHandler();
-                    var jsonToken = handler.ReadToken(tokenString);
+                    var jsonToken = handler.CanReadToken(tokenString) ? handler.ReadToken(tokenString) : null;
                     var jwt = (jsonToken as JwtSecurityToken)!;
 
                     if (jwt is not null)
