@@ -63,7 +63,8 @@ public class DefaultArtifactResolver : IArtifactResolver
         var client = await GetClientAsync();
         var domainIdResult = TryGetDomainId(out var domainId);
         // The domain query is added only when the provider reports a domain id.
-        var requestUri = new Uri($"REST/V1/IdentityProvider.aspx/ResolveArtifact/{artifact}{(domainIdResult ? $"?domain={HttpUtility.UrlEncode(domainId)}" : string.Empty)}", UriKind.Relative);
+        var escapedArtifact = Uri.EscapeDataString(artifact);
+        var requestUri = new Uri($"REST/V1/IdentityProvider.aspx/ResolveArtifact/{escapedArtifact}{(domainIdResult ? $"?domain={HttpUtility.UrlEncode(domainId)}" : string.Empty)}", UriKind.Relative);
         var response = await client.PostAsync(requestUri, null);
 
         // Unknown or expired artifacts come back as 404 and are checked before
