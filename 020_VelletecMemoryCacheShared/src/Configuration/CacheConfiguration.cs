@@ -116,7 +116,7 @@ namespace Velletec.MemoryCache.Shared.Configuration
                 + Port.GetHashCode()
                 + SyncListen.GetHashCode()
                 + SyncPort.GetHashCode()
-                + Networks.Sum((network) => { return network.GetHashCode(); })
+                + Networks.Aggregate(0, (sum, network) => unchecked(sum + network.GetHashCode()))
                 + ConcurrentCache.GetHashCode();
         }
 
