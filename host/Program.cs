@@ -10,17 +10,17 @@ using WE.Flow.Html.Core.Optional.Antiforgery;
 using WE.Flow.Html.Core.Optional.Middleware;
 using WE.Flow.Html.Core.Optional.Middleware.CSP;
 var builder = WebApplication.CreateBuilder(args);
-// Meta service (issue 2): configuration values come from the meta service (keys ApplicationKey, MetaServiceUri,
+// Meta service: configuration values come from the meta service (keys ApplicationKey, MetaServiceUri,
 // MetaServiceBasePath, DomainId); IConfiguration also reads "Common:*", "Public:Address:*" and "Domains:{id}:*" from it.
 builder.Configuration.AddMetaService(source => { source.WithTopLevelKey("Common"); source.WithTopLevelKey("Public"); });
 
 builder.Services.AddMetaService();
-// SysLog (issue 4): ILogger entries at or above the level (meta Common.Services.SysLog.Level / {ApplicationKey}.SysLog.Level,
+// SysLog: ILogger entries at or above the level (meta Common.Services.SysLog.Level / {ApplicationKey}.SysLog.Level,
 // or LogLevel) go to the log service at the meta key Public.Address.log_service, with the request's context;
 // entries it can't take go to stdout instead.
 builder.Logging.AddSysLogInHttpContext(o => o.FallbackTo(SysLoggerTarget.Stdout));
 builder.Services.AddRuntimeInformation();
-// Security (issue 7): users sign in through the identity provider's portal (IdP web) and are kept in a cookie.
+// Security: users sign in through the identity provider's portal (IdP web) and are kept in a cookie.
 builder.Services.AddPrincipalProviderInAspNetCore();
 builder.Services.AddAuthorization();
 builder.Services
@@ -37,7 +37,7 @@ builder.Services
         o.CorrelationCookie.SameSite = Microsoft.AspNetCore.Http.SameSiteMode.Lax;
         o.DomainId = builder.Configuration["DomainId"];
     })
-    // OpenID Connect (issue 10): beside it, the "WESECookie" cookie with code + PKCE sign-in at the authority the meta
+    // OpenID Connect: beside it, the "WESECookie" cookie with code + PKCE sign-in at the authority the meta
     // key Public.Address.IdentityWeb_Public names; the access token is refreshed when less than 5 minutes remain.
     .AddIdentityWeb(o =>
     {
@@ -46,27 +46,27 @@ builder.Services
         o.NonceCookie.SecurePolicy = Microsoft.AspNetCore.Http.CookieSecurePolicy.SameAsRequest;
     });
 
-// Cosmos (issue 8): the resource agent client, and outgoing calls that carry the caller's access token.
+// Cosmos: the resource agent client, and outgoing calls that carry the caller's access token.
 builder.Services.AddResourceAgentClient();
 builder.Services.AddAccessTokenAccessor();
 builder.Services.AddHttpClient("access-token").AddAccessTokenHandler();
-// Claims (issue 9): a signed-in user's claims are enriched from TSS: through the TSS service (meta
+// Claims: a signed-in user's claims are enriched from TSS: through the TSS service (meta
 // Public.Address.we_tss_service) in a domain whose Common.Databases.TSS.Source is set, else through the resource agent;
 // plus the EC Common API's claims (Public.Address.we_ec_common_api), cached, filtered, with the identity's own.
 builder.Services.AddTssAuthorizationReader();
 builder.Services.AddClaimsProvider(Cosmos.Api.Client.ResourceAgent.Realm.Common,
     o => o.ClaimsProviderFactories.Add(Cosmos.Authorization.ClaimsProvider.ClaimsProviderOptions.CreateEcCommonApiClaimsProvider));
-// Memory cache (issue 5): no endpoints given, so they come from the meta key Common.Services.MemoryCache and this
+// Memory cache: no endpoints given, so they come from the meta key Common.Services.MemoryCache and this
 // host's roles; keys are stored as "{ApplicationKey}_{key}", so the collection of this host is its ApplicationKey.
 builder.Services.AddVelletecCache();
-// Runtime (issue 3): the meta client also takes each request's configuration domain (set by UseConfigurationDomain
+// Runtime: the meta client also takes each request's configuration domain (set by UseConfigurationDomain
 // below), runtime contexts come from DeployRoles (AddRuntimeInformation above), and a health check over the domains
 // is registered for diagnostics.
 builder.Services.AddMetaServiceInHttpContext();
 builder.Services.AddHealthChecks().AddCheck<BackEnd.Host.MetaDomainsHealthCheck>("meta-domains",
     tags: [Velletec.Deployment.Operational.HealthChecks.HealthCheckTags.Infrastructure]);
 
-// Operational (issue 6): the operational API controller (api/v1/operational: cached-configurations, application-informations,
+// Operational: the operational API controller (api/v1/operational: cached-configurations, application-informations,
 // diagnostics over the health checks above, install), Brotli/Gzip compression, and per-domain security headers whose CSP
 // resolves mak:// addresses through the meta service and adds the domain's own list under Common.Web.Csp.
 builder.Services.AddOperationalApi();
@@ -80,10 +80,10 @@ builder.Services.AddSecurityHeadersSuitableForFlow(o =>
 var app = builder.Build();
 app.Services.InitializeMetaServiceConfigurationProvider();
 
-// Runtime (issue 3): forwarded headers and the client-certificate header, when the meta key
+// Runtime: forwarded headers and the client-certificate header, when the meta key
 // Common.Web.RuntimeContext.{runtime context}.UseLoadBalancerHeaders is true for this host's context.
 app.UseLoadBalancerHeaders();
-// Operational (issue 6): a 302 becomes 360 for "ajax-no-cross-domain-redirect: true"; compression; security headers;
+// Operational: a 302 becomes 360 for "ajax-no-cross-domain-redirect: true"; compression; security headers;
 // the maintenance / relocation announcement (meta Common.Features.[System_]ServiceAnnouncement_*; api/v1/operational
 // passes); *.map refused unless the domain's Common.Features.Flow_SourceMaps is on; ./dist served at /dist; POSTs under
 // /flow need the LEGACY-TOKEN cookie and a matching X-LEGACY-TOKEN header.
@@ -98,7 +98,7 @@ app.UseAuthentication();
 // Each request's configuration domain: the user's domainid claim, a bearer JWT, ?domain=, X-API-Domain, the metadomain
 // cookie or the host name under Common.Environment.DomainHostName; checked with the meta service and kept for the
 // request (and in the cookie). A request without one goes on without a domain; an unknown one is refused.
-// The operational API (issue 6) reads ?domain= itself (AllDomains included), so it is left out here.
+// The operational API reads ?domain= itself (AllDomains included), so it is left out here.
 app.UseWhen(c => !c.Request.Path.StartsWithSegments("/api/v1/operational"), domains => domains.UseConfigurationDomain(o =>
 {
     o.RequiresDomain = false;
@@ -168,7 +168,7 @@ cache.MapDelete("{key}", async (Velletec.MemoryCache.Client.IVelletecCache c, st
 
 app.MapGet("/", () => "BackEnd.Host");
 
-// Cosmos (issue 8). The UI culture of a request: ?uiculture=, X-API-UICulture, the UICulture cookie, the user's setting.
+// Cosmos. The UI culture of a request: ?uiculture=, X-API-UICulture, the UICulture cookie, the user's setting.
 app.UseLocalization(Cosmos.AspNetCore.Localization.ApplicationType.Web);
 app.MapGet("/culture", () => $"{System.Globalization.CultureInfo.CurrentCulture.Name}|{System.Globalization.CultureInfo.CurrentUICulture.Name}");
 // The resource agent (realm HCWCommon) through IResourceAgentClient.
@@ -194,7 +194,7 @@ agent.MapDelete("/files/{**path}", async (string path, Cosmos.Api.Client.Resourc
     await client.DeleteFileAsync(path);
     return Results.Ok();
 });
-// TSS reader (issue 9): whether the signed-in user has a URL matching ?filter= ('*' wildcard; 403 when not), and the
+// TSS reader: whether the signed-in user has a URL matching ?filter= ('*' wildcard; 403 when not), and the
 // roles that hold a URL, in the user's domain.
 var tss = app.MapGroup("/tss").RequireAuthorization();
 tss.MapGet("/access", async (string filter, System.Security.Claims.ClaimsPrincipal user, Cosmos.Authorization.TSS.Client.ITssAuthorizationReader reader) =>
@@ -202,7 +202,7 @@ tss.MapGet("/access", async (string filter, System.Security.Claims.ClaimsPrincip
         ? Results.Text("allowed") : Results.StatusCode(StatusCodes.Status403Forbidden));
 tss.MapGet("/roles", async (string url, Cosmos.Authorization.TSS.Client.ITssAuthorizationReader reader) =>
     Results.Json((await reader.GetRoleClaimsByUrlAsync(url)).Select(c => c.Value)));
-// OpenID Connect sign-in (issue 10): the claims of the user of the "WESECookie" cookie (each request may refresh its
+// OpenID Connect sign-in: the claims of the user of the "WESECookie" cookie (each request may refresh its
 // access token, or sign it out when the refresh is refused); without one, a challenge through the OpenID Connect stand-in.
 app.MapGet("/oidc/me", async (HttpContext context) =>
 {
@@ -225,7 +225,7 @@ app.MapGet("/token/forward", async (string? token, HttpContext context, Cosmos.A
     return await clients.CreateClient("access-token").GetStringAsync(echo);
 });
 
-// Runtime (issue 3): the request's domain and a value read in it through the scoped reader, this host's runtime
+// Runtime: the request's domain and a value read in it through the scoped reader, this host's runtime
 // contexts, and the scheme / client certificate as the load-balancer headers left them.
 var runtime = app.MapGroup("/runtime");
 runtime.MapGet("", async (HttpContext context, Velletec.Runtime.Abstractions.IRuntimeInformation info,
@@ -272,7 +272,7 @@ runtime.MapPost("scripts", async (Velletec.MetaService.Client.Abstractions.IConf
     return Results.Text(summary.ToString(), statusCode: success ? 200 : 400);
 });
 
-// Operational (issue 6): the operational API, and a POST that the antiforgery check guards.
+// Operational: the operational API, and a POST that the antiforgery check guards.
 app.MapControllers();
 app.MapPost("/flow/save", () => "saved");
 

@@ -8,7 +8,7 @@ using IConfigurationManager = Velletec.MetaService.Client.Abstractions.IConfigur
 
 namespace BackEnd.Tests.MetaService;
 
-/// <summary>One test per job of issue 2, through services.AddMetaService(...) against the meta service stub.</summary>
+/// <summary>One test per meta service job, through services.AddMetaService(...) against the meta service stub.</summary>
 [Collection("stubs")]
 public class MetaServiceJobTests(StubsFixture f)
 {
