@@ -1,14 +1,9 @@
-using System.Collections.Generic;
-using System.Security.Claims;
-using System.Threading.Tasks;
-
 namespace Velletec.Security.Authentication.Claims
 {
     /// <summary>
-    /// Contravariant: a provider for a base type can serve more derived identities.
+    /// Claims provider for identity tokens; the non-generic form of <see cref="IClaimsProvider{TIdentity}"/>.
     /// </summary>
-    public interface IClaimsProvider<in TIdentity>
+    public interface IClaimsProvider : IClaimsProvider<IIdentityToken>
     {
-        Task<IEnumerable<Claim>> GetAsync(TIdentity identity, string issuer);
     }
 }
