@@ -110,25 +110,25 @@ internal class ConfigurationItems : ReadOnlyDictionary<string, IConfigurationIte
       }
 
       var fromKey = _fromKey.AsMetaKey();
-      var isFromKeyChanged = false;
+      var anyKeyMatched = false;
       var fromKeyLevel = fromKey.Level;
       // Depth is an absolute level bound: a start key at level 2 with depth 1 yields limit 3, so
       // only one level below it is added. Saturating addition keeps an unset depth from
       // overflowing.
-      var depth = AddSafe(fromKeyLevel, _depth ?? int.MaxValue);
+      var levelLimit = AddSafe(fromKeyLevel, _depth ?? int.MaxValue);
       var subKeyItems = new Dictionary<string, IConfigurationItem>(Comparer);
       foreach (var subKey in Keys
         .Select(StringExtensions.AsMetaKey)
         .Where(x => x.IsEqualsOrDescendantOf(fromKey)))
       {
-        isFromKeyChanged = true;
+        anyKeyMatched = true;
         var subKeyParts = subKey.KeyParts;
         // Each intermediate prefix is added, so "a.b" with descendant "a.b.c.d" and no depth limit
         // produces "a.b.c" and "a.b.c.d".
         var resultKey = new StringBuilder(fromKey);
         for (var i = fromKeyLevel;
           i < subKeyParts.Length &&
-          i < depth;
+          i < levelLimit;
           i++)
         {
           if (resultKey.Length > 0) resultKey.Append('.');
@@ -138,7 +138,7 @@ internal class ConfigurationItems : ReadOnlyDictionary<string, IConfigurationIte
       }
       // The start key itself is added only when at least one key matched, so an unknown start key
       // gives an empty result rather than one synthetic item.
-      if (isFromKeyChanged)
+      if (anyKeyMatched)
       {
         subKeyItems[fromKey] = BuildItem(fromKey, basedOnKeys);
       }

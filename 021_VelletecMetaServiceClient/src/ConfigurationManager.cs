@@ -153,11 +153,10 @@ namespace Velletec.MetaService.Client
             // The query runs lazily. Each enumeration of the result sorts again and wraps every
             // domain in a new decorator with a new reader, so callers that enumerate more than
             // once should materialize it.
-            var result = builder.Build()
+            return builder.Build()
                 .Values
                 .OrderBy(x => x.DomainId)
                 .Select(DecorateConfigurationDomain);
-            return result;
         }
 
         /// <inheritdoc/>

@@ -48,11 +48,11 @@ internal class UserConfiguration : IUserConfiguration {
         // serializer as writes.
         serializer ??= GetDefaultSerializer<T>();
 
-        var meta = await _source.GetUserConfigurationAsync(_domain.DomainId, _userId, _context, key).ConfigureAwait(false);
+        var storedValue = await _source.GetUserConfigurationAsync(_domain.DomainId, _userId, _context, key).ConfigureAwait(false);
 
         // A missing stored value becomes an empty string, so the serializer decides what an absent
         // setting yields for type T.
-        return serializer.Deserialize(meta ?? string.Empty);
+        return serializer.Deserialize(storedValue ?? string.Empty);
     }
 
     public Task SetAsync<T>(string key, T value, IStringSerializer<T>? serializer = null) {
@@ -60,11 +60,11 @@ internal class UserConfiguration : IUserConfiguration {
 
         // A null serialization result is stored as an empty string, matching how GetAsync treats a
         // missing value.
-        var meta = serializer.Serialize(value) ?? string.Empty;
+        var serializedValue = serializer.Serialize(value) ?? string.Empty;
 
         // Settings are keyed by domain, user, context and key together; changing any one of them
         // addresses a different stored value.
-        return _source.SetUserConfigurationAsync(_domain.DomainId, _userId, _context, key, meta);
+        return _source.SetUserConfigurationAsync(_domain.DomainId, _userId, _context, key, serializedValue);
     }
     #endregion
 

@@ -78,18 +78,18 @@ internal class CombineConfigurationSource : IConfigurationSource
     public async Task<(bool Succeeded, IConfigurationWriteResult? WriteResult)> TryWriteConfigurationAsync(string domainId, IEnumerable<IModifiedConfigurationKey> modifiedKeys, IEnumerable<IModifiedConfigurationItem> modifiedItems)
     {
         // Inputs are materialised once, because the same sequences are passed to up to two writes.
-        var primaryKeys = modifiedKeys?.ToList() ?? Enumerable.Empty<IModifiedConfigurationKey>();
-        var primaryItems = modifiedItems?.ToList() ?? Enumerable.Empty<IModifiedConfigurationItem>();
+        var keys = modifiedKeys?.ToList() ?? Enumerable.Empty<IModifiedConfigurationKey>();
+        var items = modifiedItems?.ToList() ?? Enumerable.Empty<IModifiedConfigurationItem>();
 
         var primaryWritableSource = _primarySource as IConfigurationSource;
-        var secondayWritableSource = _secondarySource as IConfigurationSource;
+        var secondaryWritableSource = _secondarySource as IConfigurationSource;
 
-        if(primaryWritableSource is not null && secondayWritableSource is not null)
+        if(primaryWritableSource is not null && secondaryWritableSource is not null)
         {
-            var (_, primaryResults) = await primaryWritableSource.TryWriteConfigurationAsync(domainId, primaryKeys, primaryItems).ConfigureAwait(false);
+            var (_, primaryResults) = await primaryWritableSource.TryWriteConfigurationAsync(domainId, keys, items).ConfigureAwait(false);
             // Both sources receive the same changes. Their per-entry results are merged by
             // position.
-            var (_, secondaryResults) = await secondayWritableSource.TryWriteConfigurationAsync(domainId, primaryKeys, primaryItems).ConfigureAwait(false);
+            var (_, secondaryResults) = await secondaryWritableSource.TryWriteConfigurationAsync(domainId, keys, items).ConfigureAwait(false);
 
             var modifiedKeyResults = Combine(primaryResults.ModifiedKeyResults.ToList(), secondaryResults.ModifiedKeyResults.ToList(),
                 (result, message) => result.BuildUpon().Message(message).Build());
@@ -105,15 +105,15 @@ internal class CombineConfigurationSource : IConfigurationSource
         }
         else if (primaryWritableSource is not null)
         {
-            return await primaryWritableSource.TryWriteConfigurationAsync(domainId, primaryKeys, primaryItems).ConfigureAwait(false);
+            return await primaryWritableSource.TryWriteConfigurationAsync(domainId, keys, items).ConfigureAwait(false);
         }
-        else if (secondayWritableSource is not null)
+        else if (secondaryWritableSource is not null)
         {
-            return await secondayWritableSource.TryWriteConfigurationAsync(domainId, primaryKeys, primaryItems).ConfigureAwait(false);
+            return await secondaryWritableSource.TryWriteConfigurationAsync(domainId, keys, items).ConfigureAwait(false);
         }
 
         // This is unreachable after the constructor check, but every entry is reported as failed.
-        return (false, new ConfigurationWriteResult(primaryKeys.Select(o => o.ToFailedResult()), primaryItems.Select(o => o.ToFailedResult())));
+        return (false, new ConfigurationWriteResult(keys.Select(o => o.ToFailedResult()), items.Select(o => o.ToFailedResult())));
     }
 
     public virtual void Reset()

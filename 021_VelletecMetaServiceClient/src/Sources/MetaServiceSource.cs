@@ -31,13 +31,13 @@ internal class MetaServiceSource :
             throw new InvalidOperationException("The meta service URI provider returned null.");
         _client = new HttpClient { BaseAddress = baseAddress };
 
-        var assemblyName = applicationKeyProvider.Get();
+        var applicationKey = applicationKeyProvider.Get();
         // The User-Agent product token is added only when the application key has visible text;
         // otherwise requests are sent without it.
-        if (!string.IsNullOrWhiteSpace(assemblyName))
+        if (!string.IsNullOrWhiteSpace(applicationKey))
         {
             _client.DefaultRequestHeaders.UserAgent.Add(
-                new ProductInfoHeaderValue(new ProductHeaderValue(assemblyName)));
+                new ProductInfoHeaderValue(new ProductHeaderValue(applicationKey)));
         }
     }
 
@@ -208,7 +208,7 @@ internal class MetaServiceSource :
     private static (bool success, IConfigurationWriteResult result) CreateConfigurationWriteResult(
         IEnumerable<StateListItem<Models.MetaKey>> metaKeys, IEnumerable<StateListItem<ConfigurationValue>> values)
     {
-        var resultsKey = metaKeys.ToModifiedConfigurationKeyResultsKeyResult().ToList();
+        var resultsKey = metaKeys.ToModifiedConfigurationKeyResults().ToList();
         var resultsItem = values.ToModifiedConfigurationItemResults().ToList();
         // The write counts as successful only when neither the key results nor the value results
         // report a failure. Two empty inputs give zero failures and so report success.

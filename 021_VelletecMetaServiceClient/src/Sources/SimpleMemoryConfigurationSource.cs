@@ -106,7 +106,7 @@ internal class SimpleMemoryConfigurationSource : IConfigurationSource, IUserConf
     {
         lock(_sync)
         {
-            return Task.FromResult((IConfigurationDomains)_domainsBuilder.Build());
+            return Task.FromResult(_domainsBuilder.Build());
         }
     }
 

@@ -26,9 +26,7 @@ namespace Velletec.MetaService.Client.Serialization.Converters
                 return null;
             }
 
-            var result = await _converter.ReadAsync(reader, item).ConfigureAwait(false);
-
-            return result;
+            return await _converter.ReadAsync(reader, item).ConfigureAwait(false);
         }
 
         protected override void Write(IBufferedSimpleConfigurationItems items, Visibility visibility, string key, T? obj, bool overrideExisting, Culture? culture = null)

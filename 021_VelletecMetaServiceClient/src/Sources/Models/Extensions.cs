@@ -8,7 +8,7 @@ namespace Velletec.MetaService.Client.Sources.Models;
 /// </summary>
 internal static class Extensions
 {
-    public static IEnumerable<IModifiedConfigurationKeyResult> ToModifiedConfigurationKeyResultsKeyResult(
+    public static IEnumerable<IModifiedConfigurationKeyResult> ToModifiedConfigurationKeyResults(
         this IEnumerable<StateListItem<MetaKey>> stateListItems)
     {
         // A null sequence yields an empty result. Because of Select, mapping is deferred until the

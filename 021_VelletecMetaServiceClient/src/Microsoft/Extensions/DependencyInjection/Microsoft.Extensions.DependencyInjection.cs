@@ -220,9 +220,7 @@ namespace Microsoft.Extensions.DependencyInjection
                     var config = sp.GetRequiredService<IConfiguration>();
                     // For example, domain "a" maps to the section "Domains:a" of the root
                     // configuration.
-                    var domainConfig = config.GetSection(ConfigurationPath.Combine("Domains", domainId));
-
-                    return domainConfig;
+                    return config.GetSection(ConfigurationPath.Combine("Domains", domainId));
                 }, lifetime));
 
             return services;
