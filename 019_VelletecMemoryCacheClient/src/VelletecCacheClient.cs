@@ -183,8 +183,8 @@ internal class VelletecCacheClient : IVelletecCache, IDisposable
 
     public void Set<T>(string key, T value, DistributedCacheEntryOptions options)
     {
-        var response = JsonConvert.SerializeObject(value);
-        Set(key, Encoding.UTF8.GetBytes(response), options);
+        var json = JsonConvert.SerializeObject(value);
+        Set(key, Encoding.UTF8.GetBytes(json), options);
     }
 
     public async Task SetAsync(string key, byte[] value, DistributedCacheEntryOptions options, CancellationToken cancellationToken = default)
@@ -207,8 +207,8 @@ internal class VelletecCacheClient : IVelletecCache, IDisposable
 
     public async Task SetAsync<T>(string key, T value, DistributedCacheEntryOptions options, CancellationToken token = default)
     {
-        var response = JsonConvert.SerializeObject(value);
-        await SetAsync(key, Encoding.UTF8.GetBytes(response), options, token).ConfigureAwait(false);
+        var json = JsonConvert.SerializeObject(value);
+        await SetAsync(key, Encoding.UTF8.GetBytes(json), options, token).ConfigureAwait(false);
     }
 
     /// <summary>
@@ -242,8 +242,7 @@ internal class VelletecCacheClient : IVelletecCache, IDisposable
     private async ValueTask<IInternalClient> GetClientAsync(string key, List<string> failedPools)
     {
         // A null lease means every candidate pool has failed; the message lists those pools.
-        var lease = (await _connectionManager.LeaseConnectionForKeyAsync(key, failedPools)) ??
+        return (await _connectionManager.LeaseConnectionForKeyAsync(key, failedPools)) ??
                         throw new ApplicationException("No connection after failing on <" + string.Join(", ", failedPools) + ">");
-        return lease;
     }
 }

@@ -20,16 +20,14 @@ internal class BramezoListCollectionCommand : CommandBase
     public void SendRequest(Stream stream)
     {
         var commandLine = $"bramezo_list_collection {Collection}\r\n";
-        var b = Encoding.ASCII.GetBytes(commandLine);
-        stream.Write(b);
+        stream.Write(Encoding.ASCII.GetBytes(commandLine));
         stream.Flush();
     }
 
     public async ValueTask SendRequestAsync(Stream stream, CancellationToken cancellationToken = default)
     {
         var commandLine = $"bramezo_list_collection {Collection}\r\n";
-        var b = Encoding.ASCII.GetBytes(commandLine);
-        await stream.WriteAsync(b).ConfigureAwait(false);
+        await stream.WriteAsync(Encoding.ASCII.GetBytes(commandLine)).ConfigureAwait(false);
         await stream.FlushAsync().ConfigureAwait(false);
     }
 

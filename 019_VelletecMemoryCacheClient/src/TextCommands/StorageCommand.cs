@@ -10,13 +10,13 @@ internal abstract class StorageCommand : CommandBase
 
     protected StorageCommand(string prefix, string key)
     {
-        var prefixSlash = string.Empty;
+        var prefixWithSeparator = string.Empty;
         if (!string.IsNullOrWhiteSpace(prefix))
-            prefixSlash = prefix + "_";
+            prefixWithSeparator = prefix + "_";
 
         // Example: prefix "orders" and key "42" give "orders_42"; a blank or whitespace prefix
         // adds nothing.
-        Key = (prefixSlash + key).Trim();
+        Key = (prefixWithSeparator + key).Trim();
 
         if (Key.Contains(' '))
             throw new Exception("Key containing spaces not allowed. key = '" + Key + "'");
