@@ -290,10 +290,10 @@ namespace Velletec.MetaService.Client.Script
                 throw new ParseException(state.Source, state.LineNumber, "Malformed parameter 'type'");
             if (!Enum.TryParse(statement[3], true, out ScriptConstants.ScriptBindingType binding))
                 throw new ParseException(state.Source, state.LineNumber, "Malformed parameter 'binding'");
-            if (!Enum.TryParse(statement[4], true, out ScriptConstants.ScriptCulture hasCulture))
+            if (!Enum.TryParse(statement[4], true, out ScriptConstants.ScriptCulture scriptCulture))
                 throw new ParseException(state.Source, state.LineNumber, "Malformed parameter 'hasculture'");
             // Any culture other than Local means the key has no culture.
-            bool culture = hasCulture == ScriptConstants.ScriptCulture.Local;
+            bool hasCulture = scriptCulture == ScriptConstants.ScriptCulture.Local;
 
             ScriptConstants.ScriptValueRealm realm;
             if (statement.Length > 5)
@@ -337,7 +337,7 @@ namespace Velletec.MetaService.Client.Script
                 realm = type == ScriptConstants.ScriptKeyValueType.List ? ScriptConstants.ScriptValueRealm.System : ScriptConstants.ScriptValueRealm.SystemAndDomain;
             }
 
-            KeyConfiguration configurationKey = new KeyConfiguration(KeyAction.Add, key, type.ToAbstractionEnum(), binding.ToAbstractionEnum(), culture, realm.ToAbstractionEnum());
+            KeyConfiguration configurationKey = new KeyConfiguration(KeyAction.Add, key, type.ToAbstractionEnum(), binding.ToAbstractionEnum(), hasCulture, realm.ToAbstractionEnum());
             result.AddSystemConfiguration(configurationKey);
         }
 
@@ -421,13 +421,11 @@ namespace Velletec.MetaService.Client.Script
         {
             get
             {
-                var data = new Dictionary<string, string>
+                return new Dictionary<string, string>
                 {
                     { "Source", _source },
                     { "LineNumber", _lineNumber.ToString() }
                 };
-
-                return data;
             }
         }
     }

@@ -76,19 +76,18 @@ public class DefaultArtifactResolver : IArtifactResolver
             // Singleline lets the pattern span lines; group 3 takes the text after Message= up to
             // the last non-line-break character. For example, "Status=404\r\nMessage=Expired\r\n"
             // gives "Expired".
-            var message = Regex.Match(
+            var match = Regex.Match(
                 content,
                 @"^Status=(\d+).*?(Message=(.*[^\r\n])|$)",
                 RegexOptions.IgnoreCase | RegexOptions.Singleline);
-            if (message.Success)
-                throw new InvalidArtifactException(message.Groups[3].Value, artifact, domainId);
+            if (match.Success)
+                throw new InvalidArtifactException(match.Groups[3].Value, artifact, domainId);
             throw new InvalidArtifactException(artifact, domainId);
         }
 
         response.EnsureSuccessStatusCode();
 
-        var stream = await response.Content.ReadAsStreamAsync();
-        return Deserialize(stream);
+        return Deserialize(await response.Content.ReadAsStreamAsync());
     }
 
     private async Task<HttpClient> GetClientAsync()

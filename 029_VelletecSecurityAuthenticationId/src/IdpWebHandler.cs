@@ -170,21 +170,21 @@ namespace Velletec.Security.Authentication.IdpWeb
             {
                 // Copies Items so the diagnostic entries do not change the ticket properties. Add
                 // throws on a duplicate key.
-                var sb = new Dictionary<string, string>(properties.Items);
+                var diagnosticData = new Dictionary<string, string>(properties.Items);
                 foreach (var cookie in Request.Cookies)
                 {
                     // Cookie values are hidden in diagnostics, and query values are logged as
                     // sent.
-                    sb.Add("CookieName: " + cookie.Key, "CookieValue: [redacted]");
+                    diagnosticData.Add("CookieName: " + cookie.Key, "CookieValue: [redacted]");
                 }
 
                 foreach (var queryParameter in Request.Query)
                 {
-                    sb.Add("QueryParameterName: " + queryParameter.Key, $"QueryValue: {queryParameter.Value}");
+                    diagnosticData.Add("QueryParameterName: " + queryParameter.Key, $"QueryValue: {queryParameter.Value}");
                 }
 
                 var ex = new AuthenticationFailureException("Correlation failed.");
-                foreach (var item in sb)
+                foreach (var item in diagnosticData)
                 {
                     ex.Data.Add(item.Key, item.Value);
                 }
@@ -234,8 +234,8 @@ namespace Velletec.Security.Authentication.IdpWeb
 
             var createParameters = Options.CreatePrincipalParameters ?? new CreatePrincipalParameters();
 
-            var createFactory = createParameters.CreatorFactory?.Invoke(ServiceProvider);
-            if (createFactory is null)
+            var principalCreator = createParameters.CreatorFactory?.Invoke(ServiceProvider);
+            if (principalCreator is null)
             {
                 return HandleRequestResult.Fail(
                     new InvalidOperationException("No principal creator available."),
@@ -244,7 +244,7 @@ namespace Velletec.Security.Authentication.IdpWeb
 
             try
             {
-                var principal = await createFactory.CreateAsync(idpResult, createParameters, ClaimsIssuer);
+                var principal = await principalCreator.CreateAsync(idpResult, createParameters, ClaimsIssuer);
 
                 if (query.TryGetValue("uiculture", out var uiCulture) &&
                     !string.IsNullOrEmpty(uiCulture!))

@@ -80,10 +80,10 @@ namespace Velletec.Security.Authentication.IdpWeb
                     options.ResolveArtifactParameters.ResolverFactory = serviceProvider =>
                     {
                         // A resolver is built on every call and reads TokenEndpoint at that time.
-                        var resolverProvider = new IdentityProviderUriProvider(options.TokenEndpoint);
+                        var tokenEndpointUriProvider = new IdentityProviderUriProvider(options.TokenEndpoint);
                         return new DefaultArtifactResolver(
                             serviceProvider.GetService<IHttpClientFactory>()!,
-                            resolverProvider,
+                            tokenEndpointUriProvider,
                             serviceProvider.GetService<IConfigurationDomainIdProvider>());
                     };
                 }
@@ -133,8 +133,8 @@ namespace Velletec.Security.Authentication.IdpWeb
             // "Public.Address.idpweb_prod".
             var uriKey = $"Public.Address.idpweb_{securityRuntimeContext.Name}";
 
-            var store = await GetReaderAsync(serviceProvider);
-            var (_, value) = await store.TryGetUriAsync(uriKey);
+            var reader = await GetReaderAsync(serviceProvider);
+            var (_, value) = await reader.TryGetUriAsync(uriKey);
 
             if (value is null)
             {

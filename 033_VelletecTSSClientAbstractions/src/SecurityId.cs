@@ -8,7 +8,7 @@ namespace Velletec.TSS.Client.Abstractions
     /// </summary>
     public class SecurityId
     {
-        const int Len = 36;
+        const int UuidLength = 36;
         readonly string _uuid;
 
         public SecurityId(string securityId)
@@ -19,22 +19,22 @@ namespace Velletec.TSS.Client.Abstractions
             }
             // Requires at least three characters after the 36-character prefix, so a 38-character
             // string is rejected.
-            if (securityId.Length < Len + 3)
+            if (securityId.Length < UuidLength + 3)
             {
                 throw new ArgumentException("Invalid security ID format.", nameof(securityId));
             }
 
-            _uuid = securityId.Substring(0, Len);
+            _uuid = securityId.Substring(0, UuidLength);
             // Only the first '@' counts, and it is assumed to fall after the prefix.
             var idx = securityId.IndexOf('@');
             if (idx == -1)
             {
                 TssDomain = string.Empty;
-                Address = securityId.Substring(Len);
+                Address = securityId.Substring(UuidLength);
             }
             else
             {
-                TssDomain = securityId.Substring(Len, idx - Len);
+                TssDomain = securityId.Substring(UuidLength, idx - UuidLength);
                 Address = securityId.Substring(idx + 1);
             }
 
@@ -60,7 +60,7 @@ namespace Velletec.TSS.Client.Abstractions
         /// The prefix is always 36 characters after the constructor succeeds, so this is always
         /// false.
         /// </summary>
-        public bool IsEmpty => _uuid.Length != Len;
+        public bool IsEmpty => _uuid.Length != UuidLength;
 
         /// <summary>
         /// Rebuilds the id; the '@' is written only when a domain is present.
