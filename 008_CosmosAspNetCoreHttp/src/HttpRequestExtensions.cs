@@ -14,10 +14,10 @@ public static class HttpRequestExtensions
         if (!request.Headers.TryGetValue("authorizationcontext", out var authorizationContextHeader))
             return new AuthorizationContext();
 
-        var ac = HttpUtility.UrlDecode(authorizationContextHeader!);
+        var authorizationContextString = HttpUtility.UrlDecode(authorizationContextHeader!);
 
-        if (!string.IsNullOrWhiteSpace(ac))
-            return new AuthorizationContext(ac);
+        if (!string.IsNullOrWhiteSpace(authorizationContextString))
+            return new AuthorizationContext(authorizationContextString);
 
         return new AuthorizationContext();
     }

@@ -40,14 +40,14 @@ internal class AccessTokenExpirationHandler
                     var authority = await _configurationHelper.GetAuthority();
                     // Authority and client details are looked up only when a renewal is actually
                     // needed.
-                    var openIdConnectReturn = await _configurationHelper.GetOpenIdConnectClientDetails();
+                    var clientDetails = await _configurationHelper.GetOpenIdConnectClientDetails();
 
                     // exchange the refresh token for a new access token
                     var tokenResponse = await _openIdConnectApiClient.RequestRefreshTokenAsync(new RefreshTokenRequest
                     {
                         Address = authority + "/connect/token",
-                        ClientId = openIdConnectReturn.Id,
-                        ClientSecret = openIdConnectReturn.Secret,
+                        ClientId = clientDetails.Id,
+                        ClientSecret = clientDetails.Secret,
                         RefreshToken = refreshToken
                     });
 

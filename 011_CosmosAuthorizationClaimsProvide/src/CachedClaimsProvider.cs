@@ -49,11 +49,11 @@ namespace Cosmos.Authorization.ClaimsProvider
             // Every hit returns the same stored list instance.
             if (_memoryCache.TryGetValue(cacheKey, out IEnumerable<Claim> result))
             {
-                TraceIt($"{nameof(CachedClaimsProvider)} - Cache hit for key: {cacheKey}");
+                WriteTrace($"{nameof(CachedClaimsProvider)} - Cache hit for key: {cacheKey}");
                 return result;
             }
 
-            TraceIt($"{nameof(CachedClaimsProvider)} - Cache miss for key: {cacheKey}");
+            WriteTrace($"{nameof(CachedClaimsProvider)} - Cache miss for key: {cacheKey}");
             
             // ToList materializes the result, so the cache stores fixed claims instead of a lazy
             // query that would run again.
@@ -77,7 +77,7 @@ namespace Cosmos.Authorization.ClaimsProvider
         /// <summary>
         /// Failures while tracing are swallowed so that they never fail a claims lookup.
         /// </summary>
-        private static void TraceIt(string message)
+        private static void WriteTrace(string message)
         {
             try
             {

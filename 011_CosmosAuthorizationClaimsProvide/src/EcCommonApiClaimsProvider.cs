@@ -89,8 +89,7 @@ namespace Cosmos.Authorization.ClaimsProvider
                 builder.Path += "/";
             }
 
-            var uri = builder.Uri;
-            return uri;
+            return builder.Uri;
         }
 
         private static Claim ToClaim(ClaimDto claimDto)

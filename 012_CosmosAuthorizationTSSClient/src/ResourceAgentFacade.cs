@@ -154,12 +154,11 @@ internal class ResourceAgentFacade : ITssAuthorizationReader
     /// </summary>
     private static Claim ToClaim(ResourceAgentClaimDto resourceAgentClaim)
     {
-        var claim = new Claim(
+        return new Claim(
             resourceAgentClaim.ClaimType ?? string.Empty,
             resourceAgentClaim.Value ?? string.Empty,
             ClaimValueTypes.String,
             "ProcapitaTss",
             "ProcapitaTss");
-        return claim;
     }
 }

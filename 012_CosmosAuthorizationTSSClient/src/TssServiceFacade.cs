@@ -271,9 +271,9 @@ internal class TssServiceFacade(ITssServiceHttpClient tssServiceHttpClient, ILog
     /// Expects at least five columns: kind, id, section, key, value. Rows with an empty section,
     /// key or value produce nothing.
     /// </summary>
-    private static bool TryCreateUserClaims(IReadOnlyList<string> columns, out List<Claim> claim)
+    private static bool TryCreateUserClaims(IReadOnlyList<string> columns, out List<Claim> claims)
     {
-        claim = [];
+        claims = [];
 
         if (columns.Count < 5)
             return false;
@@ -288,34 +288,34 @@ internal class TssServiceFacade(ITssServiceHttpClient tssServiceHttpClient, ILog
         switch (section)
         {
             case "Object" when key == "Name":
-                claim.Add(CreateTssClaim("http://schemas.zaltaria.net/2013/03/identity/claims/tsspersonname", value));
+                claims.Add(CreateTssClaim("http://schemas.zaltaria.net/2013/03/identity/claims/tsspersonname", value));
                 break;
             case "Object" when key == "Description":
-                claim.Add(CreateTssClaim("http://schemas.zaltaria.net/2013/03/identity/claims/tssuserdescription", value));
+                claims.Add(CreateTssClaim("http://schemas.zaltaria.net/2013/03/identity/claims/tssuserdescription", value));
                 break;
             case "Object" when key == "SsnNormalized":
                 // A number that Ssn rejects yields no claim; an accepted one is emitted twice, as
                 // person id and as SSN, both in its normalized form.
                 if (!Ssn.TryCreate(value, out var ssn)) break;
 
-                claim.Add(CreateTssClaim("http://schemas.zaltaria.net/2013/03/identity/claims/personid", ssn.Id));
+                claims.Add(CreateTssClaim("http://schemas.zaltaria.net/2013/03/identity/claims/personid", ssn.Id));
 
-                claim.Add(CreateTssClaim("http://schemas.zaltaria.net/2013/03/identity/claims/tssssn", ssn.Id));
+                claims.Add(CreateTssClaim("http://schemas.zaltaria.net/2013/03/identity/claims/tssssn", ssn.Id));
                 break;
             case "Object" when key == "HsaIdNormalized":
                 // Only values accepted by HsaId produce a claim, and the normalized id is stored.
                 if (!HsaId.TryCreate(value, out var hsaId)) break;
                 
-                claim.Add(CreateTssClaim("http://schemas.zaltaria.net/2013/03/identity/claims/tssuserhsaid", hsaId.Id));
+                claims.Add(CreateTssClaim("http://schemas.zaltaria.net/2013/03/identity/claims/tssuserhsaid", hsaId.Id));
                 break;
             case "Logon" when key == "UserIsLocked":
-                if (ToBool(value)) claim.Add(CreateTssClaim("http://schemas.zaltaria.net/2013/03/identity/claims/userlocked", bool.TrueString));
+                if (ToBool(value)) claims.Add(CreateTssClaim("http://schemas.zaltaria.net/2013/03/identity/claims/userlocked", bool.TrueString));
                 break;
         }
 
         // Returns false when no section/key pair matched, so the handler adds nothing for that
         // row.
-        return claim.Count > 0;
+        return claims.Count > 0;
     }
 
     private static bool TryCreateRoleClaim(IReadOnlyList<string> columns, [NotNullWhen(true)] out Claim? claim)

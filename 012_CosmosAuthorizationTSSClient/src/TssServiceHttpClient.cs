@@ -21,7 +21,7 @@ internal class TssServiceHttpClient(
     {
         // A relative endpoint is appended to the base path. An absolute endpoint would replace the
         // base address entirely.
-        var requestUri = new Uri(GetBaseAddressAsync(), endpoint);
+        var requestUri = new Uri(GetBaseAddress(), endpoint);
 
         var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
 
@@ -41,7 +41,7 @@ internal class TssServiceHttpClient(
     /// </summary>
     public async Task<string> GetStringAsync(string endpoint)
     {
-        var requestUri = new Uri(GetBaseAddressAsync(), endpoint);
+        var requestUri = new Uri(GetBaseAddress(), endpoint);
 
         var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
 
@@ -62,7 +62,7 @@ internal class TssServiceHttpClient(
     {
         ArgumentNullException.ThrowIfNull(bodyData);
 
-        var requestUri = new Uri(GetBaseAddressAsync(), endpoint);
+        var requestUri = new Uri(GetBaseAddress(), endpoint);
 
         var request = new HttpRequestMessage(HttpMethod.Post, requestUri);
 
@@ -77,7 +77,7 @@ internal class TssServiceHttpClient(
         return await response.Content.ReadFromJsonAsync<T>() ?? default!;
     }
 
-    private Uri GetBaseAddressAsync()
+    private Uri GetBaseAddress()
     {
         // Throws if the configuration key is missing, because UriBuilder rejects null.
         var builder = new UriBuilder(_configuration["Public:Address:we_tss_service"]!);

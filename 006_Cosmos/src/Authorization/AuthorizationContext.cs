@@ -29,14 +29,14 @@ public class AuthorizationContext : Dictionary<string, string>
             return;
         }
 
-        Dictionary<string, string>? jo = JsonSerializer.Deserialize<Dictionary<string, string>>(jsonString, Options);
-        if (jo == null)
+        Dictionary<string, string>? values = JsonSerializer.Deserialize<Dictionary<string, string>>(jsonString, Options);
+        if (values == null)
         {
             return;
         }
 
         // Keys that differ only in case both survive parsing, and the later one wins here.
-        foreach ((string key, string value) in jo)
+        foreach ((string key, string value) in values)
         {
             this[key] = value;
         }

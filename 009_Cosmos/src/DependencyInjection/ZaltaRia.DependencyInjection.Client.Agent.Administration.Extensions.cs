@@ -59,7 +59,7 @@ public static class ResourceAgentClientServiceCollectionExtensions
                     configureClient.Timeout = TimeSpan.FromSeconds(120);
                 })
                .AddConfigurationDomainHandler()
-               .AddJwtHandler(ResourceAgentJwtCreatorName, (JwtHandlerOptions)null)
+               .AddJwtHandler(ResourceAgentJwtCreatorName, null)
                .AddUserAgentHandler()
                .AddApiFaultHandler();
 

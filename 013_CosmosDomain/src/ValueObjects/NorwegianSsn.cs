@@ -149,7 +149,7 @@ public class NorwegianSsn : Ssn
 
       var individualNumber = PersonId.ToInt(groups["individualNumber"].Value);
       var individualNumericDay = PersonId.ToInt(groups["day"].Value);
-      var realDate = individualNumericDay;
+      var realDay = individualNumericDay;
       var individualNumericMonth = PersonId.ToInt(groups["month"].Value);
       var realMonth = individualNumericMonth;
 
@@ -158,12 +158,12 @@ public class NorwegianSsn : Ssn
       if (individualNumericDay is >= 80 and <= 99)
       {
          numberType = NorwegianSsnNumberType.Fh;
-         realDate = 0;
+         realDay = 0;
       }
       else if (individualNumericDay is >= 40 and <= 79) // D-nummer
       {
          numberType = NorwegianSsnNumberType.D;
-         realDate = individualNumericDay - 40;
+         realDay = individualNumericDay - 40;
       }
       else if (individualNumericMonth is >= 40 and <= 59) // H-nummer
       {
@@ -199,7 +199,7 @@ public class NorwegianSsn : Ssn
       {
          // The date string is built as yyyy-MM-dd, so an impossible day such as 31 February fails
          // here.
-         if (!DateTime.TryParse($"{fullYear:0000}-{realMonth:00}-{realDate:00}", out realDateTime))
+         if (!DateTime.TryParse($"{fullYear:0000}-{realMonth:00}-{realDay:00}", out realDateTime))
          {
             return ParseResult.Fail(SsnParseResultStatus.InvalidDate, id);
          }
@@ -253,8 +253,8 @@ public class NorwegianSsn : Ssn
       // first check digit.
       var weights1 = new[] { 3, 7, 6, 1, 8, 9, 4, 5, 2 };
       var weights2 = new[] { 5, 4, 3, 2, 7, 6, 5, 4, 3, 2 };
-      var sum1 = weights1.Select((digit, index) => digits[index] * weights1[index]).Sum();
-      var sum2 = weights2.Select((digit, index) => digits[index] * weights2[index]).Sum();
+      var sum1 = weights1.Select((weight, index) => digits[index] * weight).Sum();
+      var sum2 = weights2.Select((weight, index) => digits[index] * weight).Sum();
 
       // The outer "% 11" maps a remainder of 0 to 0; a remainder of 1 gives 10, which never equals
       // a single digit, so the number is rejected.

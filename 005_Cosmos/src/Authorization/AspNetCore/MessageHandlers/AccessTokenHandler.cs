@@ -58,8 +58,8 @@ public class AccessTokenHandler : DelegatingHandler
         }
         // With Bearer as the default scheme the session lookup is skipped; only the store can
         // supply a token.
-        if (authenticationService is AuthenticationService authenticationService1
-            && (authenticationService1.Options?.DefaultAuthenticateScheme ?? authenticationService1.Options?.DefaultScheme) == "Bearer")
+        if (authenticationService is AuthenticationService defaultAuthenticationService
+            && (defaultAuthenticationService.Options?.DefaultAuthenticateScheme ?? defaultAuthenticationService.Options?.DefaultScheme) == "Bearer")
         {
             return (false, null);
         }

@@ -381,7 +381,6 @@ internal class ResourceAgentClient(HttpClient httpClient, IConfigurationManager 
             return null;
         }
 
-        var item = JsonSerializer.Deserialize<ResourceAgentUserDto>(json);
-        return item;
+        return JsonSerializer.Deserialize<ResourceAgentUserDto>(json);
     }
 }

@@ -17,13 +17,11 @@ namespace Velletec.SysLog.Client.Http.Options
 
         public void Configure(SysLogClientOptions options)
         {
-            SysLogClientOptions o = options;
-
             // Keeps any provider set by an earlier configure action, so user actions registered
             // before this class win. A repeated registration changes nothing.
-            if (o.DefaultContextProvider == null)
+            if (options.DefaultContextProvider == null)
             {
-                o.DefaultContextProvider = new HttpContextDefaultContextProvider(_httpContextAccessor);
+                options.DefaultContextProvider = new HttpContextDefaultContextProvider(_httpContextAccessor);
             }
         }
     }
