@@ -37,9 +37,7 @@ public class OperationalController : ControllerBase
 
     public OperationalController(IOptions<OperationalApiOptions> options)
     {
-        var value = options?.Value ?? throw new ArgumentNullException(nameof(options));
-
-        _options = value;
+        _options = options?.Value ?? throw new ArgumentNullException(nameof(options));
     }
 
     private IDeleteCachedConfigurationsCommand DeleteCachedConfigurationsCommand => _options.DeleteCachedConfigurationsCommandFactory(HttpContext.RequestServices);

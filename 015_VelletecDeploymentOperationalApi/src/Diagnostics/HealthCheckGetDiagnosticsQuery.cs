@@ -25,9 +25,7 @@ public class HealthCheckGetDiagnosticsQuery : IGetDiagnosticsQuery
     {
         var healthCheckPredicate = CreateHealthCheckPredicate(mode);
         var report = await _healthCheckService.CheckHealthAsync(healthCheckPredicate, cancellationToken);
-        var result = ToDiagnosticsResult(report);
-
-        return result;
+        return ToDiagnosticsResult(report);
     }
 
     protected virtual Func<HealthCheckRegistration, Boolean> CreateHealthCheckPredicate(DiagnosticsMode mode)
@@ -89,7 +87,7 @@ public class HealthCheckGetDiagnosticsQuery : IGetDiagnosticsQuery
 
     protected virtual String ToTag(DiagnosticsMode mode)
     {
-        var tag =
+        return
             mode switch
             {
                 DiagnosticsMode.Ping => "ping",
@@ -98,7 +96,5 @@ public class HealthCheckGetDiagnosticsQuery : IGetDiagnosticsQuery
                 DiagnosticsMode.EndToEnd => "end-to-end",
                 _ => "ping"
             };
-
-        return tag;
     }
 }

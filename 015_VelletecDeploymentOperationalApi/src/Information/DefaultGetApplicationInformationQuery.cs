@@ -65,12 +65,10 @@ public class DefaultGetApplicationInformationQuery
     {
         // The query is deferred; the configuration is read again each time the result is
         // enumerated.
-        var appSettings = _configuration
+        return _configuration
             .AsEnumerable()
             .Where(InWhitelist)
             .Select(x => new AppSetting(x.Key, x.Value));
-
-        return appSettings;
     }
 
     /// <summary>

@@ -116,8 +116,7 @@ namespace Velletec.SysLog.Client.Formatters
         {
             // Only Environment.NewLine is replaced, so a bare "\n" in a message on Windows is not
             // indented.
-            var newMessage = message.Replace(oldValue, newValue);
-            sb.Append(newMessage);
+            sb.Append(message.Replace(oldValue, newValue));
         }
     }
 }

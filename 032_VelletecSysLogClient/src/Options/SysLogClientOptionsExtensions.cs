@@ -210,7 +210,7 @@ namespace Velletec.SysLog.Client.Options
         /// The batch size is stored as given, with no range check; the default is 20 items per
         /// write.
         /// </summary>
-        public static SysLogClientOptions WriteAsynchronous(this SysLogClientOptions options, int maxItemsToWriteAtOnce = 20)
+        public static SysLogClientOptions WriteAsynchronous(this SysLogClientOptions options, int maxItemsToWriteAtOnce = AsynchronousOptions.DefaultMaxItemsToWriteAtOnce)
         {
             if (options == null)
             {

@@ -12,14 +12,12 @@ public class DefaultContextProvider : IDefaultContextProvider
 	public virtual IEnumerable<KeyValuePair<string, string>> Get()
 	{
 		// Values are read on every call, not cached.
-		var values = new[]
+		return new[]
 		{
 			new KeyValuePair<string, string>("#AppDomain", AppDomain.CurrentDomain.FriendlyName),
 			new KeyValuePair<string, string>("#Host", Environment.MachineName),
 			new KeyValuePair<string, string>("#OSVersion", Environment.OSVersion.ToString()),
 			new KeyValuePair<string, string>("#PID", Process.GetCurrentProcess().Id.ToString())
 		};
-
-		return values;
 	}
 }

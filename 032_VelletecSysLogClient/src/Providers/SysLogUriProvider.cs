@@ -43,8 +43,6 @@ internal class SysLogUriProvider : ISysLogUriProvider
 			throw new ArgumentNullException(nameof(configurationManager));
 		}
 
-		var uri = configurationManager.GetSystemReader().GetUri(key: "Public.Address.log_service");
-
-		return uri;
+		return configurationManager.GetSystemReader().GetUri(key: "Public.Address.log_service");
 	}
 }

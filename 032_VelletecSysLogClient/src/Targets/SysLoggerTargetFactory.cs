@@ -62,20 +62,20 @@ internal class SysLoggerTargetFactory : AbstractSysLoggerTargetDecorator
 			: CreateTarget(availableTargets[0]);
 
 		// The fallback receives the entries the primary target fails to write.
-		var fallbackTargets = CreateTarget(_sysLoggerTargetOptions.FallbackTo);
+		var fallbackTarget = CreateTarget(_sysLoggerTargetOptions.FallbackTo);
 
 		if (_sysLoggerTargetOptions.Asynchronous.Enabled)
 		{
 			// The queued writer wraps its own fallback and dropped chain, because background write
 			// failures cannot reach the caller; its result is then wrapped once more below.
 			primaryTarget =
-				new AsynchronousSysLoggerTarget(AddFallbackToDroppedTarget(new FallbackTarget(primaryTarget, fallbackTargets)),
+				new AsynchronousSysLoggerTarget(AddFallbackToDroppedTarget(new FallbackTarget(primaryTarget, fallbackTarget)),
 					_sysLoggerTargetOptions.Asynchronous);
 		}
 
 		// The outer dropped handler catches entries that both primary and fallback failed to
 		// write, including entries the queue itself rejects.
-		return AddFallbackToDroppedTarget(new FallbackTarget(primaryTarget, fallbackTargets));
+		return AddFallbackToDroppedTarget(new FallbackTarget(primaryTarget, fallbackTarget));
 	}
 
 	/// <summary>

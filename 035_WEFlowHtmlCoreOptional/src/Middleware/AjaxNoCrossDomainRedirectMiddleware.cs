@@ -42,7 +42,7 @@ namespace WE.Flow.Html.Core.Optional.Middleware
         {
             // The header must parse as a boolean, ignoring case. A missing, empty or other value
             // keeps the redirect.
-            return bool.TryParse(context.Request.Headers["ajax-no-cross-domain-redirect"], out var canRedirect) && canRedirect;
+            return bool.TryParse(context.Request.Headers["ajax-no-cross-domain-redirect"], out var wantsErrorCode) && wantsErrorCode;
         }
     }
 }

@@ -139,7 +139,7 @@ public class HeaderPolicyCollectionSelector
       }
       // BaseUri
       NetEscapades.AspNetCore.SecurityHeaders.Headers.ContentSecurityPolicy.BaseUriDirectiveBuilder baseUri = builder.AddBaseUri().Self();
-      list.Where(allowedUrls => allowedUrls.Target == CSPTarget.BaseUri).ToList().ForEach(a => baseUri.From(a.Url));
+      list.Where(a => a.Target == CSPTarget.BaseUri).ToList().ForEach(a => baseUri.From(a.Url));
       // Default
       NetEscapades.AspNetCore.SecurityHeaders.Headers.ContentSecurityPolicy.DefaultSourceDirectiveBuilder defaultSrc = builder.AddDefaultSrc().Self();
       list.Where(a => a.Target == CSPTarget.Default).ToList().ForEach(a => defaultSrc.From(a.Url));

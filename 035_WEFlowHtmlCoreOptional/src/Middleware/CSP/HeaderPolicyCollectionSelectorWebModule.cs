@@ -154,7 +154,7 @@ namespace WE.Flow.Html.Core.Optional.Middleware.CSP
 
                 //------------Security compliant need by FR "https://www.zaproxy.org/docs/alerts/10055/" ------//
                 var ctxBaseUri = builder.AddBaseUri().Self();
-                allowedUrls.Where(allowedUrls => allowedUrls.Target == CSPTarget.BaseUri).ToList().ForEach(a => ctxBaseUri.From(a.Url));
+                allowedUrls.Where(a => a.Target == CSPTarget.BaseUri).ToList().ForEach(a => ctxBaseUri.From(a.Url));
 
                 // Base-uri, default-src, style-src, frame-ancestors and form-action are always
                 // emitted, at least with 'self'. Other directives appear only when a URL or flag

@@ -24,9 +24,8 @@ namespace WE.Flow.Html.Helpers
 
     public async Task<bool> ProductionMode()
     {
-      bool devMode = await DevelopmentMode();
       // If the environment setting cannot be read, this reports production mode.
-      return !devMode;
+      return !await DevelopmentMode();
     }
 
     public async Task<bool> DevelopmentMode()
