@@ -11,8 +11,9 @@ using WE.Flow.Html.Core.Optional.Middleware;
 using WE.Flow.Html.Core.Optional.Middleware.CSP;
 var builder = WebApplication.CreateBuilder(args);
 // Meta service: configuration values come from the meta service (keys ApplicationKey, MetaServiceUri,
-// MetaServiceBasePath, DomainId); IConfiguration also reads "Common:*", "Public:Address:*" and "Domains:{id}:*" from it.
-builder.Configuration.AddMetaService(source => { source.WithTopLevelKey("Common"); source.WithTopLevelKey("Public"); });
+// MetaServiceBasePath, DomainId); IConfiguration also reads "Common:*", "Public:Address:*", "Domains:{id}:*" and this
+// application's own "Greeting" from it (only the allowed top-level keys are included).
+builder.Configuration.AddMetaService(source => { source.WithTopLevelKey("Common"); source.WithTopLevelKey("Public"); source.WithTopLevelKey("Greeting"); });
 
 builder.Services.AddMetaService();
 // SysLog: ILogger entries at or above the level (meta Common.Services.SysLog.Level / {ApplicationKey}.SysLog.Level,
