@@ -65,6 +65,8 @@ namespace Velletec.MetaService.Client.Serialization.Converters
 
             // Both write modes clear the existing entries under the key first, so an item
             // dropped from the collection is not left stored.
+            items.RemoveValues(key);
+
             if (_itemIdentityProperty is not null)
             {
                 WriteWithIdentityKeys(items, visibility, key, values, itemConverter, overrideExisting, culture);
@@ -83,9 +85,6 @@ namespace Velletec.MetaService.Client.Serialization.Converters
             bool overrideExisting,
             Culture? culture)
         {
-            // Clear existing before we write new
-            items.RemoveValues(key);
-
             foreach (var value in values)
             {
                 // Get and validate the identity value - this enforces the mandatory Name convention
@@ -135,9 +134,6 @@ namespace Velletec.MetaService.Client.Serialization.Converters
             bool overrideExisting,
             Culture? culture)
         {
-            // Clear existing before we write new
-            items.RemoveValues(key);
-
             // For a three-item list under key "tags", this writes tags.1, tags.2 and tags.3.
             var index = 1;  // 1-based indexing
             foreach (var value in values)
