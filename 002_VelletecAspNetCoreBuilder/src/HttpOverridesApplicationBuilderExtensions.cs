@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -37,14 +38,16 @@ public static class HttpOverridesApplicationBuilderExtensions
             HeaderConverter = CreateCertificateHeaderConverter(urlDecodeClientCertificate),
         };
         
-        builder.UseMiddleware<CertificateForwardingMiddleware>(Options.Create(certificateForwardingOptions));
+        // The certificate header, like the forwarded headers below (whose default known proxies are
+        // this machine's loopback addresses), is taken only from a load balancer on this machine.
+        builder.UseWhen(
+            context => context.Connection.RemoteIpAddress is { } address && IPAddress.IsLoopback(address),
+            loadBalancer => loadBalancer.UseMiddleware<CertificateForwardingMiddleware>(Options.Create(certificateForwardingOptions)));
 
         var forwardedHeadersOptions = new ForwardedHeadersOptions
         {
             ForwardedHeaders = ForwardedHeaders.All,
         };
-        forwardedHeadersOptions.KnownNetworks.Clear();
-        forwardedHeadersOptions.KnownProxies.Clear();
         builder.UseForwardedHeaders(forwardedHeadersOptions);
 
         return builder;

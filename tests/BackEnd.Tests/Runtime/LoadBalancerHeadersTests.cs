@@ -13,13 +13,16 @@ public class LoadBalancerHeadersTests(StubsFixture stubs)
 {
     /// <summary>
     /// The stub's meta data turns the headers on for the runtime context "lb" (with URL-encoded
-    /// certificates) and leaves them off for "web".
+    /// certificates) and leaves them off for "web". A <paramref name="sender"/> stands for a client
+    /// that reaches the host directly from that address instead of through the load balancer.
     /// </summary>
-    private Task<RuntimeHost> StartAsync(string deployRoles) =>
+    private Task<RuntimeHost> StartAsync(string deployRoles, string? sender = null) =>
         RuntimeHost.StartAsync(stubs,
             b => b.Services.AddMetaService().AddRuntimeInformation(),
             app =>
             {
+                if (sender != null)
+                    app.Use((context, next) => { context.Connection.RemoteIpAddress = IPAddress.Parse(sender); return next(context); });
                 app.UseLoadBalancerHeaders();
                 app.MapGet("/", (HttpContext context) =>
                     $"{context.Request.Scheme}|{context.Request.Host}|{context.Connection.ClientCertificate?.Subject}");
@@ -48,10 +51,12 @@ public class LoadBalancerHeadersTests(StubsFixture stubs)
         Assert.Equal("https|backend.test|CN=client", await response.Content.ReadAsStringAsync());
     }
 
-    [Fact]
-    public async Task Without_the_setting_for_the_runtime_context_the_headers_are_ignored()
+    [Theory]
+    [InlineData("web", null)]
+    [InlineData("lb", "192.0.2.10")]
+    public async Task Without_the_setting_for_the_runtime_context_or_from_another_sender_the_headers_are_ignored(string deployRoles, string? sender)
     {
-        await using var host = await StartAsync("web");
+        await using var host = await StartAsync(deployRoles, sender);
 
         var body = await (await host.Client.SendAsync(Forwarded())).Content.ReadAsStringAsync();
 
