@@ -170,6 +170,12 @@ namespace Velletec.MetaService.Client.Configuration
             // Each Set flushes immediately, so every call produces its own write to the service.
             writer.AddValue(metaKey, value);
             writer.Flush();
+
+            // TryGet answers from the values Load cached first, so a cached key takes the new value.
+            if (Data.ContainsKey(key))
+            {
+                Data[key] = value;
+            }
         }
 
         /// <inheritdoc />

@@ -127,7 +127,9 @@ public class MetaServiceJobTests(StubsFixture f)
     [Fact]
     public void ConfigurationProvider_ReadsDomainAndAddressKeysAndWritesThrough()
     {
-        var configuration = new ConfigurationBuilder().AddInMemoryCollection(f.Settings("1001")).AddMetaService().Build();
+        var settings = f.Settings("1001");
+        settings["ApplicationKey"] = "BackEnd.Host";
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(settings).AddMetaService().Build();
         var services = new ServiceCollection()
             .AddSingleton<IConfiguration>(configuration)
             .AddMetaService(o => o.RemoveCache())
@@ -142,6 +144,9 @@ public class MetaServiceJobTests(StubsFixture f)
         configuration["Domains:1002:Tests:Provider:Value"] = "written";
         var reader = services.GetRequiredService<IConfigurationManager>().GetReader("1002");
         Assert.Equal("written", reader.GetString("Tests.Provider.Value"));
+        Assert.Equal("Back end host", configuration["Title"]);
+        configuration["Title"] = "Renamed";
+        Assert.Equal("Renamed", configuration["Title"]);
     }
 
     [Fact]
