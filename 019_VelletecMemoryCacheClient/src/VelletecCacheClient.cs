@@ -11,7 +11,7 @@ namespace Velletec.MemoryCache.Client;
 
 /// <summary>
 /// Cache client that routes each key to a leased connection and, on any failure, retries with
-/// another one until the connection manager has none left.
+/// another one until the connection manager has none left; a cancelled asynchronous call stops.
 /// </summary>
 internal class VelletecCacheClient : IVelletecCache, IDisposable
 {
@@ -72,7 +72,7 @@ internal class VelletecCacheClient : IVelletecCache, IDisposable
             {
                 return await client.GetAsync(key, cancellationToken).ConfigureAwait(false);
             }
-            catch
+            catch when (!cancellationToken.IsCancellationRequested)
             {
                 continue;
             }
@@ -130,7 +130,7 @@ internal class VelletecCacheClient : IVelletecCache, IDisposable
                 await client.DeleteAsync(key, cancellationToken).ConfigureAwait(false);
                 break;
             }
-            catch
+            catch when (!cancellationToken.IsCancellationRequested)
             {
                 continue;
             }
@@ -198,7 +198,7 @@ internal class VelletecCacheClient : IVelletecCache, IDisposable
                 await client.SetAsync(key, value, GetExpirySeconds(options), cancellationToken).ConfigureAwait(false);
                 break;
             }
-            catch
+            catch when (!cancellationToken.IsCancellationRequested)
             {
                 continue;
             }
@@ -230,7 +230,7 @@ internal class VelletecCacheClient : IVelletecCache, IDisposable
                 // The in-memory client has no collections; another try would get the same client.
                 throw;
             }
-            catch
+            catch when (!token.IsCancellationRequested)
             {
                 continue;
             }

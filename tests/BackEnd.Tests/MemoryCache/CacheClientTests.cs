@@ -89,6 +89,15 @@ public class CacheClientTests(StubsFixture f)
     }
 
     [Fact]
+    public async Task A_cancelled_call_ends_as_cancelled_instead_of_retrying_on_other_connections()
+    {
+        using var provider = Tcp("cancelled");
+        var cache = provider.GetRequiredService<IVelletecCache>();
+
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => cache.GetAsync("key", new CancellationToken(true)));
+    }
+
+    [Fact]
     public async Task List_collection_gives_the_keys_written_under_that_prefix()
     {
         using (var other = Tcp("listother"))
